@@ -1,0 +1,40 @@
+using RailEnterprise.Core.Common;
+using RailEnterprise.Core.Rail;
+using RailEnterprise.Core.Transport;
+
+namespace RailEnterprise.Core.Simulation.Ai;
+
+public sealed class AiProject
+{
+    public required int Id { get; init; }
+    public required AiProjectKind Kind { get; init; }
+    public int PaxClass { get; init; }
+    /// <summary>
+    /// Defaults to -1 rather than 0, so an unset value is not read as index 0.
+    /// </summary>
+    public int Good { get; init; } = -1;
+
+    /// <summary>Chiave di dedup del progetto.</summary>
+    public required long Key { get; init; }
+    /// <summary>
+    /// Starts at Planned, with station, depot and line ids at their None values.
+    /// </summary>
+    public AiProjectStage Stage { get; set; } = AiProjectStage.Planned;
+    public StationId StationA { get; set; } = StationId.None;
+    public StationId StationB { get; set; } = StationId.None;
+    public DepotId Depot { get; set; } = DepotId.None;
+    public long StartDay { get; init; }
+    public List<EdgeId> Edges { get; } = [];
+    public LineId Line { get; set; } = LineId.None;
+    public long CapitalCents { get; init; }
+    public long RevenuePerYearCents { get; init; }
+    public List<TrainId> Trains { get; } = [];
+    public int TrainsPlanned { get; set; }
+    public required string Loco { get; init; }
+    public required string Car { get; init; }
+    public int CarsPerTrain { get; init; }
+    public long GrowAfterDay { get; set; }
+
+    /// <summary>Linea che alimenta un deposito.</summary>
+    public DepotId SupplyFor { get; init; } = DepotId.None;
+}
