@@ -52,3 +52,15 @@ public sealed record BuyConcessionCommand(RegionId Region) : GameCommand
 {
     public override CommandType Type => CommandType.BuyConcession;
 }
+public sealed record TakeLoanCommand(Money Amount) : GameCommand
+{
+    public override CommandType Type => CommandType.TakeLoan;
+}
+public sealed record RepayLoanCommand(LoanId Loan, Money Amount) : GameCommand
+{
+    public override CommandType Type => CommandType.RepayLoan;
+}
+public sealed record SetIndustryPolicyCommand(IndustryId Industry, IndustryBudget Budget) : GameCommand
+{
+    public override CommandType Type => CommandType.SetIndustryPolicy;
+}

@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using RailEnterprise.Core.Common;
 
 namespace RailEnterprise.Core.Commands;
 
@@ -23,6 +24,12 @@ public abstract record GameCommand
     /// CommandType.BuyGoods gives "buygoods"; override it for anything richer.
     /// </summary>
     public abstract CommandType Type { get; }
+
+    /// <summary>The company that sends the command; the server sets it from the session.</summary>
+    public CompanyId Issuer { get; init; }
+
+    /// <summary>The client's sequence number, handed back in the CommandResult.</summary>
+    public uint Seq { get; init; }
 
     // Plain-language note for the command. Not parsed, so there is no second
     // copy of the rules to keep in step.

@@ -88,3 +88,9 @@ public sealed record AssignTrainCommand(
 {
     public override CommandType Type => CommandType.AssignTrain;
 }
+
+/// <summary>Put a train in reserve (or back in service).</summary>
+public sealed record SetReserveCommand(TrainId Train, bool Reserve) : GameCommand
+{
+    public override CommandType Type => CommandType.SetReserve;
+}

@@ -448,7 +448,7 @@ public static class DataValidator
             {
                 Add("contracts.json", $"{t.Id}: durationYears [min, max] invertito");
             }
-            if (t.Kind == ContractKind.Link && t.MaxMinutes is null)
+            if (t.Kind == ContractKind.Connect && t.MaxMinutes is null)
             {
                 Add("contracts.json", $"{t.Id}: un collegamento richiede maxMinutes");
             }
@@ -550,9 +550,10 @@ public static class DataValidator
     /// Strictly increasing by default. An empty or single-value sequence always passes. Each
     /// violation adds a separate message.
     /// </summary>
-    private static void Increasing(string file, string what, IEnumerable<double> values, List<string> errors, bool strictFromSecond = false)
+    private static void Increasing<T>(string file, string what, IEnumerable<T> values, List<string> errors, bool strictFromSecond = false)
+        where T : struct, System.Numerics.INumber<T>
     {
-        double? previous = null;
+        T? previous = null;
         var index = 0;
         foreach (var value in values)
         {
