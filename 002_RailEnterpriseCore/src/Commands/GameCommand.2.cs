@@ -31,6 +31,10 @@ public enum CommandError : ushort
     InsufficientFunds = 4, CreditLimit = 5, NotFound = 6, NotAllowed = 7,
     TierLocked = 8, Bankrupt = 9, InvalidTrack = 10, Blocked = 11,
     PreviewMismatch = 12, EraLocked = 13,
+    /// <summary>Above or below a limit set by the market rules (order size, price, premium, auction).</summary>
+    Limit = 14,
+    /// <summary>Not enough shares on the market.</summary>
+    InsufficientStock = 15,
 }
 
 public enum DemolishTarget : byte { Edge, Station, Depot, Signal }

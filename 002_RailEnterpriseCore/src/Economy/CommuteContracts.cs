@@ -57,5 +57,5 @@ public sealed class CommuteAgreement
     /// <summary>
     /// Only Proposed and Accepted count as open; every other state is closed.
     /// </summary>
-    public bool Open => State is AgreementState.Proposed or AgreementState.Accepted;
+    public bool Open => State is AgreementState.Proposed or AgreementState.Active;
 }

@@ -27,4 +27,4 @@ public enum GameOverReason : byte { None, Bankruptcy, Takeover, ReceivershipExpi
 public enum BidState : byte { Open, Succeeded, Failed, Withdrawn }
 
 /// <summary>Obrana proti nabídce převzetí.</summary>
-public enum BidDefense : byte { None, Buyback, ExtraDividend, WhiteKnight }
+public enum BidDefense : byte { None, Buyback, ExtraDividend, WhiteKnight, Reject }

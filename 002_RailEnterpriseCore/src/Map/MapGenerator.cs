@@ -785,7 +785,7 @@ public sealed class MapGenerator
             var site = _sites[siteIndex];
             // Only the first eligible type per resource is used, so each deposit gets at most one
             // industry, found within two cells beyond its radius.
-            var type = eligible.FirstOrDefault(d => d.Placement.Needs == PlacementNeed.Resource && d.Placement.Resource == site.Kind);
+            var type = eligible.FirstOrDefault(d => d.Placement.Needs == PlacementNeed.Deposit && d.Placement.Resource == site.Kind);
             if (type == null) continue;
             int size = FootprintCells(type.Footprint);
             if (!FindNear(site.CellX, site.CellY, site.RadiusCells + 2, size, type, out int x, out int y)) continue;

@@ -73,7 +73,7 @@ public sealed class Terrain
     public bool IsWater(int x, int y)
     {
         var t = TypeAt(x, y);
-        return t is CellType.WaterShallow or CellType.WaterDeep;
+        return t is CellType.Water or CellType.Sea;
     }
 
 

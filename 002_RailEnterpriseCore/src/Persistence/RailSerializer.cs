@@ -223,12 +223,10 @@ public static class RailSerializer
                 S = r.ReadDoubleArray(),
                 X = r.ReadDoubleArray(), Y = r.ReadDoubleArray(), H = r.ReadDoubleArray(),
                 Ground = r.ReadDoubleArray(),
+                // Kinds is stored as a length followed by one byte per work kind.
+                Kinds = [.. Enumerable.Range(0, r.ReadCount(1)).Select(_ => (WorkKind)r.ReadByte())],
+                SpeedLimitKmh = r.ReadDoubleArray(),
             };
-            // Kinds is stored as a length followed by one byte per work kind.
-            var kinds = new WorkKind[r.ReadCount(1)];
-            for (int k = 0; k < kinds.Length; k++) kinds[k] = (WorkKind)r.ReadByte();
-            e.Kinds = kinds;
-            e.SpeedLimitKmh = r.ReadDoubleArray();
             e.Condition = r.ReadDouble(); e.StructureCondition = r.ReadDouble();
             e.BuiltDay = r.ReadInt64(); e.LastRenewalDay = r.ReadInt64(); e.LastInspectionDay = r.ReadInt64();
             e.BuildCostCents = r.ReadInt64(); e.Project = r.ReadInt32();
@@ -294,17 +292,14 @@ public static class RailSerializer
                 Id = id,
                 Owner = new CompanyId(r.ReadInt32()),
                 Kind = (ProjectKind)r.ReadByte(),
+                Edges = ReadIds(r).Select(x => new EdgeId(x)).ToList(),
+                TotalDays = r.ReadDouble(), ProgressDays = r.ReadDouble(),
+                Crew = r.ReadInt32(), QueuedDay = r.ReadInt64(), StartedDay = r.ReadInt64(),
+                Done = r.ReadBool(),
+                UpgradeClass = r.ReadInt32(), UpgradeDouble = r.ReadBool(), UpgradeElectrified = r.ReadBool(),
+                Works = [.. Enumerable.Range(0, r.ReadInt32()).Select(_ => new Work((WorkKind)r.ReadByte(), r.ReadDouble(), r.ReadDouble(), r.ReadDouble(),
+                    r.ReadInt64(), r.ReadInt32(), r.ReadString()))],
             };
-            p.Edges = ReadIds(r).Select(x => new EdgeId(x)).ToList();
-            p.TotalDays = r.ReadDouble(); p.ProgressDays = r.ReadDouble();
-            p.Crew = r.ReadInt32(); p.QueuedDay = r.ReadInt64(); p.StartedDay = r.ReadInt64();
-            p.Done = r.ReadBool();
-            p.UpgradeClass = r.ReadInt32(); p.UpgradeDouble = r.ReadBool(); p.UpgradeElectrified = r.ReadBool();
-            int works = r.ReadInt32();
-            p.Works = new List<Work>(works);
-            for (int k = 0; k < works; k++)
-                p.Works.Add(new Work((WorkKind)r.ReadByte(), r.ReadDouble(), r.ReadDouble(), r.ReadDouble(),
-                    r.ReadInt64(), r.ReadInt32(), r.ReadString()));
             rail.Projects.Add(p);
         }
         // Called once nodes, edges, stations, depots and projects are all in place, before
@@ -428,7 +423,7 @@ public static class RailSerializer
             // Every field is read before the check so the stream stays aligned even when the
             // packet is discarded. Goods packets whose good has no current index are dropped;
             // packets of other kinds are kept whatever their Good value.
-            if (p.Kind != PacketKind.Goods || p.Good >= 0) target.Add(p);
+            if (p.Kind != PacketKind.Freight || p.Good >= 0) target.Add(p);
         }
     }
 }

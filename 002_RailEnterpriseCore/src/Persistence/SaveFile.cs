@@ -6,7 +6,6 @@ using System.Text;
 using RailEnterprise.Core.Data;
 using RailEnterprise.Core.Economy;
 using RailEnterprise.Core.Simulation;
-using RailEnterprise.Core.World;
 
 namespace RailEnterprise.Core.Persistence;
 

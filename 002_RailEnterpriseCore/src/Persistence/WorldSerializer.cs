@@ -446,9 +446,9 @@ namespace RailEnterprise.Core.Persistence
                     Kind = (ResourceKind)r.ReadByte(),
                     CellX = r.ReadInt32(),
                     CellY = r.ReadInt32(),
-                    RadiusCells = r.ReadInt32()
+                    RadiusCells = r.ReadInt32(),
+                    InitialReserveTonnes = r.ReadInt64(),
                 };
-                site.InitialReserveTonnes = r.ReadInt64();
                 site.ReserveTonnes = r.ReadDouble();
                 site.Discovered = r.ReadBool();
                 w.Sites.Add(site);

@@ -32,10 +32,10 @@ public static class TrackPlanner
         plan.ClassSpeedKmh = trackClass.SpeedKmh;
 
         if (trackClass.From > ctx.Year)
-            plan.Errors.Add(new PlanIssue(PlanIssueCode.EraNotReached,
+            plan.Errors.Add(new PlanIssue(PlanIssueCode.ClassNotAvailable,
                 $"{trackClass.NameIt} disponibile dal {trackClass.From}", 0));
         if (req.Electrified && eras.ElectrificationFrom > ctx.Year)
-            plan.Errors.Add(new PlanIssue(PlanIssueCode.ElectrificationUnavailable,
+            plan.Errors.Add(new PlanIssue(PlanIssueCode.ElectrificationNotAvailable,
                 $"Elettrificazione disponibile dal {eras.ElectrificationFrom}", 0));
 
         double spacing = construction.Profile.SampleSpacingM;
@@ -89,7 +89,7 @@ public static class TrackPlanner
             terrainH[i] = ctx.Sampler.HeightAt(p);
             var (c, r) = terrain.CellAt(p);
             cell[i] = terrain.TypeAt(c, r);
-            water[i] = cell[i] is CellType.River or CellType.Sea;
+            water[i] = cell[i] is CellType.Water or CellType.Sea;
             if (water[i])
             {
                 int w = terrain.RiverWidth[terrain.Index(c, r)];
@@ -105,7 +105,7 @@ public static class TrackPlanner
             if (cell[i] == CellType.Town && construction.Rules.ForbidTownFootprint
                 || cell[i] == CellType.Industry && construction.Rules.ForbidIndustryFootprint)
             {
-                plan.Errors.Add(new PlanIssue(PlanIssueCode.CrossesForbiddenArea,
+                plan.Errors.Add(new PlanIssue(PlanIssueCode.ForbiddenArea,
                     cell[i] == CellType.Town
                         ? "Il tracciato attraversa l'abitato di una città"
                         : "Il tracciato attraversa un'industria",
@@ -119,7 +119,7 @@ public static class TrackPlanner
             if (ctx.Obstacles is { } obs && i > 0 && i < n - 1 &&
                 obs.IsStationArea(p, req.Company, out bool foreign))
             {
-                plan.Errors.Add(new PlanIssue(PlanIssueCode.CrossesForbiddenArea,
+                plan.Errors.Add(new PlanIssue(PlanIssueCode.ForbiddenArea,
                     foreign
                         ? "Il tracciato attraversa una stazione di un'altra compagnia"
                         : "Il tracciato attraversa una stazione: collegalo all'estremità",
@@ -168,7 +168,7 @@ public static class TrackPlanner
                 {
                     string why = water[i] ? "Serve un ponte per attraversare l'acqua"
                         : cell[i] == CellType.Marsh ? "Serve un viadotto sulla palude" : "Serve un cavalcavia";
-                    plan.Errors.Add(new PlanIssue(PlanIssueCode.NeedsBridge, why, samples[i].S));
+                    plan.Errors.Add(new PlanIssue(PlanIssueCode.BridgeNeeded, why, samples[i].S));
                     return Finish(plan, ctx, samples, terrainH, terrainH, cell);
                 }
         }
@@ -229,7 +229,7 @@ public static class TrackPlanner
                 string why = need > gradientLimit + 1e-9
                     ? $"Pendenza necessaria {need * 100:F1}% oltre il massimo {gradientLimit * 100:F1}%: {fix}"
                     : $"I vincoli di quota (ponti, attraversamenti, estremità) non si raccordano entro la pendenza massima del {gradientLimit * 100:F1}%: {fix}";
-                plan.Errors.Add(new PlanIssue(PlanIssueCode.GradientTooSteep, why, samples[i].S));
+                plan.Errors.Add(new PlanIssue(PlanIssueCode.GradientExceeded, why, samples[i].S));
                 return Finish(plan, ctx, samples, terrainH, terrainH, cell);
             }
 
@@ -279,7 +279,7 @@ public static class TrackPlanner
             effective = Math.Max(effective, Math.Abs(target[i + 1] - target[i]) / delta[i]);
         plan.MaxGradient = effective;
         if (effective > gradientLimit + 1e-9)
-            plan.Errors.Add(new PlanIssue(PlanIssueCode.GradientTooSteep,
+            plan.Errors.Add(new PlanIssue(PlanIssueCode.GradientExceeded,
                 $"Pendenza {effective * 100:F2}% oltre il massimo {gradientLimit * 100:F1}%", 0));
 
         var kinds = new WorkKind[n];
@@ -300,13 +300,13 @@ public static class TrackPlanner
         if (!req.AllowTunnels && kinds.Contains(WorkKind.Tunnel))
         {
             int at = Array.IndexOf(kinds, WorkKind.Tunnel);
-            plan.Errors.Add(new PlanIssue(PlanIssueCode.NeedsTunnel,
+            plan.Errors.Add(new PlanIssue(PlanIssueCode.TunnelNotAllowed,
                 "Il profilo richiede una galleria ma le gallerie sono disattivate", samples[at].S));
         }
         if (!req.AllowBridges && kinds.Contains(WorkKind.Bridge))
         {
             int at = Array.IndexOf(kinds, WorkKind.Bridge);
-            plan.Errors.Add(new PlanIssue(PlanIssueCode.NeedsBridge,
+            plan.Errors.Add(new PlanIssue(PlanIssueCode.BridgeNeeded,
                 "Il profilo richiede un viadotto ma i ponti sono disattivati", samples[at].S));
         }
 
@@ -376,7 +376,7 @@ public static class TrackPlanner
                 bridgeType = bridges.Where(b => b.MaxSpanM >= waterSpan)
                     .OrderBy(b => b.CostMultiplier).ThenBy(b => b.From).FirstOrDefault();
                 if (bridgeType is null)
-                    plan.Errors.Add(new PlanIssue(PlanIssueCode.BridgeSpanTooBig,
+                    plan.Errors.Add(new PlanIssue(PlanIssueCode.BridgeTooLong,
                         $"Corso d'acqua di {waterSpan:F0} m oltre la campata massima " +
                         $"({(bridges.Count == 0 ? 0 : bridges.Max(b => b.MaxSpanM)):F0} m) dell'epoca: attraversalo dove è più stretto",
                         start));
@@ -455,7 +455,7 @@ public static class TrackPlanner
                 if (tr.From > ctx.Year) continue;
                 double limit = construction.MaxGradientByTraction.For(tr.Id);
                 if (plan.MaxGradient > limit + 1e-9)
-                    plan.Warnings.Add(new PlanIssue(PlanIssueCode.TractionInadequate,
+                    plan.Warnings.Add(new PlanIssue(PlanIssueCode.SteepForTraction,
                         $"Pendenza {plan.MaxGradient * 100:F1}% oltre il limite della trazione " +
                         $"{tr.NameIt.ToLowerInvariant()} ({limit * 100:F1}%): servirà la doppia trazione", 0));
             }

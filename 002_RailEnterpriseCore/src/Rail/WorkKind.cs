@@ -1,7 +1,9 @@
 namespace RailEnterprise.Core.Rail;
 
+#if SECOND_COPY // WorkKind stands in GameVersion.cs, the copy its callers use.
 /// The kind of work planned along a section of the line.
 public enum WorkKind { Removal, Track, Electrification, Bridge, Tunnel, Widening }
+#endif
 
 /// One categorized interval along a path's arc-length, with its cost and duration.
 public sealed record Work(
@@ -11,7 +13,7 @@ public sealed record Work(
     double MaxHeightM,
     long CostCents,
     int Days,
-    string BridgeType
+    string? BridgeType
 )
 {
     /// <summary>

@@ -72,8 +72,8 @@ public static class CommandProcessor
             case AcceptAgreementCommand c: return MaintenanceCommandHandlers.AcceptAgreement(w, company, c, Ok);
             case RejectAgreementCommand c: return MaintenanceCommandHandlers.RejectAgreement(w, company, c, Ok);
 
-            // Command types with no case here are refused as Invalid.
-            default: return Fail(CommandError.Invalid, $"Comando {command.Type} non ancora disponibile");
+            // Command types with no case here are refused as NotImplemented.
+            default: return Fail(CommandError.NotImplemented, $"Comando {command.Type} non ancora disponibile");
         }
 
         // Builds a result that never sets Created, so no created ids are reported.
@@ -84,19 +84,19 @@ public static class CommandProcessor
         // empty array.
         CommandResult Ok(CommandError error, string message, params int[] created) =>
             new(command.Issuer, command.Seq, command.Type, error, message, ctx.Tick)
-            { Created = error is CommandError.Ok ? created : Array.Empty<int>() };
+            { Created = error is CommandError.None ? created : Array.Empty<int>() };
     }
 
     private static CommandResult TakeLoan(World w, Company company, TakeLoanCommand c, Func<CommandError, string, CommandResult> result)
     {
-        if (c.Amount.Cents <= 0) return result(CommandError.Invalid, "Importo non valido");
+        if (c.Amount.Cents <= 0) return result(CommandError.InvalidArgument, "Importo non valido");
         // Receivership blocks new loans, but repayment is still allowed.
         if (company.Receivership) return result(CommandError.Bankrupt, "In amministrazione controllata non si possono chiedere prestiti");
         Money lending = FinanceSystem.MaxLoan(w, company);
         // The limit covers total debt after this loan. For example, with a limit of 1000 and debt
         // of 700, a request for 400 is refused and the message reports 300 available.
         if (company.Debt + c.Amount > lending)
-            return result(CommandError.InsufficientCredit, "Fido insufficiente: disponibili " + (lending - company.Debt));
+            return result(CommandError.CreditLimit, "Fido insufficiente: disponibili " + (lending - company.Debt));
         FinanceBalance finance = w.Data.Balance.Finance;
         Loan loan = new()
         {
@@ -110,15 +110,15 @@ public static class CommandProcessor
         company.Loans.Add(loan);
         w.Money.Transfer(Account.External, Account.Of(company.Id), c.Amount, LedgerEntry.LoanTaken);
         // TermMonths / 12 is integer division, so a 30-month term shows as 2 years.
-        return result(CommandError.Ok, $"Prestito di {c.Amount} al {loan.AnnualRate * 100.0:F1}% per {loan.TermMonths / 12} anni");
+        return result(CommandError.None, $"Prestito di {c.Amount} al {loan.AnnualRate * 100.0:F1}% per {loan.TermMonths / 12} anni");
     }
 
     private static CommandResult RepayLoan(World w, Company company, RepayLoanCommand c, Func<CommandError, string, CommandResult> result)
     {
         // The loan lookup runs before the amount check, so an unknown loan is reported first.
         Loan? loan = company.Loans.FirstOrDefault(l => l.Id == c.Loan);
-        if (loan is null) return result(CommandError.UnknownTarget, "Prestito inesistente");
-        if (c.Amount.Cents <= 0) return result(CommandError.Invalid, "Importo non valido");
+        if (loan is null) return result(CommandError.NotFound, "Prestito inesistente");
+        if (c.Amount.Cents <= 0) return result(CommandError.InvalidArgument, "Importo non valido");
         // Overpaying is capped at what is still owed. For example, 800 offered on 500 remaining
         // pays only 500.
         Money payment = Money.Min(c.Amount, loan.Remaining);
@@ -129,6 +129,6 @@ public static class CommandProcessor
         // A fully repaid loan is removed from the company's list. An unknown id then fails with
         // UnknownTarget.
         if (loan.Remaining.Cents <= 0) company.Loans.Remove(loan);
-        return result(CommandError.Ok, $"Rimborsati {payment}");
+        return result(CommandError.None, $"Rimborsati {payment}");
     }
 }

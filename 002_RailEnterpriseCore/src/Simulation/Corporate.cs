@@ -129,7 +129,7 @@ namespace RailEnterprise.Core.Simulation
             CloseBidsOn(w, sub.Id);
             Milestone(w, parent, "incorpora " + sub.Name);
             Milestone(w, sub, "incorporata da " + parent.Name);
-            ctx.Emit(new GameEvent(ctx.Day, EventKind.Corporate, EventSeverity.Info,
+            ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Info,
                 $"{parent.Name} incorpora {sub.Name}: rete, treni e debiti passano alla capogruppo",
                 EntityKind.Company, sub.Id.Value, parent.Id));
         }
@@ -208,7 +208,7 @@ namespace RailEnterprise.Core.Simulation
                 TrainSystem.ReleaseAll(w.Network, t);
                 foreach (Packet p in t.Cargo)
                 {
-                    if (p.Kind == PacketKind.Goods)
+                    if (p.Kind == PacketKind.Freight)
                     {
                         // Only goods packets are counted as decayed. Other packet kinds are simply
                         // dropped.
@@ -246,7 +246,7 @@ namespace RailEnterprise.Core.Simulation
                 {
                     foreach (Packet p in s.Waiting)
                     {
-                        if (p.Kind == PacketKind.Goods)
+                        if (p.Kind == PacketKind.Freight)
                         {
                             w.Goods.Decayed[p.Good] += p.Units;
                         }
@@ -275,7 +275,7 @@ namespace RailEnterprise.Core.Simulation
             c.Liquidated = true;
             c.Listed = false;
             w.LineGraphs.Touch();
-            ctx.Emit(new GameEvent(ctx.Day, EventKind.Corporate, EventSeverity.Bad,
+            ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Warning,
                 $"{c.Name}: nessun compratore all'asta, treni rottamati e linee chiuse",
                 EntityKind.Company, c.Id.Value, c.Id));
         }
@@ -305,7 +305,7 @@ namespace RailEnterprise.Core.Simulation
             // The final year is recorded, and AddYear replaces any snapshot already taken this
             // year.
             RecordYear(w, w.Player);
-            ctx.Emit(new GameEvent(ctx.Day, EventKind.Corporate, EventSeverity.Critical,
+            ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Critical,
                 "Fine della partita: " + text, EntityKind.Company, w.Player.Id.Value, w.Player.Id));
         }
 
@@ -335,7 +335,7 @@ namespace RailEnterprise.Core.Simulation
                     // falls 1080 days after today.
                     p.ReceivershipUntilDay = ctx.Day + (long)diff.TakeoverRansomYears * w.Calendar.DaysPerYear;
                     Milestone(w, p, "in amministrazione controllata da " + controller.Name);
-                    ctx.Emit(new GameEvent(ctx.Day, EventKind.Corporate, EventSeverity.Critical,
+                    ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Critical,
                         $"{p.Name} in amministrazione controllata da {controller.Name}: dividendo obbligatorio del {w.Data.Balance.StockMarket.ReceivershipDividend * 100.0:0} %, niente nuovi prestiti; {diff.TakeoverRansomYears} anni per riacquistare il {w.Data.Balance.StockMarket.RansomShare * 100.0:0} %",
                         EntityKind.Company, p.Id.Value, p.Id));
                     return;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using RailEnterprise.Core.Commands;
 using RailEnterprise.Core.Common;
+using RailEnterprise.Core.Data;
 using RailEnterprise.Core.Economy;
 using RailEnterprise.Core.Simulation.Systems;
 
@@ -43,7 +44,7 @@ public static class CorporateCommandHandlers
         company.Listed = true;
         Corporate.Milestone(w, company, first ? $"si quota in borsa ({c.FloatShare * 100:0} %)" : $"aumento di capitale ({c.FloatShare * 100:0} %)");
         w.Money.Transfer(Account.External, Account.Of(company.Id), proceeds, LedgerEntry.Shares);
-        w.Events.Add(new GameEvent(w.Clock.Day, EventKind.CompanyMilestone, EventSeverity.Good,
+        w.Events.Add(new GameEvent(w.Clock.Day, EventKind.Company, EventSeverity.Opportunity,
             first ? $"{company.Name} si quota in borsa: collocato il {c.FloatShare * 100:0} % per {proceeds}" : $"{company.Name} colloca un altro {c.FloatShare * 100:0} % del capitale per {proceeds}", EntityKind.Company, company.Id.Value, company.Id));
         return reply(CommandError.None, $"Collocate {offered:N0} azioni per {proceeds}");
     }
@@ -70,7 +71,7 @@ public static class CorporateCommandHandlers
         if (free < c.Shares) return reply(CommandError.InsufficientStock, $"Sul mercato ci sono solo {free:N0} azioni di {target.Name}");
         // Under NoTakeover a purchase is refused if the buyer's resulting stake would exceed
         // ControlShare of outstanding shares.
-        if (target.IsPlayer && w.Difficulty.PlayerTakeover == PlayerTakeoverPolicy.NoTakeover
+        if (target.IsPlayer && w.Difficulty.PlayerTakeover == TakeoverRule.Disabled
             && (target.Shares.Of(company.Id) + c.Shares) / (double)target.Shares.Outstanding > sm.ControlShare)
             return reply(CommandError.NotAllowed, "Con questa difficoltà nessuno può controllare la compagnia del giocatore");
         var cost = Money.FromCentsRounded(c.Shares * ask);
@@ -158,7 +159,7 @@ public static class CorporateCommandHandlers
         if (target.Defunct) return reply(CommandError.NotAllowed, target.Name + " non è più attiva");
         if (company.IsPlayer && !Tiers.Unlocks(w, company).HostileTakeover) return reply(CommandError.TierLocked, "Le scalate ostili si sbloccano al livello «Impero ferroviario»");
         if (!target.Listed) return reply(CommandError.NotAllowed, target.Name + " non è quotata");
-        if (target.IsPlayer && w.Difficulty.PlayerTakeover == PlayerTakeoverPolicy.NoTakeover)
+        if (target.IsPlayer && w.Difficulty.PlayerTakeover == TakeoverRule.Disabled)
             return reply(CommandError.NotAllowed, "Con questa difficoltà la compagnia del giocatore non è scalabile");
         if (target.ControlledBy == company.Id) return reply(CommandError.NotAllowed, target.Name + " è già controllata");
         // Only one open takeover bid per target at a time.
@@ -183,7 +184,7 @@ public static class CorporateCommandHandlers
         var bid = new TakeoverBid { Id = new BidId(w.NextIds.Bid++), Bidder = company.Id, Target = target.Id,
             PricePerShare = c.PricePerShare.Cents, TargetShare = c.TargetShare, StartDay = w.Clock.Day, EndDay = w.Clock.Day + sm.BidDurationDays };
         w.Bids.Add(bid);
-        w.Events.Add(new GameEvent(w.Clock.Day, EventKind.CompanyMilestone, EventSeverity.Warning,
+        w.Events.Add(new GameEvent(w.Clock.Day, EventKind.Company, EventSeverity.Warning,
             $"{company.Name} lancia un'offerta pubblica su {target.Name}: {c.PricePerShare} per azione (+{premium * 100:0} %) fino al {c.TargetShare * 100:0} %", EntityKind.Company, target.Id.Value, company.Id));
         return reply(CommandError.None, $"Offerta lanciata su {target.Name} per {sm.BidDurationDays} giorni", bid.Id.Value);
     }
@@ -239,7 +240,7 @@ public static class CorporateCommandHandlers
                 target.Shares.Founder += got; // tornano al fondatore
                 // Defenses is a flag set, so repeated defences of different kinds accumulate on
                 // the bid.
-                bid.Defenses |= BidDefense.Buyback;
+                bid.Defenses |= 1 << (int)BidDefense.Buyback;
                 return reply(CommandError.None, $"Riacquistate {got:N0} azioni dal mercato per {cost}");
             }
             case BidDefense.ExtraDividend:
@@ -250,7 +251,7 @@ public static class CorporateCommandHandlers
                 if (gross.Cents <= 0) return reply(CommandError.InsufficientFunds, "Cassa insufficiente per un dividendo straordinario");
                 Dividends.Distribute(w, target, gross);
                 target.ExtraSentiment += sm.ExtraDividendSentimentBoost;
-                bid.Defenses |= BidDefense.ExtraDividend;
+                bid.Defenses |= 1 << (int)BidDefense.ExtraDividend;
                 return reply(CommandError.None, $"Dividendo straordinario di {gross}: il titolo diventa più caro");
             }
             case BidDefense.WhiteKnight:
@@ -273,14 +274,14 @@ public static class CorporateCommandHandlers
                 target.Shares.Public -= got;
                 target.Shares.Add(knight.Id, got);
                 bid.Knight = knight.Id;
-                bid.Defenses |= BidDefense.WhiteKnight;
-                w.Events.Add(new GameEvent(w.Clock.Day, EventKind.CompanyMilestone, EventSeverity.Info, $"{knight.Name} interviene come cavaliere bianco e compra {got:N0} azioni di {target.Name}", EntityKind.Company, target.Id.Value, knight.Id));
+                bid.Defenses |= 1 << (int)BidDefense.WhiteKnight;
+                w.Events.Add(new GameEvent(w.Clock.Day, EventKind.Company, EventSeverity.Info, $"{knight.Name} interviene come cavaliere bianco e compra {got:N0} azioni di {target.Name}", EntityKind.Company, target.Id.Value, knight.Id));
                 return reply(CommandError.None, $"{knight.Name} compra {got:N0} azioni dal mercato");
             }
             // Any other defence value, Reject included, is recorded as a rejection with no cash
             // effect.
             default:
-                bid.Defenses |= BidDefense.Reject;
+                bid.Defenses |= 1 << (int)BidDefense.Reject;
                 return reply(CommandError.None, "Offerta respinta: il consiglio invita gli azionisti a non aderire");
         }
     }
@@ -292,7 +293,7 @@ public static class CorporateCommandHandlers
         if (sub.ControlledBy != company.Id) return reply(CommandError.NotAllowed, sub.Name + " non è controllata dalla compagnia");
         // Control must have been held for at least MergeAfterDays before the merge is allowed.
         if (w.Clock.Day - sub.ControlSinceDay < sm.MergeAfterDays)
-            return reply(CommandError.InsufficientStock, $"La fusione è possibile dopo {sm.MergeAfterDays} giorni di controllo");
+            return reply(CommandError.NotAllowed, $"La fusione è possibile dopo {sm.MergeAfterDays} giorni di controllo");
         // Minority stakes are valued at the current share price, in cents, on outstanding shares
         // the parent does not hold.
         double outside = (sub.Shares.Outstanding - sub.Shares.Of(company.Id)) * sub.SharePrice;

@@ -26,7 +26,7 @@ public enum EndlessFlags : ushort
 public enum EventSeverity : byte { Info, Opportunity, Warning, Critical }
 
 /// <summary>Druh entity, ke které se událost váže.</summary>
-public enum EntityKind : byte { None, Town, Industry, Hub, Company, Station, Train, Depot, Line }
+public enum EntityKind : byte { None, Town, Industry, Hub, Company, Station, Train, Depot, Line, Track }
 
 public enum EventKind : byte
 {

@@ -82,7 +82,7 @@ public static class Estimators
         // A null EraTo means no end year; on equal EraFrom the first match found is kept.
         foreach (var def in w.Data.Vehicles)
             if (def.Kind == VehicleKind.Locomotive && def.EraFrom <= year && !(def.EraTo is int to && year > to)
-                && def.Traction is not (Traction.Electric or Traction.Hybrid))
+                && def.Traction is not (Traction.Electric or Traction.HighSpeed))
                 if (best is null || def.EraFrom > best.EraFrom) best = def;
         return best;
     }

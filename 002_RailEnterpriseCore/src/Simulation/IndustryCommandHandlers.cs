@@ -37,7 +37,7 @@ public static class IndustryCommandHandlers
         ind.AcquiredDay = w.Clock.Day;
         // Ownership restarts the high-margin month count from zero.
         ind.MonthsHighMargin = 0;
-        w.Events.Add(new GameEvent(w.Clock.Day, EventKind.IndustryOpened, EventSeverity.Info,
+        w.Events.Add(new GameEvent(w.Clock.Day, EventKind.Industry, EventSeverity.Info,
             $"{company.Name} acquista {ind.Name} per {c.Offer}", EntityKind.Industry, ind.Id.Value, company.Id));
         return reply(CommandError.None, $"{ind.Name} acquistata per {c.Offer}", ind.Id.Value);
     }

@@ -121,7 +121,7 @@ public static class MaintenanceCommandHandlers
             return reply(CommandError.NotAllowed, $"{t.Name} è già in officina");
         if (t.State == TrainState.Broken)
             return reply(CommandError.NotAllowed, $"{t.Name} attende il soccorso");
-        if (t.Failure != FailureSeverity.None)
+        if (t.Failure != FailureKind.None)
             return reply(CommandError.NotAllowed, $"{t.Name} ha un guasto: prima la riparazione");
 
         var intervention = maintenance.Interventions[interventionIndex];
@@ -129,8 +129,8 @@ public static class MaintenanceCommandHandlers
 
         // Any existing booking is cancelled before booking, so a new request replaces the old one.
         FleetMaintenanceSystem.CancelBooking(t);
-        if (!FleetMaintenanceSystem.Book(ctx, t, interventionIndex, parts, preferPaid: true))
-            return reply(CommandError.Unavailable,
+        if (!FleetMaintenanceSystem.Book(ctx, t, interventionIndex, parts, requireParts: true))
+            return reply(CommandError.NotFound,
                 parts > 0 ? $"Nessun deposito raggiungibile con {parts} ricambi" : "Nessun deposito raggiungibile");
 
         // A successful Book leaves MaintenanceDepot set, which the null-forgiving access relies

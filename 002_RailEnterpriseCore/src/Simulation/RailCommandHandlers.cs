@@ -49,7 +49,7 @@ public static class RailCommandHandlers
         if (!plan.Valid) return reply(CommandError.InvalidTrack, plan.Errors[0].Message);
         // Coerenza con l'anteprima nella UI, se la specifica era presente.
         if (c.ExpectedCostCents != 0 && c.ExpectedCostCents != plan.TotalCost.Cents)
-            return reply(CommandError.PriceMismatch, $"Il costo calcolato dal server ({plan.TotalCost}) differisce dall'anteprima");
+            return reply(CommandError.PreviewMismatch, $"Il costo calcolato dal server ({plan.TotalCost}) differisce dall'anteprima");
         // An edge from a node back to itself is refused.
         if (a.Node.IsValid && a.Node == b.Node) return reply(CommandError.InvalidTrack, "Le estremità coincidono");
 
@@ -109,7 +109,7 @@ public static class RailCommandHandlers
         if (c.Platforms < 1 || c.Platforms > sp.MaxPlatforms) return reply(CommandError.InvalidArgument, $"Binari di stazione tra 1 e {sp.MaxPlatforms}");
         if (!InsideMap(w, c.Position)) return reply(CommandError.InvalidArgument, "Fuori dalla mappa");
         var cellType = w.Sampler.TypeAt(c.Position);
-        if (cellType is CellType.City or CellType.Industrial or CellType.River or CellType.ProhibitedWater)
+        if (cellType is CellType.Town or CellType.Industry or CellType.Water or CellType.Sea)
             return reply(CommandError.NotAllowed, "La stazione deve stare su terreno libero, fuori da città e industrie");
         // Only live stations and depots count. The minimum spacing is twice AreaRadiusM, e.g. 600
         // m for a 300 m radius.
@@ -169,7 +169,7 @@ public static class RailCommandHandlers
         if (!costs.DepotBySize.TryGetValue(c.Size, out var baseCost)) return reply(CommandError.InvalidArgument, "Dimensione del deposito: small, medium o large");
         if (!InsideMap(w, c.Position)) return reply(CommandError.InvalidArgument, "Fuori dalla mappa");
         var cellType = w.Sampler.TypeAt(c.Position);
-        if (cellType is CellType.City or CellType.Industrial or CellType.River or CellType.ProhibitedWater)
+        if (cellType is CellType.Town or CellType.Industry or CellType.Water or CellType.Sea)
             return reply(CommandError.NotAllowed, "Il deposito deve stare su terreno libero");
         if (w.Network.Stations.Any(s => w.Network.IsAlive(s) && Vec2.Distance(s.Position, c.Position) < sp.AreaRadiusM * 2)
             || w.Network.Depots.Any(d => w.Network.IsAlive(d) && Vec2.Distance(d.Position, c.Position) < sp.AreaRadiusM * 2))

@@ -229,10 +229,10 @@ public sealed class World
         long total = 0;
         foreach (Station s in Network.Stations)
         foreach (Packet p in s.Waiting)
-            if (p.Kind == CarrierKind.Cargo && p.Good == good) total += p.Units;
+            if (p.Kind == PacketKind.Freight && p.Good == good) total += p.Units;
         foreach (Train t in Trains)
         foreach (Packet p in t.Cargo)
-            if (p.Kind == CarrierKind.Cargo && p.Good == good) total += p.Units;
+            if (p.Kind == PacketKind.Freight && p.Good == good) total += p.Units;
         foreach (Town t in Towns) total += t.Stock[good];
         // Depots hold only spare parts, so they contribute to that good alone.
         if (good == Data.SparePartsGood)

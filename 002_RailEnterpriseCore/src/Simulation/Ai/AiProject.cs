@@ -1,6 +1,5 @@
 using RailEnterprise.Core.Common;
 using RailEnterprise.Core.Rail;
-using RailEnterprise.Core.Transport;
 
 namespace RailEnterprise.Core.Simulation.Ai;
 
@@ -23,18 +22,18 @@ public sealed class AiProject
     public StationId StationA { get; set; } = StationId.None;
     public StationId StationB { get; set; } = StationId.None;
     public DepotId Depot { get; set; } = DepotId.None;
-    public long StartDay { get; init; }
+    public long StartDay { get; set; }
     public List<EdgeId> Edges { get; } = [];
     public LineId Line { get; set; } = LineId.None;
-    public long CapitalCents { get; init; }
-    public long RevenuePerYearCents { get; init; }
+    public long CapitalCents { get; set; }
+    public long RevenuePerYearCents { get; set; }
     public List<TrainId> Trains { get; } = [];
     public int TrainsPlanned { get; set; }
-    public required string Loco { get; init; }
-    public required string Car { get; init; }
-    public int CarsPerTrain { get; init; }
+    public string Loco { get; set; } = "";
+    public string Car { get; set; } = "";
+    public int CarsPerTrain { get; set; }
     public long GrowAfterDay { get; set; }
 
     /// <summary>Linea che alimenta un deposito.</summary>
-    public DepotId SupplyFor { get; init; } = DepotId.None;
+    public DepotId SupplyFor { get; set; } = DepotId.None;
 }

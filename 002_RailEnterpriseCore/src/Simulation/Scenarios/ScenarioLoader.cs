@@ -24,7 +24,7 @@ public static class ScenarioLoader
 
         // The terrain has to exist first, because ToCell reads its size and the town and hub steps
         // write onto its cells.
-        Terrain terrain = BuildTerrain(file.Terrain, new Rng(file.Seed));
+        Terrain terrain = BuildTerrain(file.Terrain, data.Balance.Map, new Rng(file.Seed));
         // ToCell truncates kilometres to cell indices and clamps them to the map. With 100 m
         // cells, 2.35 km gives cell 23, and coordinates off the map land on border cells.
         double cs = terrain.CellSizeM;
@@ -51,7 +51,7 @@ public static class ScenarioLoader
             // Footprint sizes are keyed by the lowercased enum name.
             int fp = data.Balance.Industry.FootprintCells[def.Footprint.ToString().ToLowerInvariant()];
             int siteIdx = -1;
-            if (def.Placement.Needs == LocationNeeds.Resource && def.Placement.Resource is { } res)
+            if (def.Placement.Needs == PlacementNeed.Deposit && def.Placement.Resource is { } res)
             {
                 // Captured before Add, so it is the index of the site added below. Industries
                 // without a resource keep -1.
@@ -106,7 +106,7 @@ public static class ScenarioLoader
             DifficultyId = file.Difficulty,
             PlayerCompanyName = file.Player?.Name ?? "Società Ferroviaria Valdoria",
             DifficultyOverride = file.AiCompetitors is int ai
-                ? DifficultyOverrides.Apply(data.DifficultyPreset(file.Difficulty), ("aiCompetitors", ai))
+                ? DifficultyOverrides.Apply(data.DifficultyPreset(file.Difficulty), [("aiCompetitors", ai)])
                 : null,
         };
         World world = WorldFactory.FromMap(data, map, ctx);
@@ -127,9 +127,9 @@ public static class ScenarioLoader
             => (Math.Clamp((int)(xKm * 1000 / cs), 0, terrain.Width - 1), Math.Clamp((int)(yKm * 1000 / cs), 0, terrain.Height - 1));
     }
 
-    private static Terrain BuildTerrain(ScenarioTerrain spec, Rng rng)
+    private static Terrain BuildTerrain(ScenarioTerrain spec, MapBalance map, Rng rng)
     {
-        var t = new Terrain(spec.WidthCells, spec.HeightCells);
+        var t = new Terrain(spec.WidthCells, spec.HeightCells, map.CellSizeM, map.ChunkCells);
         double cs = t.CellSizeM;
         var noise = new ValueNoise(rng.NextU64());
         var h = new double[t.Width * t.Height];
@@ -139,7 +139,7 @@ public static class ScenarioLoader
             // Cell centres in kilometres, the same units as the feature coordinates.
             double xk = (ix + 0.5) * cs / 1000, yk = (iy + 0.5) * cs / 1000;
             double e = spec.BaseHeightM + spec.TiltEastMPerKm * xk + spec.TiltSouthMPerKm * yk
-                     + (noise.Fbm(ix, iy, 2, 12) - 0.5) * 2 * spec.NoiseM;
+                     + (noise.Fbm(ix, iy, 2, 12, 0.5, 2.0) - 0.5) * 2 * spec.NoiseM;
             foreach (ScenarioFeature f in spec.Features)
                 if (f.Kind == "hill")
                 {
@@ -170,7 +170,7 @@ public static class ScenarioLoader
                         if (Sq((xk - f.X) / rx) + Sq((yk - f.Y) / ry) > 1) continue;
                         // Non sovrascrivere fiumi né mare.
                         CellType cur = (CellType)t.Types[t.Index(ix, iy)];
-                        if (cur is CellType.River or CellType.Sea) continue;
+                        if (cur is CellType.Water or CellType.Sea) continue;
                         t.Types[t.Index(ix, iy)] = (byte)ct;
                         if (ct == CellType.Marsh) h[t.Index(ix, iy)] -= 1;   // bassa, non acqua
                         if (ct == CellType.Water) h[t.Index(ix, iy)] -= f.DepthM;
@@ -226,7 +226,7 @@ public static class ScenarioLoader
                         if (!t.InBounds(cell_x, cell_y)) continue;
                         int index = t.Index(cell_x, cell_y);
                         if (t.Types[index] == (byte)CellType.Sea) continue;   // la foce vince sempre
-                        t.Types[index] = (byte)CellType.River;
+                        t.Types[index] = (byte)CellType.Water;
                         t.RiverWidth[index] = (byte)width;
                         // Riverbeds are only ever lowered, and the surface stays at or above 0.5
                         // m, above the sea's 0.

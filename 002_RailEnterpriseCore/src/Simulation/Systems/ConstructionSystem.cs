@@ -147,7 +147,7 @@ public sealed class ConstructionSystem : ISimSystem
                     : "Ammodernamento completato";
         // Lengths are in metres and include demolished edges: 2500 m + 1500 m gives 4.0 km.
         var km = p.Edges.Sum(id => net.Edges[id.Value].Length) / 1000.0;
-        ctx.World.Events.Add(new GameEvent(ctx.Day, EventKind.Construction, EventSeverity.Ok, $"{msg}: {km:F1} km in {p.ProgressDays:F0} giorni",
+        ctx.World.Events.Add(new GameEvent(ctx.Day, EventKind.Construction, EventSeverity.Info, $"{msg}: {km:F1} km in {p.ProgressDays:F0} giorni",
                 EntityKind.Track, -1, p.Owner));
     }
 
@@ -205,7 +205,7 @@ public sealed class ConstructionSystem : ISimSystem
 
             // Warns only on the day the condition crosses 60, not on every day below it.
             if (before >= 60 && e.Condition < 60)
-                w.Events.Add(new GameEvent(ctx.Day, EventKind.Maintenance, EventSeverity.Warn,
+                w.Events.Add(new GameEvent(ctx.Day, EventKind.Maintenance, EventSeverity.Warning,
                         $"Binario {e.Id.Value}: condizione sotto 60, velocità ridotta al {tw.LimitBelow60 * 100:F0}%",
                         EntityKind.Track, e.Id.Value, company.Id));
 

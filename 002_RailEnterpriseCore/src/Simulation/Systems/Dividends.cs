@@ -66,7 +66,7 @@ public static class Tiers
             var next = tiers[c.Tier];
             c.Tier = next.Level;
             Corporate.Milestone(w, c, "diventa «" + next.NameIt + "»");
-            ctx.Emit(new GameEvent(ctx.Day, EventKind.CorporateAction, EventSeverity.Moderate,
+            ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Info,
                 $"{c.Name} diventa «{next.NameIt}» (livello {next.Level})",
                 EntityKind.Company, c.Id.Value, c.Id));
         }

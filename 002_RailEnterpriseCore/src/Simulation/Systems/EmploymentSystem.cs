@@ -104,7 +104,7 @@ public sealed class EmploymentSystem : ISimSystem
         }
         foreach (var c in w.Commutes)
         {
-            var town = w.Towns[(int)c.Town];
+            var town = w.Towns[c.Town.Value];
             if (c.Category == PaxClass.Staff)
                 town.EmployedStaff += c.Headcount;
             else
@@ -210,7 +210,7 @@ public sealed class EmploymentSystem : ISimSystem
             if (hirable && riding && keep)
                 continue;
             w.Commutes.RemoveAt(i);
-            var town = w.Towns[(int)c.Town];
+            var town = w.Towns[c.Town.Value];
             // Dissatisfaction is capped at 1.0.
             town.WorkDissatisfaction = Math.Min(1.0, town.WorkDissatisfaction + t.WorkSatisfactionPenalty);
             // Checks run in order. A closed workplace comes first. If the route still exists, the
@@ -218,7 +218,7 @@ public sealed class EmploymentSystem : ISimSystem
             var why = !hirable ? "il posto di lavoro non esiste più"
                 : riding ? "i treni non li portano al lavoro"
                 : "il collegamento non esiste più";
-            w.Events.Add(new GameEvent(ctx.Day, EventKind.EmploymentChanged, EventSeverity.Warn,
+            w.Events.Add(new GameEvent(ctx.Day, EventKind.Employment, EventSeverity.Warning,
                 $"{c.Headcount} {(c.Category == PaxClass.Staff ? "tecnici" : "lavoratori")} di {town.Name} perdono il posto: {why}",
                 EntityKind.Town, town.Id.Value, c.Carrier));
         }
@@ -280,7 +280,7 @@ public sealed class EmploymentSystem : ISimSystem
                             continue;
                         foreach (var tid in fs.Towns)
                         {
-                            var town = w.Towns[(int)tid];
+                            var town = w.Towns[tid.Value];
                             var toSt = w.TownEdgeDistanceKm(town, fs.Position) / eb.WalkSpeedKmh * 60.0;
                             var total = conn.Minutes + toSt + toWork;
                             // Total time is the walk to the home station, plus the ride, plus the
@@ -536,7 +536,7 @@ public sealed class EmploymentSystem : ISimSystem
             {
                 // Only factory contracts feed agreements, and each adds to the first matching
                 // active agreement only.
-                if (c.Workplace.Kind == WorkplaceKind.Factory)
+                if (c.Workplace.Kind == WorkplaceKind.Industry)
                     foreach (var a in w.Agreements)
                         if (a.State == AgreementState.Active && a.Industry.Value == c.Workplace.Index
                             && a.Carrier == c.Carrier)
@@ -587,7 +587,7 @@ public sealed class EmploymentSystem : ISimSystem
             {
                 a.State = AgreementState.Ended;
                 a.EndDay = ctx.Day;
-                w.Events.Add(new GameEvent(ctx.Day, EventKind.EmploymentChanged, EventSeverity.Info,
+                w.Events.Add(new GameEvent(ctx.Day, EventKind.Employment, EventSeverity.Info,
                     $"Conclusa la convenzione con {ind.Name}", EntityKind.Industry, ind.Id.Value, a.Carrier));
                 continue;
             }
@@ -605,7 +605,7 @@ public sealed class EmploymentSystem : ISimSystem
                 // carrier to the industry.
                 var penalty = a.MonthlyFee * ab.PenaltyMonths;
                 w.Money.Transfer(Account.Of(a.Carrier), Account.Of(ind.Id), penalty, LedgerEntry.Penalties);
-                w.Events.Add(new GameEvent(ctx.Day, EventKind.EmploymentChanged, EventSeverity.Warn,
+                w.Events.Add(new GameEvent(ctx.Day, EventKind.Employment, EventSeverity.Warning,
                     $"Convenzione con {ind.Name} saltata: capacità mancante per {ab.BreakDays} giorni, penale di {penalty}",
                     EntityKind.Industry, ind.Id.Value, a.Carrier));
             }
@@ -663,7 +663,7 @@ public sealed class EmploymentSystem : ISimSystem
                     ProposedDay = ctx.Day,
                     State = AgreementState.Proposed,
                 });
-                w.Events.Add(new GameEvent(ctx.Day, EventKind.EmploymentChanged, EventSeverity.Notice,
+                w.Events.Add(new GameEvent(ctx.Day, EventKind.Employment, EventSeverity.Opportunity,
                     $"{ind.Name} propone una convenzione: {seats} posti al giorno garantiti per {fee} al mese (Registro degli impieghi)",
                     EntityKind.Industry, ind.Id.Value, car.Id));
             }

@@ -85,7 +85,7 @@ public sealed class FleetMaintenanceSystem : ISimSystem
         UpdateSpeed(w, train);
 
         // an idle train already standing at its booked depot enters the workshop; otherwise the planner looks at it.
-        if (train.State == TrainState.Idle && !train.InWorkshop && train.MaintenanceDepot.IsValid
+        if (train.State == TrainState.InDepot && !train.InWorkshop && train.MaintenanceDepot.IsValid
             && train.PlannedIntervention >= 0 && w.Network.Depots[train.MaintenanceDepot.Value].Node == train.AtNode)
             Enqueue(w, train, w.Network.Depots[train.MaintenanceDepot.Value]);
         else Plan(ctx, train);
@@ -213,7 +213,7 @@ public sealed class FleetMaintenanceSystem : ISimSystem
         t.Failure = kind;
         t.FailedVehicle = v.Id;
         t.FailedComponent = component;
-        if (t.State == TrainState.Idle || t.InWorkshop)
+        if (t.State == TrainState.InDepot || t.InWorkshop)
         {
             // a train standing at a depot's node is booked there for the repair
             if (!t.InWorkshop && t.AtNode.IsValid)
@@ -268,7 +268,7 @@ public sealed class FleetMaintenanceSystem : ISimSystem
     /// without a depot booking.
     /// </summary>
     private static bool IsFreeReserve(CompanyId owner, Train r) => !r.Removed && r.Owner == owner && r.Reserve
-        && r.State == TrainState.Idle && !r.InWorkshop
+        && r.State == TrainState.InDepot && !r.InWorkshop
         && !r.Covering.IsValid && !r.Line.IsValid && r.Locomotives > 0 && r.Failure == FailureKind.None
         && !r.MaintenanceDepot.IsValid;
 
@@ -280,7 +280,7 @@ public sealed class FleetMaintenanceSystem : ISimSystem
         var net = w.Network;
         foreach (var load in t.Cargo)
         {
-            if (load.Kind != PacketKind.Goods) continue;
+            if (load.Kind != PacketKind.Freight) continue;
             w.Goods.Decayed[load.Good] += load.Units;                    // what was carried is lost
             if (!load.AwaitingConsumer && load.Destination.IsValid)      // the destination no longer expects it
             {
@@ -369,7 +369,7 @@ public sealed class FleetMaintenanceSystem : ISimSystem
         if (depot == null) return false;                        // no depot can do it: the train waits
         t.MaintenanceDepot = depot.Id;
         t.PlannedIntervention = intervention;
-        if (t.State == TrainState.Idle && t.AtNode == depot.Node) Enqueue(w, t, depot);  // on the spot, straight into the queue
+        if (t.State == TrainState.InDepot && t.AtNode == depot.Node) Enqueue(w, t, depot);  // on the spot, straight into the queue
         return true;
     }
 
@@ -585,7 +585,7 @@ public sealed class FleetMaintenanceSystem : ISimSystem
         var file = w.Data.Maintenance;
         var def = file.Interventions[job.Intervention];
         Fleet.Apply(w, t, def, Fleet.PolicyOf(w, t));
-        bool announce = def.Effect is InterventionEffect.Overhaul or InterventionEffect.Rebuild;
+        bool announce = def.Effect is InterventionEffect.Overhaul or InterventionEffect.Replace;
         // An inspection leaves a recorded failure in place.
         if (def.Effect != InterventionEffect.Inspection)
         {

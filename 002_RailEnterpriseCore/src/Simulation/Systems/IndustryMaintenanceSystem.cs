@@ -83,9 +83,9 @@ public sealed class IndustryMaintenanceSystem : ISimSystem
         if (rng.NextDouble() >= p) return;
 
         var town = NearestTown(w, ind, m.TownEffectRadiusKm);
-        // Agricoltura plants never have accidents. Below AccidentBelow they get an ordinary
+        // Farms (placed on plain land) never have accidents. Below AccidentBelow they get an ordinary
         // breakdown instead.
-        if (ind.Condition < m.AccidentBelow && ind.Def.Kind != IndustryKind.Agricoltura)
+        if (ind.Condition < m.AccidentBelow && ind.Def.Placement.Needs != PlacementNeed.Plain)
         {
             Stop(w, ind, IndustryStop.Accident, m.AccidentDays, m);
             string tail = "";
@@ -96,7 +96,7 @@ public sealed class IndustryMaintenanceSystem : ISimSystem
                 town.Population = System.Math.Max(0, town.Population - lost);
                 tail = $"; {town.Name} perde {lost} abitanti";
             }
-            ctx.Emit(EventKind.IndustryLevelChange, EventSeverity.Major,
+            ctx.Emit(EventKind.Industry, EventSeverity.Critical,
                 $"Incidente grave a {ind.Name}: impianti fermi per {m.AccidentDays} giorni{tail}", EntityKind.Industry, ind.Id.Value);
             return;
         }
@@ -108,7 +108,7 @@ public sealed class IndustryMaintenanceSystem : ISimSystem
         if (town != null)   // "effetto sociale": cali leggeri della soddisfazione (non la popolazione)
             for (int i = 0; i < 4; i++)
                 town.Satisfaction[i] = System.Math.Max(0, town.Satisfaction[i] - m.BreakdownTownSatisfaction);
-        ctx.Emit(EventKind.IndustryLevelChange, EventSeverity.Warning,
+        ctx.Emit(EventKind.Industry, EventSeverity.Warning,
             $"Guasto agli impianti di {ind.Name} (condizione {ind.Condition:0}): fermo di {moderate} giorni", EntityKind.Industry, ind.Id.Value);
     }
 
@@ -138,7 +138,7 @@ public sealed class IndustryMaintenanceSystem : ISimSystem
                 // Only an overhaul restores condition. When a breakdown or accident ends,
                 // condition is left where it was.
                 ind.Condition = 100;
-                ctx.Emit(EventKind.IndustryLevelChange, EventSeverity.Info,
+                ctx.Emit(EventKind.Industry, EventSeverity.Info,
                     ind.Name + ": revisione conclusa, impianti come nuovi", EntityKind.Industry, ind.Id.Value);
                 break;
             case IndustryStop.Upgrade:
@@ -147,7 +147,7 @@ public sealed class IndustryMaintenanceSystem : ISimSystem
                 // the next line sets it to exactly 100.
                 ind.Level = System.Math.Min(max, ind.Level + 1);
                 ind.Condition = System.Math.Max(ind.Condition, 100);
-                ctx.Emit(EventKind.IndustryLevelChange, EventSeverity.Good,
+                ctx.Emit(EventKind.Industry, EventSeverity.Opportunity,
                     $"{ind.Name}: ammodernamento concluso, ora al livello {ind.Level}", EntityKind.Industry, ind.Id.Value);
                 break;
         }
@@ -166,7 +166,7 @@ public sealed class IndustryMaintenanceSystem : ISimSystem
             ConsumeMachinery(w, ind, need);
             ind.PendingWork = IndustryWork.None;
             Stop(w, ind, IndustryStop.Overhaul, m.OverhaulDays, m);
-            ctx.Emit(EventKind.IndustryLevelChange, EventSeverity.Info,
+            ctx.Emit(EventKind.Industry, EventSeverity.Info,
                 $"{ind.Name}: inizia la revisione programmata ({m.OverhaulDays} giorni)", EntityKind.Industry, ind.Id.Value);
         }
         else
@@ -184,7 +184,7 @@ public sealed class IndustryMaintenanceSystem : ISimSystem
             ConsumeMachinery(w, ind, need);
             ind.PendingWork = IndustryWork.None;
             Stop(w, ind, IndustryStop.Upgrade, m.UpgradeDays, m);
-            ctx.Emit(EventKind.IndustryLevelChange, EventSeverity.Info,
+            ctx.Emit(EventKind.Industry, EventSeverity.Info,
                 $"{ind.Name}: inizia l'ammodernamento al livello {ind.Level + 1} ({m.UpgradeDays} giorni)", EntityKind.Industry, ind.Id.Value);
         }
     }

@@ -207,7 +207,7 @@ public sealed class IndustrySystem : ISimSystem
                 {
                     ind.Level += 1;
                     ind.QuartersAboveUpgrade = 0;
-                    ctx.Emit(EventKind.IndustryLevelChange, EventSeverity.Good,
+                    ctx.Emit(EventKind.Industry, EventSeverity.Opportunity,
                         $"{ind.Name} si espande al livello {ind.Level}", EntityKind.Industry, ind.Id.Value);
                 }
             }
@@ -219,7 +219,7 @@ public sealed class IndustrySystem : ISimSystem
                 if (score < g.DowngradeThreshold && ind.Level > 0)
                 {
                     ind.Level -= 1;
-                    ctx.Emit(EventKind.IndustryLevelChange, EventSeverity.Warning,
+                    ctx.Emit(EventKind.Industry, EventSeverity.Warning,
                         $"{ind.Name} riduce l'attività (livello {ind.Level})", EntityKind.Industry, ind.Id.Value);
                 }
             }
@@ -248,7 +248,7 @@ public sealed class IndustrySystem : ISimSystem
         IndustryPlacer.ClearFootprint(w, ind);   // l'area torna libera
         // Commutes to this plant are dropped, so no workers are assigned to it any more.
         w.Commutes.RemoveAll(c => c.Workplace.Kind == WorkplaceKind.Industry && c.Workplace.Index == ind.Id.Value);
-        ctx.Emit(EventKind.IndustryLevelChange, EventSeverity.Warning, reason, EntityKind.Industry, ind.Id.Value);
+        ctx.Emit(EventKind.Industry, EventSeverity.Warning, reason, EntityKind.Industry, ind.Id.Value);
     }
 
     // ---------------------------------------------------------------- apertura AI guidata dalla domanda -----
@@ -272,7 +272,7 @@ public sealed class IndustrySystem : ISimSystem
             var spawned = IndustryPlacer.TrySpawnProducer(w, good, ctx.Year);
             if (spawned is null) continue;
             w.SpawnedThisYear++;
-            ctx.Emit(EventKind.IndustryLevelChange, EventSeverity.Good,
+            ctx.Emit(EventKind.Industry, EventSeverity.Opportunity,
                 $"Apre {spawned.Name}: la domanda di {w.Data.Goods[good].NameIt.ToLowerInvariant()} è rimasta insoddisfatta per un anno",
                 EntityKind.Industry, spawned.Id.Value);
             // Scanning stops at the cap. Lower good indices are always tried first.

@@ -40,7 +40,7 @@ public sealed class MarketSystem : ISimSystem
                 double sign = rng.Chance(0.5) ? 1 : -1;
                 market.Shock[i] += sign * mag;
                 var pct = (int)Math.Round(mag * 100);
-                ctx.Emit(EventKind.MarketShock, sign > 0 ? EventSeverity.Opportunity : EventSeverity.Warning,
+                ctx.Emit(EventKind.Market, sign > 0 ? EventSeverity.Opportunity : EventSeverity.Warning,
                     $"{g.NameIt}: prezzo mondiale {(sign > 0 ? "in rialzo" : "in calo")} del {pct}%");
             }
 

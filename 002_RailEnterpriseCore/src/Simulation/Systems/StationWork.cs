@@ -133,7 +133,7 @@ public static class StationWork
         double days = (ctx.Tick - p.CreatedTick) / (double)w.Calendar.TicksPerDay;
         Company c = w.Companies[t.Owner.Value];
         TariffBalance tb = w.Data.Balance.Tariffs;
-        if (p.Kind == PacketKind.Goods)
+        if (p.Kind == PacketKind.Freight)
         {
             var good = w.Data.Goods[p.Good];
             Money rev = Tariffs.Freight(
@@ -153,9 +153,9 @@ public static class StationWork
             }
             return;
         }
-        var pax = p.Kind == PacketKind.Staff ? PaxClass.Staff : PaxClass.Passenger;
-        Money fare = Tariffs.Passenger(p.Units, km, pax, days, p.ExpectedDays, tb, w.Difficulty.TariffMultiplier, passengerModifier: 1.0)
-                   * Fleet.Comfort(w, t, pax);
+        var pax = p.Kind == PacketKind.Staff ? PaxClass.Staff : PaxClass.Worker;
+        Money fare = Tariffs.Passenger(p.Units, km, pax, days, p.ExpectedDays, tb, w.Difficulty.TariffMultiplier,
+                                      comfort: Fleet.Comfort(w, t, pax));
         w.Money.Transfer(Account.External, Account.Of(c.Id), fare, LedgerEntry.PassengerRevenue);
         t.RevenueThisYear += fare.Cents;
         // Return trips and packets without a contract never create a further return packet.
@@ -174,7 +174,7 @@ public static class StationWork
     {
         // Passengers and staff with no onward route are not kept at the station.
         if (Route(ctx.World, s, ref p)) s.Waiting.Add(p);
-        else if (p.Kind == PacketKind.Goods)
+        else if (p.Kind == PacketKind.Freight)
         {
             // No onward link: industries still buy at the end of the line.
             p.AwaitingConsumer = true;
@@ -326,7 +326,7 @@ public static class StationWork
         foreach (var vid in t.Vehicles)
         {
             var v = w.Vehicles[vid.Value];
-            if (p.Kind == PacketKind.Goods)
+            if (p.Kind == PacketKind.Freight)
             {
                 // A wagon accepts a good only if its definition lists that good and it is empty or
                 // already carries the same good. AddToVehicles uses the same test so the units
@@ -352,7 +352,7 @@ public static class StationWork
         {
             if (left <= 0) break;
             var v = w.Vehicles[vid.Value];
-            if (p.Kind == PacketKind.Goods)
+            if (p.Kind == PacketKind.Freight)
             {
                 if (v.Def.Kind == VehicleKind.Wagon && Array.IndexOf(v.Def.GoodIndices, p.Good) >= 0 && (v.Good < 0 || v.Good == p.Good))
                 {
@@ -377,7 +377,7 @@ public static class StationWork
         {
             if (left <= 0) break;
             var v = w.Vehicles[vid.Value];
-            if (p.Kind == PacketKind.Goods)
+            if (p.Kind == PacketKind.Freight)
             {
                 // Goods are taken from any vehicle holding that good, until the packet's units are
                 // covered.

@@ -172,7 +172,7 @@ public sealed class StockMarketSystem : ISimSystem
             else if (ctx.Day >= bid.EndDay)
             {
                 Close(w, bid, BidState.Failed);
-                ctx.Emit(new GameEvent(ctx.Day, EventKind.CorporateAction, EventSeverity.Info,
+                ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Info,
                     $"Offerta di {bidder.Name} su {target.Name} scaduta: adesioni insufficienti",
                     EntityKind.Company, target.Id.Value, bidder.Id));
             }
@@ -205,7 +205,7 @@ public sealed class StockMarketSystem : ISimSystem
         if (bidder.Cash < cost)
         {
             Close(w, bid, BidState.Failed);
-            ctx.Emit(new GameEvent(ctx.Day, EventKind.CorporateAction, EventSeverity.Serious,
+            ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Warning,
                 $"Offerta di {bidder.Name} su {target.Name} fallita: cassa insufficiente al pagamento",
                 EntityKind.Company, target.Id.Value, bidder.Id));
             return;
@@ -229,7 +229,7 @@ public sealed class StockMarketSystem : ISimSystem
             target.Shares.Add(bidder.Id, n);
         }
         Close(w, bid, BidState.Succeeded);
-        ctx.Emit(new GameEvent(ctx.Day, EventKind.CorporateAction, EventSeverity.Major,
+        ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Critical,
             $"{bidder.Name} conclude l'offerta su {target.Name}: ora possiede il {target.Shares.FractionOf(bidder.Id) * 100:0.0} %",
             EntityKind.Company, target.Id.Value, bidder.Id));
     }
@@ -262,7 +262,7 @@ public sealed class StockMarketSystem : ISimSystem
             var holder = w.Company(who);
             Corporate.Milestone(w, holder, "prende il controllo di " + c.Name);
             Corporate.Milestone(w, c, "passa sotto il controllo di " + holder.Name);
-            ctx.Emit(new GameEvent(ctx.Day, EventKind.CorporateAction, EventSeverity.Major,
+            ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Critical,
                 holder.Name + " prende il controllo di " + c.Name,
                 EntityKind.Company, c.Id.Value, holder.Id));
             if (c.IsPlayer) Corporate.PlayerTakenOver(ctx, holder);
@@ -309,7 +309,7 @@ public sealed class StockMarketSystem : ISimSystem
             player.ReceivershipBy = CompanyId.None;
             player.ReceivershipUntilDay = -1;
             Corporate.Milestone(w, player, "esce dall'amministrazione controllata");
-            ctx.Emit(new GameEvent(ctx.Day, EventKind.CorporateAction, EventSeverity.Moderate,
+            ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Info,
                 $"{player.Name} esce dall'amministrazione controllata: il fondatore ha di nuovo il {player.Shares.FounderFraction * 100:0} %",
                 EntityKind.Company, player.Id.Value, player.Id));
             return;
@@ -317,7 +317,7 @@ public sealed class StockMarketSystem : ISimSystem
         if (ctx.Day >= player.ReceivershipUntilDay)
         {
             var bidder = player.ReceivershipBy.IsValid ? w.Company(player.ReceivershipBy) : null;
-            Corporate.EndGame(ctx, GameOverReason.TakenOver,
+            Corporate.EndGame(ctx, GameOverReason.Takeover,
                 $"scaduti i termini per il riscatto: {player.Name} passa definitivamente a " + (bidder?.Name ?? "un concorrente"),
                 player.ReceivershipBy);
             return;
@@ -367,7 +367,7 @@ public sealed class StockMarketSystem : ISimSystem
                 Seller = c.Id, StartDay = ctx.Day, EndDay = ctx.Day + sm.AuctionDays,
                 MinPriceCents = Math.Max(1, minBid),
             });
-            ctx.Emit(new GameEvent(ctx.Day, EventKind.CorporateAction, EventSeverity.Moderate,
+            ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Info,
                 $"Asta degli attivi di {c.Name}: base d'asta {new Money(Math.Max(1, minBid))}, chiusura tra {sm.AuctionDays} giorni",
                 EntityKind.Company, c.Id.Value, c.Id));
         }
@@ -379,7 +379,7 @@ public sealed class StockMarketSystem : ISimSystem
     private static void PlayerInsolvency(WorldContext ctx, Company player)
     {
         var w = ctx.World;
-        if (w.Difficulty.PlayerTakeover == TakeoverMode.Off || w.GameOver != null)
+        if (w.Difficulty.PlayerTakeover == TakeoverRule.Disabled || w.GameOver != null)
         { Corporate.EndGame(ctx, GameOverReason.Bankruptcy, $"{player.Name} fallisce dopo {player.NegativeCashDays} giorni di cassa negativa", CompanyId.None); return; }
         // The amount a buyer must be able to cover: debt not already covered by cash, or zero.
         long needed = Math.Max(0, player.Debt.Cents - player.Cash.Cents);
@@ -410,7 +410,7 @@ public sealed class StockMarketSystem : ISimSystem
         player.Bankrupt = false;
         player.BankruptDay = -1;
         player.NegativeCashDays = 0;
-        ctx.Emit(new GameEvent(ctx.Day, EventKind.CorporateAction, EventSeverity.Major,
+        ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Critical,
             $"I creditori vendono {player.Name} a {buyer.Name}, che ne salda i debiti",
             EntityKind.Company, player.Id.Value, buyer.Id));
         // Setting the controller here means UpdateControl reacts only if the computed controller
@@ -446,7 +446,7 @@ public sealed class StockMarketSystem : ISimSystem
                     // from now on.
                     seller.Merged = true;
                     seller.MergedInto = buyer.Id;
-                    ctx.Emit(new GameEvent(ctx.Day, EventKind.CorporateAction, EventSeverity.Info,
+                    ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Info,
                         $"{buyer.Name} si aggiudica all'asta gli attivi di {seller.Name} per {new Money(a.BestPriceCents)}",
                         EntityKind.Company, seller.Id.Value, buyer.Id));
                     continue;
@@ -496,7 +496,7 @@ public sealed class StockMarketSystem : ISimSystem
         var c2 = WorldFactory.CreateAiCompany(w, w.Stream("companies"));
         // The cooldown restarts only when a competitor is actually created.
         w.LastCompetitorYear = ctx.Year;
-        ctx.Emit(new GameEvent(ctx.Day, EventKind.CorporateAction, EventSeverity.Serious,
+        ctx.Emit(new GameEvent(ctx.Day, EventKind.Company, EventSeverity.Warning,
             $"Entra nel mercato {c2.Name}: {biggest.Name} controlla il {concentration * 100:0} % dei trasporti",
             EntityKind.Company, c2.Id.Value, c2.Id));
     }

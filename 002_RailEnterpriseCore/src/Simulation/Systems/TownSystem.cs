@@ -88,7 +88,7 @@ public sealed class TownSystem : ISimSystem
         // Example: population 1000 with gN 0.02 gives 1020, capped at MaxPopulation.
         town.Population = Math.Clamp((int)Math.Round(town.Population * (1.0 + gN)), 0, tb.MaxPopulation);
         if (before < tb.PopulationMilestone && town.Population >= tb.PopulationMilestone)
-            ctx.Emit(EventKind.World, EventSeverity.Good, $"{town.Name} supera i {Money.GroupThousands((ulong)tb.PopulationMilestone)} abitanti", EntityKind.Town, town.Id.Value);
+            ctx.Emit(EventKind.Town, EventSeverity.Opportunity, $"{town.Name} supera i {Money.GroupThousands((ulong)tb.PopulationMilestone)} abitanti", EntityKind.Town, town.Id.Value);
     }
 
     private static void Migrate(WorldContext ctx)
@@ -113,7 +113,7 @@ public sealed class TownSystem : ISimSystem
                 int emigrated = (int)(n * mb.EmigrationShareWhenNoTarget);
                 // Only the emigrating share leaves for good; the rest return to the town.
                 from.Population += n - emigrated;
-                if (emigrated >= 100) ctx.Emit(EventKind.World, EventSeverity.Warning, $"{emigrated} abitanti di {from.Name} emigrano fuori regione", EntityKind.Town, from.Id.Value);
+                if (emigrated >= 100) ctx.Emit(EventKind.Town, EventSeverity.Warning, $"{emigrated} abitanti di {from.Name} emigrano fuori regione", EntityKind.Town, from.Id.Value);
                 continue;
             }
             double sum = targets.Sum(t => t.OverallSatisfaction * t.Population);
@@ -127,7 +127,7 @@ public sealed class TownSystem : ISimSystem
                 targets[i].Population += part;
                 moved += part;
             }
-            if (n >= 100) ctx.Emit(EventKind.World, EventSeverity.Warning, $"{n} abitanti lasciano {from.Name} per città meglio servite", EntityKind.Town, from.Id.Value);
+            if (n >= 100) ctx.Emit(EventKind.Town, EventSeverity.Warning, $"{n} abitanti lasciano {from.Name} per città meglio servite", EntityKind.Town, from.Id.Value);
         }
     }
 
@@ -149,7 +149,7 @@ public sealed class TownSystem : ISimSystem
                 double dx = x - town.CellX, dy = y - town.CellY;
                 if (dx * dx + dy * dy > radius * radius) continue;
                 CellType before = w.Terrain.TypeAt(x, y);
-                if (before is CellType.Grass or CellType.Forest or CellType.Hill or CellType.Desert)
+                if (before is CellType.Plain or CellType.Forest or CellType.Hill)
                 {
                     w.Terrain.SetType(x, y, CellType.Town);
                     changed = true;

@@ -163,7 +163,7 @@ public sealed class TrainSystem : ISimSystem
             }
             // Warn only when entering NoRoute, not on every daily retry.
             if (t.State != TrainState.NoRoute)
-                ctx.World.Events.Add(new GameEvent(ctx.Day, EventKind.TrainStuck, EventSeverity.Warning,
+                ctx.World.Events.Add(new GameEvent(ctx.Day, EventKind.Train, EventSeverity.Warning,
                     t.Name + ": nessun percorso verso la prossima fermata", EntityKind.Train, t.Id.Value, t.Owner));
             t.State = TrainState.NoRoute;
             return;
@@ -272,7 +272,7 @@ public sealed class TrainSystem : ISimSystem
             if (t.StallSeconds >= _stallSeconds && t.State != TrainState.Stalled)
             {
                 t.State = TrainState.Stalled;
-                w.Events.Add(new GameEvent(ctx.Day, EventKind.TrainStuck, EventSeverity.Error,
+                w.Events.Add(new GameEvent(ctx.Day, EventKind.Train, EventSeverity.Critical,
                     $"{t.Name} non supera la salita del {System.Math.Abs(gradeHere) * 100:F1}%: aggiungi una locomotiva o cambia tracciato",
                     EntityKind.Train, t.Id.Value, t.Owner));
             }
@@ -299,7 +299,7 @@ public sealed class TrainSystem : ISimSystem
                  > (long)w.Data.Construction.Operations.WaitWarningDays * _ticksPerDay)
         {
             t.WaitWarned = true;
-            w.Events.Add(new GameEvent(ctx.Day, EventKind.TrainStuck, EventSeverity.Warning,
+            w.Events.Add(new GameEvent(ctx.Day, EventKind.Train, EventSeverity.Warning,
                 $"{t.Name} è fermo da {w.Data.Construction.Operations.WaitWarningDays} giorni in attesa di via libera: possibile stallo della rete",
                 EntityKind.Train, t.Id.Value, t.Owner));
         }
