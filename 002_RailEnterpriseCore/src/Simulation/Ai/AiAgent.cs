@@ -1,13 +1,790 @@
+using RailEnterprise.Core.Commands;
+using RailEnterprise.Core.Common;
+using RailEnterprise.Core.Data;
+using RailEnterprise.Core.Economy;
+using RailEnterprise.Core.Map;
+using RailEnterprise.Core.Rail;
+using RailEnterprise.Core.Simulation.Systems;
+
 namespace RailEnterprise.Core.Simulation.Ai;
 
 /// <summary>
-/// UNFINISHED: placeholder until the competitor AI lands; it does nothing yet.
+/// Il cervello di una compagnia IA per un giorno: progetta linee merci e pendolari, le costruisce,
+/// le attrezza, le fa crescere o le abbandona; gestisce prestiti, azioni, industrie, offerte e
+/// convenzioni. Agisce solo con i comandi di un giocatore, con la propria compagnia come mittente,
+/// quindi ogni regola dei gestori vale anche per lei. Quel che deve durare sta in AiState.
 /// </summary>
 public sealed class AiAgent
 {
-    public AiAgent(World w, WorldContext ctx, AiState state, GridPath path) { }
+    private static readonly double[] Turns = [0, 0.6, -0.6, 1.2, -1.2, 1.8, -1.8];
 
-    public void Daily() { }
+    private readonly World _w;
+    private readonly WorldContext _ctx;
+    private readonly AiState _s;
+    private readonly GridPath _path;
+    private readonly Company _c;
+    private readonly AiPlanningParams _p;
+    private readonly AiMarketParams _m;
+    private readonly AiPersonalityDef _me;
+    private readonly VehicleDef? _loco;
+    private readonly VehicleDef? _coach;
+    private readonly Dictionary<int, VehicleDef?> _wagons = [];
 
-    public void Monthly() { }
+    public AiAgent(World w, WorldContext ctx, AiState state, GridPath path)
+    {
+        _w = w;
+        _ctx = ctx;
+        _s = state;
+        _path = path;
+        _c = w.Company(state.Company);
+        _p = w.Data.Ai.Planning;
+        _m = w.Data.Ai.Market;
+        _me = w.Data.Ai.Personalities.FirstOrDefault(p => p.Id == _c.AiPersonality) ?? w.Data.Ai.Personalities[0];
+        _loco = Estimators.BestLocomotive(w, ctx.Year);
+        _coach = Estimators.CoachFor(w, PaxClass.Worker, ctx.Year);
+    }
+
+    /// <summary>Un capo di una linea candidata: città, industria, polo o una stazione propria già
+    /// esistente. Inner è il raggio dell'abitato, fuori dal quale va la stazione.</summary>
+    private readonly record struct Anchor(Vec2 Pos, double Inner, int Ref, StationId Station, bool Town);
+
+    private sealed record Cand(AiProjectKind Kind, int Good, Anchor A, Anchor B, double Units, long Key,
+        double Score, DepotId Supply);
+
+    private sealed record Est(VehicleDef Loco, VehicleDef Car, int Cars, int Trains, double Revenue,
+        double Cost, long Capital, double Minutes)
+    {
+        /// <summary>Annual operating result over the capital: 0.2 means a fifth of the capital back
+        /// each year.</summary>
+        public double Roi => Capital > 0 ? (Revenue - Cost) / Capital : 0;
+    }
+
+    private sealed record Proposal(Cand C, Vec2 A, Vec2 B, List<Vec2> Path, Vec2? Depot, bool DepotAtA,
+        string TrackClass, Est E);
+
+    // ------------------------------------------------------------------ turni
+
+    public void Daily()
+    {
+        if (!_s.PolicySet)
+        {
+            Run(new SetMaintenancePolicyCommand(MaintenanceScope.Company, 0,
+                _me.MaintenancePolicy.ToString().ToLowerInvariant()));
+            _s.PolicySet = true;
+        }
+
+        AnswerBids();
+        AnswerAgreements();
+        foreach (AiProject pr in _s.Projects.ToList())
+        {
+            if (pr.Stage is AiProjectStage.Construction or AiProjectStage.Equip)
+            {
+                Equip(pr);
+            }
+            else if (pr.Stage == AiProjectStage.Running)
+            {
+                Grow(pr);
+            }
+        }
+
+        Gridlock();
+    }
+
+    public void Monthly()
+    {
+        Review();
+        Plan();
+        Finance();
+        Shares();
+        BuyIndustry();
+    }
+
+    /// <summary>
+    /// The command runs at once through the processor instead of w.Enqueue: the agent needs the
+    /// created ids in the same step, the queue's results are drained for the server's sessions,
+    /// and the command log that a replay feeds back must not hold what the agent issues again
+    /// when the replay runs it.
+    /// </summary>
+    private CommandResult Run(GameCommand cmd)
+    {
+        CommandResult r = CommandProcessor.Execute(_w, cmd with { Issuer = _c.Id }, _ctx);
+        _s.Issued++;
+        if (!r.Ok)
+        {
+            _s.Rejected++;
+            Trace($"{cmd.Type} rifiutato: {r.Message}");
+        }
+
+        return r;
+    }
+
+    private void Trace(string msg) => AiSystem.Trace?.Invoke($"{_c.Name} (giorno {_ctx.Day}): {msg}");
+
+    // ------------------------------------------------------------------ denaro
+
+    /// <summary>Costi di un mese: rotabili, stazioni, depositi, binari e rate dei prestiti.</summary>
+    private double MonthlyCost()
+    {
+        var sp = _w.Data.Construction.Stations;
+        var net = _w.Network;
+        double year = 0;
+        foreach (Vehicle v in _w.Vehicles)
+        {
+            if (v.Owner == _c.Id && !v.Sold) year += v.Def.RunningCostPerYear;
+        }
+
+        foreach (Station s in net.Stations)
+        {
+            if (s.Owner == _c.Id && net.IsAlive(s)) year += s.Platforms * sp.UpkeepPerPlatformPerYear;
+        }
+
+        foreach (Depot d in net.Depots)
+        {
+            if (d.Owner == _c.Id && net.IsAlive(d)) year += sp.DepotUpkeepPerYear.GetValueOrDefault(d.Size);
+        }
+
+        foreach (TrackEdge e in net.Edges)
+        {
+            if (e.Owner == _c.Id && e.State != EdgeState.Demolished) year += e.Length / 1000 * _p.TrackUpkeepPerKmPerYear;
+        }
+
+        double month = year / _w.Calendar.MonthsPerYear;
+        foreach (Loan l in _c.Loans) month += FinanceSystem.MonthlyPayment(l.Remaining, l.AnnualRate, l.MonthsLeft).Cents;
+        return month;
+    }
+
+    private long Reserve() => (long)(MonthlyCost() * _p.CashReserveMonths);
+
+    /// <summary>Trains still to buy for the projects under way.</summary>
+    private long Committed() => _s.Projects
+        .Where(p => p.Stage is AiProjectStage.Construction or AiProjectStage.Equip)
+        .Sum(p => (long)Math.Max(0, p.TrainsPlanned - p.Trains.Count) * TrainPrice(p));
+
+    private long TrainPrice(AiProject p) => _w.Data.TryVehicle(p.Loco, out var l) && l is not null
+        && _w.Data.TryVehicle(p.Car, out var c) && c is not null ? Estimators.TrainPrice(l, c, p.CarsPerTrain) : 0;
+
+    /// <summary>Fido ancora usabile: la quota della personalità sul massimo concesso, meno il debito.</summary>
+    private long Credit() => _c.Receivership ? 0
+        : Math.Max(0, (long)(FinanceSystem.MaxLoan(_w, _c).Cents * _me.LoanShareOfCredit) - _c.Debt.Cents);
+
+    private long Budget() => _c.Cash.Cents - Reserve() - Committed() + Credit();
+
+    /// <summary>Cassa per una spesa lasciando intatta la riserva; il mancante si chiede in prestito.</summary>
+    private bool Afford(long cents)
+    {
+        long missing = cents + Reserve() - _c.Cash.Cents;
+        if (missing <= 0) return true;
+        return missing <= Credit() && Run(new TakeLoanCommand(new Money(missing))).Ok;
+    }
+
+    /// <summary>Con la cassa oltre i mesi di rimborso si estinguono prima i prestiti più cari.</summary>
+    private void Finance()
+    {
+        long surplus = _c.Cash.Cents - Committed() - (long)(MonthlyCost() * _p.RepayCashMonths);
+        foreach (Loan l in _c.Loans.OrderByDescending(l => l.AnnualRate).ToList())
+        {
+            if (surplus <= 0) break;
+            long pay = Math.Min(surplus, l.Remaining.Cents);
+            if (Run(new RepayLoanCommand(l.Id, new Money(pay))).Ok) surplus -= pay;
+        }
+    }
+
+    // ------------------------------------------------------------------ progetti
+
+    /// <summary>Chiave fallita, ricordata per FailedMemory progetti.</summary>
+    private void Forget(long key, string why)
+    {
+        Trace($"progetto {key:X} scartato: {why}");
+        _s.Failed.Add(key);
+        while (_s.Failed.Count > Math.Max(0, _p.FailedMemory)) _s.Failed.RemoveAt(0);
+    }
+
+    private bool Town(Cand c) => c.A.Town || c.B.Town;
+
+    private double Threshold(Cand c) => _me.RoiThreshold * (Town(c) ? _p.TownRoiFactor : 1);
+
+    private void Plan()
+    {
+        if (_s.RejectedShare > _p.MaxRejectedShare)
+        {
+            Trace($"{_s.RejectedShare:P0} di comandi rifiutati: nessun nuovo progetto");
+            return;
+        }
+
+        if (_s.Projects.Count > 0 && _ctx.Day - _s.Projects.Max(p => p.StartDay) < _p.IntervalDays) return;
+        int started = 0, evaluated = 0;
+        foreach (Cand c in Candidates())
+        {
+            if (started >= _p.MaxProjectsPerMonth || evaluated >= _p.EvaluateTop
+                || _s.Projects.Count(p => p.Stage < AiProjectStage.Running) >= _p.MaxConcurrentProjects) break;
+            evaluated++;
+            if (Evaluate(c) is not { } pp) continue;
+            if (pp.E.Capital > Budget() && _c.Listed
+                && (double)_c.Shares.Public / _c.Shares.Total + _m.IssueShare <= Math.Min(_m.IssueFloatMax,
+                    _w.Data.Balance.StockMarket.SecondaryMaxFloat))
+            {
+                // Un aumento di capitale per un progetto che rende ma non sta nel bilancio.
+                Run(new IpoCommand(_m.IssueShare));
+            }
+
+            if (pp.E.Capital > Budget())
+            {
+                Trace($"progetto {c.Key:X} rinviato: servono {new Money(pp.E.Capital)}");
+                continue;
+            }
+
+            if (Start(pp)) started++;
+        }
+    }
+
+    private Anchor Of(Industry i) => new(i.Position, 0, i.Id.Value, StationId.None, false);
+
+    private Anchor Of(Town t) => new(t.Position, t.RadiusCells * _w.Terrain.CellSizeM, (1 << 20) | t.Id.Value,
+        StationId.None, true);
+
+    private Anchor Of(Hub h) => new(h.Position, 0, (2 << 20) | h.Id.Value, StationId.None, false);
+
+    private Anchor Of(Station s) => new(s.Position, 0, (3 << 20) | s.Id.Value, s.Id, false);
+
+    private VehicleDef? Wagon(int good)
+    {
+        if (!_wagons.TryGetValue(good, out VehicleDef? v)) _wagons[good] = v = Estimators.WagonFor(_w, good, _ctx.Year);
+        return v;
+    }
+
+    /// <summary>La classe di binario disponibile più economica, col raggio minimo e la velocità.</summary>
+    private (string Id, double MinRadius, double Speed) TrackClass()
+    {
+        var best = _w.Data.Eras.TrackClasses.Where(t => t.From <= _ctx.Year)
+            .Select(t => (t, s: _w.Data.Construction.SpeedClasses.FirstOrDefault(s => s.TrackClass == t.Id)))
+            .Where(x => x.s is not null).OrderBy(x => x.s!.CostMultiplier).ThenByDescending(x => x.t.SpeedKmh).First();
+        return (best.t.Id, best.s!.MinRadiusM, best.t.SpeedKmh);
+    }
+
+    private string DepotSize => _w.Data.Construction.Costs.DepotBySize.MinBy(kv => kv.Value).Key;
+
+    /// <summary>
+    /// Il conto di una linea a due capi lunga km: treni che bastano per le unità (o i pendolari) al
+    /// giorno, fino a TrainsPerLine; ricavi e costi d'esercizio di un anno; capitale con le opere
+    /// in infra.
+    /// </summary>
+    private Est? Estimate(AiProjectKind kind, int good, double km, double units, long infra, double trackSpeed)
+    {
+        VehicleDef? car = kind == AiProjectKind.Freight ? Wagon(good) : _coach;
+        if (_loco is null || car is null) return null;
+        var sp = _w.Data.Construction.Stations;
+        int cars = Math.Clamp(_p.WagonsPerTrain, 1, _w.Data.Construction.Operations.MaxVehiclesPerTrain - 1);
+        double speed = Math.Min(trackSpeed, Math.Min(_loco.MaxSpeedKmh, car.MaxSpeedKmh));
+        double days = Estimators.RoundTripDays(_w, km, speed);
+        double perTrain = cars * (car.Capacity ?? car.PaxCapacity ?? 0) / days;
+        if (perTrain <= 0) return null;
+        int trains = Math.Clamp((int)Math.Ceiling(units / perTrain), 1, Math.Max(1, _p.TrainsPerLine));
+        double carried = Math.Min(units, trains * perTrain) * _w.Calendar.DaysPerYear;
+        // Commuters ride twice a day, to work and back.
+        double revenue = kind == AiProjectKind.Freight
+            ? carried * Estimators.FreightPerUnit(_w, good, km)
+            : carried * 2 * Estimators.PassengerPerTrip(_w, PaxClass.Worker, km);
+        double cost = trains * Estimators.TrainCostPerYear(_w, _loco, car, cars) + km * _p.TrackUpkeepPerKmPerYear
+                      + 2 * _p.Platforms * sp.UpkeepPerPlatformPerYear + sp.DepotUpkeepPerYear.GetValueOrDefault(DepotSize);
+        return new Est(_loco, car, cars, trains, revenue, cost,
+            infra + trains * Estimators.TrainPrice(_loco, car, cars), days * _w.Calendar.TrainMinutesPerDay / 2);
+    }
+
+    /// <summary>
+    /// Le coppie possibili con un conto di massima sulla distanza in linea d'aria: merci da
+    /// un'industria non ancora servita a chi ne consuma (industria, città, polo), pendolari da una
+    /// città ai posti di lavoro liberi di un'industria, ricambi per i depositi rimasti senza.
+    /// </summary>
+    private List<Cand> Candidates()
+    {
+        var list = new List<Cand>();
+        var net = _w.Network;
+        var tb = _w.Data.Balance.Town;
+        var eb = _w.Data.Balance.Employment;
+        int dpm = _w.Calendar.DaysPerMonth;
+        var track = TrackClass();
+        var served = new HashSet<int>();
+        foreach (Station st in net.Stations)
+        {
+            if (st.Owner == _c.Id && net.IsAlive(st)) served.UnionWith(st.Industries.Select(i => i.Value));
+        }
+
+        foreach (Industry src in _w.Industries)
+        {
+            if (src.Closed || src.Level <= 0 || served.Contains(src.Id.Value)) continue;
+            var outs = src.Def.Recipe.Outputs;
+            for (int o = 0; o < outs.Count; o++)
+            {
+                int g = outs[o].GoodIndex;
+                if (_w.Data.Goods[g].Service) continue;
+                double supply = (double)src.Def.Capacity(src.Level) / dpm * outs[o].PerCycle / outs[0].PerCycle;
+                foreach (Industry dst in _w.Industries)
+                {
+                    int i = dst.InputIndexOf(g);
+                    if (!dst.Closed && dst.Level > 0 && i >= 0)
+                        Add(AiProjectKind.Freight, g, Of(src), Of(dst), Math.Min(supply,
+                            dst.CyclesPerDayAtFullCapacity(dpm) * dst.Def.Recipe.Inputs[i].PerCycle));
+                }
+
+                foreach (Town t in _w.Towns) Add(AiProjectKind.Freight, g, Of(src), Of(t), Math.Min(supply, t.DemandToday[g]));
+                foreach (Hub h in _w.Hubs) Add(AiProjectKind.Freight, g, Of(src), Of(h), Math.Min(supply, h.MonthlyCapacity * _p.HubShare / dpm));
+            }
+        }
+
+        foreach (Industry ind in _w.Industries)
+        {
+            if (ind.Closed || ind.Level <= 0) continue;
+            double open = ind.JobsWorkers * (1 - _w.Data.Balance.Industry.OnSiteWorkerShare) - ind.ContractedWorkers;
+            foreach (Town t in _w.Towns)
+            {
+                if (_w.TownEdgeDistanceKm(t, ind.Position) > eb.WalkRadiusKm)
+                    Add(AiProjectKind.Commuter, -1, Of(t), Of(ind), Math.Min(open, t.FreeWorkers(tb)) * _p.CommuterCoverage);
+            }
+        }
+
+        // Depositi propri a corto di ricambi: una linea che li porta da chi li produce o da un polo.
+        foreach (Depot d in net.Depots)
+        {
+            if (d.Owner != _c.Id || !net.IsAlive(d) || d.SpareParts >= d.PartsTarget * _p.NoPartsFactor
+                || _s.Projects.Any(p => p.SupplyFor == d.Id && p.Stage != AiProjectStage.Abandoned)) continue;
+            Station? st = net.Stations.Where(s => s.Owner == _c.Id && net.IsAlive(s) && s.Depots.Contains(d.Id))
+                .MinBy(s => Vec2.Distance(s.Position, d.Position));
+            if (st is null) continue;
+            double need = Math.Max(1.0, d.PartsTarget - d.SpareParts) / dpm;
+            int parts = _w.Data.SparePartsGood;
+            foreach (Industry ind in _w.Industries)
+            {
+                if (!ind.Closed && ind.Level > 0 && ind.OutputIndexOf(parts) >= 0) Add(AiProjectKind.Freight, parts, Of(ind), Of(st), need, d.Id);
+            }
+
+            foreach (Hub h in _w.Hubs) Add(AiProjectKind.Freight, parts, Of(h), Of(st), need, d.Id);
+        }
+
+        return list.OrderByDescending(c => c.Score).Take(_p.MaxCandidates).ToList();
+
+        void Add(AiProjectKind kind, int good, Anchor a, Anchor b, double units, DepotId supply = default)
+        {
+            double km = Vec2.Distance(a.Pos, b.Pos) / 1000;
+            if (units <= 0 || km < _p.CandidateMinDistanceKm || km > _p.CandidateMaxDistanceKm) return;
+            long key = ((long)kind << 58) | ((long)(good + 1) << 44) | ((long)a.Ref << 22) | (uint)b.Ref;
+            if (_s.Failed.Contains(key) || _s.Projects.Any(p => p.Key == key)) return;
+            bool isSupply = a.Station.IsValid || b.Station.IsValid;
+            // A rough price: the straight line a fifth longer, two stations and a depot.
+            double pathKm = km * 1.2;
+            long infra = Estimators.RoughTrackCost(_w, _c, pathKm) + 2 * Estimators.StationCost(_w, _c, _p.Platforms)
+                         + Estimators.DepotCost(_w, _c, DepotSize);
+            if (Estimate(kind, good, pathKm, units * _p.AssumedEfficiency, infra, track.Speed) is not { } e) return;
+            if (kind == AiProjectKind.Commuter && e.Minutes
+                + 2 * _p.StationOffsetsM.FirstOrDefault() / 1000 / eb.WalkSpeedKmh * 60 > eb.WorkerMaxMinutes) return;
+            var c = new Cand(kind, good, a, b, units * _p.AssumedEfficiency, key, 0, isSupply ? supply : DepotId.None);
+            if (!isSupply && e.Roi < Threshold(c)) return;
+            list.Add(c with { Score = isSupply ? double.MaxValue : e.Roi * (Town(c) ? 1 + _p.TownBonus : 1) });
+        }
+    }
+
+    /// <summary>Un punto libero per stazione o deposito: dentro la mappa, su terreno edificabile,
+    /// lontano da stazioni e depositi esistenti e da quelli già scelti.</summary>
+    private bool Free(Vec2 p, params Vec2[] taken)
+    {
+        Terrain t = _w.Terrain;
+        var net = _w.Network;
+        double gap = _w.Data.Construction.Stations.AreaRadiusM * 2 + 1;
+        double edge = 2 * t.CellSizeM;
+        return p.X > edge && p.Y > edge && p.X < t.WidthM - edge && p.Y < t.HeightM - edge
+               && _w.Sampler.TypeAt(p) is not (CellType.Town or CellType.Industry or CellType.Water or CellType.Sea or CellType.Marsh)
+               && !net.Stations.Any(s => net.IsAlive(s) && Vec2.Distance(s.Position, p) < gap)
+               && !net.Depots.Any(d => net.IsAlive(d) && Vec2.Distance(d.Position, p) < gap)
+               && !taken.Any(q => Vec2.Distance(q, p) < gap);
+    }
+
+    private static Vec2 Turn(Vec2 d, double a) =>
+        new(d.X * DMath.Cos(a) - d.Y * DMath.Sin(a), d.X * DMath.Sin(a) + d.Y * DMath.Cos(a));
+
+    /// <summary>La stazione di un capo: a una delle distanze StationOffsetsM dall'abitato o
+    /// dall'impianto, verso l'altro capo o girando di lato, purché resti nel bacino.</summary>
+    private Vec2? Place(Anchor a, Vec2 toward, params Vec2[] taken)
+    {
+        if (a.Station.IsValid) return a.Pos;
+        Vec2 dir = (toward - a.Pos).Normalized();
+        double reach = _w.Data.Construction.Stations.CatchmentKm * 1000;
+        foreach (double off in _p.StationOffsetsM.Where(o => o <= reach))
+        {
+            foreach (double turn in Turns)
+            {
+                Vec2 p = a.Pos + Turn(dir, turn) * (a.Inner + off);
+                if (Free(p, taken)) return p;
+            }
+        }
+
+        return null;
+    }
+
+    private double NearTown(Vec2 p) => _w.Towns.Count == 0 ? double.MaxValue : _w.Towns.Min(t => _w.TownEdgeDistanceKm(t, p));
+
+    private TrackPlan Preview(IReadOnlyList<Vec2> path, string cls) =>
+        RailCommandHandlers.PreparePlan(_w, _c, new BuildTrackCommand(path, TrackClass: cls) { Issuer = _c.Id }).Plan;
+
+    /// <summary>
+    /// Il progetto vero: stazioni, percorso sulla griglia, anteprima del binario e del raccordo del
+    /// deposito, conto con i costi dell'anteprima. Null, e la chiave ricordata, se non si fa.
+    /// </summary>
+    private Proposal? Evaluate(Cand c)
+    {
+        Vec2? a = Place(c.A, c.B.Pos);
+        Vec2? b = a is null ? null : Place(c.B, a.Value, a.Value);
+        if (a is null || b is null) return Drop("nessun posto libero per le stazioni");
+        var track = TrackClass();
+        List<Vec2>? path = _path.Find(_w, _c.Id, a.Value, b.Value, _p.PathMarginKm, _p.SimplifyToleranceM, track.MinRadius)
+                           ?? _path.Find(_w, _c.Id, a.Value, b.Value, _p.PathMarginRetryKm, _p.SimplifyToleranceM, track.MinRadius);
+        if (path is null || path.Count < 2) return Drop("nessun percorso");
+        TrackPlan main = Preview(path, track.Id);
+        if (!main.Valid) return Drop(main.Errors[0].Message);
+        long infra = main.TotalCost.Cents
+                     + (c.A.Station.IsValid ? 0 : Estimators.StationCost(_w, _c, Platforms(a.Value)))
+                     + (c.B.Station.IsValid ? 0 : Estimators.StationCost(_w, _c, Platforms(b.Value)));
+        Vec2? depot = null;
+        bool atA = NearTown(a.Value) <= NearTown(b.Value);
+        if (!c.Supply.IsValid)
+        {
+            // Il deposito sta dietro la stazione più vicina a una città, dove trova chi ci lavora,
+            // collegato da un raccordo diritto che prolunga la linea.
+            Vec2 end = atA ? a.Value : b.Value;
+            Vec2 back = (end - (atA ? path[1] : path[^2])).Normalized();
+            depot = Turns.Select(t => end + Turn(back, t) * _p.DepotOffsetM).Cast<Vec2?>()
+                .FirstOrDefault(p => Free(p!.Value, a.Value, b.Value));
+            if (depot is null) return Drop("nessun posto per il deposito");
+            TrackPlan spur = Preview([depot.Value, end], track.Id);
+            if (!spur.Valid) return Drop("raccordo del deposito: " + spur.Errors[0].Message);
+            infra += spur.TotalCost.Cents + Estimators.DepotCost(_w, _c, DepotSize);
+        }
+
+        Est? e = Estimate(c.Kind, c.Good, main.LengthM / 1000, c.Units, infra, track.Speed);
+        if (e is null) return Drop("nessun rotabile adatto");
+        if (!c.Supply.IsValid && e.Roi < Threshold(c)) return Drop($"ritorno {e.Roi:P1} sotto la soglia {Threshold(c):P1}");
+        return new Proposal(c, a.Value, b.Value, path, depot, atA, track.Id, e);
+
+        Proposal? Drop(string why)
+        {
+            Forget(c.Key, why);
+            return null;
+        }
+    }
+
+    private int Platforms(Vec2 p)
+    {
+        double reach = _w.Data.Construction.Stations.CatchmentKm * 1000;
+        int n = _w.Hubs.Any(h => Vec2.Distance(h.Position, p) <= reach) ? _p.HubPlatforms : _p.Platforms;
+        return Math.Clamp(n, 1, _w.Data.Construction.Stations.MaxPlatforms);
+    }
+
+    /// <summary>
+    /// Apre il progetto: prestito se serve, poi stazioni, binario (col costo dell'anteprima come
+    /// ExpectedCost), deposito e raccordo. Se un comando è rifiutato si demolisce quanto già fatto.
+    /// </summary>
+    private bool Start(Proposal pp)
+    {
+        if (!Afford(pp.E.Capital)) return false;
+        var built = new List<(DemolishTarget Target, int Id)>();
+        var pr = new AiProject
+        {
+            Id = _s.NextProjectId++, Kind = pp.C.Kind, Good = pp.C.Good, PaxClass = (int)PaxClass.Worker,
+            Key = pp.C.Key, StartDay = _ctx.Day, CapitalCents = pp.E.Capital, RevenuePerYearCents = (long)pp.E.Revenue,
+            TrainsPlanned = pp.E.Trains, Loco = pp.E.Loco.Id, Car = pp.E.Car.Id, CarsPerTrain = pp.E.Cars,
+            SupplyFor = pp.C.Supply,
+        };
+        pr.StationA = pp.C.A.Station.IsValid ? pp.C.A.Station : Station(pp.A);
+        pr.StationB = !pr.StationA.IsValid ? StationId.None : pp.C.B.Station.IsValid ? pp.C.B.Station : Station(pp.B);
+        bool ok = pr.StationB.IsValid && Track(pp.Path);
+        if (ok && pp.Depot is { } at)
+        {
+            CommandResult d = Run(new BuildDepotCommand(at, DepotSize));
+            if (d.Ok)
+            {
+                built.Add((DemolishTarget.Depot, d.Created[0]));
+                pr.Depot = new DepotId(d.Created[0]);
+            }
+
+            ok = d.Ok && Track([at, pp.DepotAtA ? pp.A : pp.B]);
+        }
+        else if (ok)
+        {
+            pr.Depot = pp.C.Supply;
+        }
+
+        if (!ok)
+        {
+            for (int i = built.Count - 1; i >= 0; i--) Run(new DemolishCommand(built[i].Target, built[i].Id));
+            Forget(pr.Key, "costruzione rifiutata");
+            return false;
+        }
+
+        pr.Stage = AiProjectStage.Construction;
+        _s.Projects.Add(pr);
+        Trace($"progetto {pr.Id} avviato: {pr.Kind} {(pr.Good >= 0 ? _w.Data.Goods[pr.Good].Id : "pendolari")}, "
+              + $"{pp.Path.Count} vertici, {pr.TrainsPlanned} treni, {new Money(pr.CapitalCents)}, ritorno {pp.E.Roi:P1}");
+        return true;
+
+        StationId Station(Vec2 p)
+        {
+            CommandResult r = Run(new BuildStationCommand(p, Platforms(p)));
+            if (!r.Ok) return StationId.None;
+            built.Add((DemolishTarget.Station, r.Created[0]));
+            return new StationId(r.Created[0]);
+        }
+
+        bool Track(IReadOnlyList<Vec2> path)
+        {
+            var cmd = new BuildTrackCommand(path, TrackClass: pp.TrackClass);
+            TrackPlan plan = Preview(path, pp.TrackClass);
+            if (!plan.Valid) return false;
+            CommandResult r = Run(cmd with { ExpectedCostCents = plan.TotalCost.Cents });
+            if (!r.Ok) return false;
+            built.Add((DemolishTarget.Edge, r.Created[0]));
+            pr.Edges.Add(new EdgeId(r.Created[0]));
+            return true;
+        }
+    }
+
+    private VehicleDef? Current(string id, Func<VehicleDef?> instead) =>
+        _w.Data.TryVehicle(id, out VehicleDef? d) && d is not null && d.EraFrom <= _ctx.Year
+        && !(d.EraTo is int to && _ctx.Year > to) ? d : instead();
+
+    /// <summary>Un treno in più: locomotiva e carri comprati nel deposito, composti, sulla linea.</summary>
+    private bool AddTrain(AiProject pr)
+    {
+        VehicleDef? loco = Current(pr.Loco, () => _loco);
+        VehicleDef? car = Current(pr.Car, () => pr.Kind == AiProjectKind.Freight ? Wagon(pr.Good) : _coach);
+        if (loco is null || car is null || !Afford(Estimators.TrainPrice(loco, car, pr.CarsPerTrain))) return false;
+        CommandResult l = Run(new BuyVehicleCommand(loco.Id, pr.Depot));
+        if (!l.Ok) return false;
+        CommandResult cs = Run(new BuyVehicleCommand(car.Id, pr.Depot, pr.CarsPerTrain));
+        if (!cs.Ok) return false;
+        CommandResult t = Run(new ComposeTrainCommand(pr.Depot,
+            [new VehicleId(l.Created[0]), .. cs.Created.Select(v => new VehicleId(v))]));
+        if (!t.Ok) return false;
+        pr.Trains.Add(new TrainId(t.Created[0]));
+        if (pr.Line.IsValid) Run(new AssignTrainCommand(pr.Trains[^1], pr.Line));
+        return true;
+    }
+
+    /// <summary>A binari aperti: treni, linea tra le due stazioni, treni in servizio.</summary>
+    private void Equip(AiProject pr)
+    {
+        if (pr.Edges.Any(e => _w.Network.Edges[e.Value].State != EdgeState.Active)) return;
+        pr.Stage = AiProjectStage.Equip;
+        while (pr.Trains.Count < pr.TrainsPlanned)
+        {
+            if (!AddTrain(pr)) return;
+        }
+
+        if (!pr.Line.IsValid)
+        {
+            CommandResult r = Run(new CreateLineCommand("", _c.Color,
+                [new LineStop(pr.StationA), new LineStop(pr.StationB)]));
+            if (!r.Ok) return;
+            pr.Line = new LineId(r.Created[0]);
+            foreach (TrainId t in pr.Trains) Run(new AssignTrainCommand(t, pr.Line));
+        }
+
+        pr.Stage = AiProjectStage.Running;
+        pr.GrowAfterDay = _ctx.Day + _p.IntervalDays;
+        Trace($"progetto {pr.Id} in esercizio con {pr.Trains.Count} treni");
+    }
+
+    /// <summary>Un treno in più quando ai capi aspettano abbastanza carichi per AddTrainWaitingTrips
+    /// viaggi, o quando la linea è il collo di bottiglia dei pendolari.</summary>
+    private void Grow(AiProject pr)
+    {
+        if (_ctx.Day < pr.GrowAfterDay || pr.Trains.Count >= _p.MaxTrainsPerLine) return;
+        pr.GrowAfterDay = _ctx.Day + 1;
+        double cap = pr.CarsPerTrain * (_w.Data.TryVehicle(pr.Car, out VehicleDef? car) && car is not null
+            ? car.Capacity ?? car.PaxCapacity ?? 0 : 0);
+        long waiting = 0;
+        foreach (StationId id in new[] { pr.StationA, pr.StationB })
+        {
+            foreach (Packet p in _w.Network.Stations[id.Value].Waiting) if (p.HopLine == pr.Line) waiting += p.Units;
+        }
+
+        bool full = _w.Industries.Any(i => i.WorkersReason == UncoveredReason.LineCapacity && i.WorkersReasonLine == pr.Line);
+        if ((cap > 0 && waiting >= _p.AddTrainWaitingTrips * cap) || full)
+        {
+            if (AddTrain(pr)) pr.TrainsPlanned = pr.Trains.Count;
+            pr.GrowAfterDay = _ctx.Day + _p.IntervalDays;
+        }
+    }
+
+    /// <summary>Un treno fermo in attesa di via libera oltre il limite d'avviso: la sua linea ha un
+    /// treno di troppo, che passa alla riserva del deposito.</summary>
+    private void Gridlock()
+    {
+        if (_ctx.Day - _s.LastGridlockDay < _p.IntervalDays) return;
+        long limit = (long)_w.Data.Construction.Operations.WaitWarningDays * _w.Calendar.TicksPerDay;
+        foreach (AiProject pr in _s.Projects)
+        {
+            if (pr.Stage != AiProjectStage.Running || pr.Trains.Count < 2
+                || !pr.Trains.Any(t => _w.Trains[t.Value] is { State: TrainState.Waiting } tr && _ctx.Tick - tr.WaitingSinceTick > limit)) continue;
+            _s.LastGridlockDay = _ctx.Day;
+            if (Run(new SetReserveCommand(pr.Trains[^1], true)).Ok)
+            {
+                pr.Trains.RemoveAt(pr.Trains.Count - 1);
+                pr.TrainsPlanned = pr.Trains.Count;
+                pr.GrowAfterDay = _ctx.Day + _p.IntervalDays;
+            }
+
+            return;
+        }
+    }
+
+    /// <summary>Dopo due anni di esercizio, una linea che nell'ultimo anno non ha coperto i costi dei
+    /// suoi treni e binari si abbandona: i treni vanno in riserva.</summary>
+    private void Review()
+    {
+        foreach (AiProject pr in _s.Projects)
+        {
+            if (pr.Stage != AiProjectStage.Running || _ctx.Day - pr.StartDay < 2 * _w.Calendar.DaysPerYear) continue;
+            double revenue = 0;
+            double cost = pr.Edges.Sum(e => _w.Network.Edges[e.Value].Length) / 1000 * _p.TrackUpkeepPerKmPerYear;
+            foreach (TrainId id in pr.Trains)
+            {
+                Train t = _w.Trains[id.Value];
+                revenue += t.RevenueLastYear;
+                cost += t.Vehicles.Sum(v => _w.Vehicles[v.Value].Def.RunningCostPerYear);
+            }
+
+            if (revenue >= cost) continue;
+            foreach (TrainId id in pr.Trains) Run(new SetReserveCommand(id, true));
+            pr.Stage = AiProjectStage.Abandoned;
+            Forget(pr.Key, $"linea in perdita: {new Money((long)revenue)} di ricavi contro {new Money((long)cost)}");
+        }
+    }
+
+    // ------------------------------------------------------------------ mercato
+
+    /// <summary>
+    /// Offerte pubbliche. Da bersaglio: un premio che il fondatore accetta è già la risposta (le
+    /// sue azioni aderiscono da sole); altrimenti ci si difende. Da socio: si aderisce quando il
+    /// premio supera HolderAcceptPremium.
+    /// </summary>
+    private void AnswerBids()
+    {
+        _s.Responded.RemoveAll(id => !_w.Bids.Any(b => b.Id.Value == id && b.State == BidState.Open));
+        foreach (TakeoverBid bid in _w.Bids.ToList())
+        {
+            if (bid.State != BidState.Open || bid.Bidder == _c.Id || _s.Responded.Contains(bid.Id.Value)) continue;
+            Company target = _w.Company(bid.Target);
+            double premium = bid.PricePerShare / Math.Max(0.01, target.SharePrice) - 1;
+            if (target.Id == _c.Id)
+            {
+                _s.Responded.Add(bid.Id.Value);
+                if (premium < _m.FounderAcceptPremium) Defend(bid);
+            }
+            else if (target.Shares.Of(_c.Id) > 0 && premium >= _m.HolderAcceptPremium)
+            {
+                _s.Responded.Add(bid.Id.Value);
+                Run(new RespondBidCommand(bid.Id, true));
+            }
+        }
+    }
+
+    /// <summary>Riacquisto se il flottante costa meno di BuybackCashShare della cassa; altrimenti un
+    /// cavaliere bianco con KnightCashMultiple volte la cassa che serve; altrimenti un rifiuto.</summary>
+    private void Defend(TakeoverBid bid)
+    {
+        long free = Corporate.FreeFloat(_w, _c);
+        double buyback = free * Corporate.Ask(_w, _c);
+        if (free > 0 && buyback <= Math.Max(0, _c.Cash.Cents) * _m.BuybackCashShare)
+        {
+            Run(new RespondBidCommand(bid.Id, false) { Defense = BidDefense.Buyback });
+            return;
+        }
+
+        double knightCost = free * bid.PricePerShare * (1 + _w.Data.Balance.StockMarket.WhiteKnightPremium);
+        Company? knight = _w.Companies.Where(k => !k.IsPlayer && !k.Defunct && k.Id != _c.Id && k.Id != bid.Bidder
+                                                  && free > 0 && k.Cash.Cents >= knightCost * _m.KnightCashMultiple)
+            .MaxBy(k => k.Cash.Cents);
+        Run(new RespondBidCommand(bid.Id, false)
+        {
+            Defense = knight is null ? BidDefense.Reject : BidDefense.WhiteKnight,
+            Knight = knight?.Id ?? CompanyId.None,
+        });
+    }
+
+    /// <summary>Convenzioni proposte: si accettano se i pendolari verso quella fabbrica viaggiano già
+    /// con la copertura CommuterCoverage, perché una convenzione saltata costa una penale.</summary>
+    private void AnswerAgreements()
+    {
+        foreach (CommuteAgreement a in _w.Agreements.ToList())
+        {
+            if (a.State != AgreementState.Proposed || a.Carrier != _c.Id) continue;
+            var mine = _w.Commutes.Where(c => !c.Walking && c.Carrier == _c.Id && c.Workplace == WorkplaceRef.Of(a.Industry)).ToList();
+            bool ok = mine.Count > 0 && mine.Average(c => c.Coverage) >= _p.CommuterCoverage;
+            Run(ok ? new AcceptAgreementCommand(a.Id) : new RejectAgreementCommand(a.Id));
+        }
+    }
+
+    /// <summary>
+    /// Borsa, secondo la personalità: a corto di cassa si vendono le partecipazioni; senza debiti,
+    /// con cassa d'avanzo, si comprano azioni (di chi gioca fino a PredatoryStakeTarget, se la
+    /// personalità lo prende di mira, altrimenti della società che rende di più) e, oltre BidMinStake,
+    /// si lancia un'offerta per il controllo.
+    /// </summary>
+    private void Shares()
+    {
+        var sm = _w.Data.Balance.StockMarket;
+        if (_c.Cash.Cents < Reserve())
+        {
+            Company? held = _w.Companies.FirstOrDefault(o => o.Id != _c.Id && !o.Defunct && o.Shares.Of(_c.Id) > 0);
+            if (held is not null)
+                Run(new SellSharesCommand(held.Id, Math.Min(held.Shares.Of(_c.Id), (long)(held.Shares.Total * sm.MaxDailyTradeShare)), Money.Zero));
+            return;
+        }
+
+        long spare = _c.Cash.Cents - Committed() - (long)(MonthlyCost() * _p.RepayCashMonths);
+        if (!_me.BuysShares || _c.Debt.Cents > 0 || spare <= 0) return;
+        Company player = _w.Player;
+        bool open(Company o) => o.Listed && !o.Defunct && o.Id != _c.Id && o.ControlledBy != _c.Id;
+        Company? target = _me.TargetsPlayer && open(player) && player.Shares.FractionOf(_c.Id) < _m.PredatoryStakeTarget
+            ? player
+            : _w.Companies.Where(o => open(o) && o.AnnualProfit > 0).MaxBy(o => o.AnnualProfit / Math.Max(1, o.MarketCap));
+        if (target is null) return;
+        bool shielded = target.IsPlayer && _w.Difficulty.PlayerTakeover == TakeoverRule.Disabled;
+        long have = target.Shares.Of(_c.Id);
+        if (target.Shares.FractionOf(_c.Id) >= _m.BidMinStake && !shielded
+            && !_w.Bids.Any(b => b.State == BidState.Open && b.Target == target.Id))
+        {
+            double premium = Math.Clamp(_m.BidPremium, sm.BidPremiumMin + 0.001, sm.BidPremiumMax - 0.001);
+            double price = Math.Ceiling(target.SharePrice * (1 + premium));
+            double share = Math.Min(1, sm.ControlShare + 0.01);
+            double cost = (Math.Ceiling(share * target.Shares.Outstanding) - have) * price;
+            if (_c.Cash.Cents >= cost * _m.BidCashMultiple)
+            {
+                Run(new LaunchBidCommand(target.Id, new Money((long)price), share));
+                return;
+            }
+        }
+
+        double ask = Corporate.Ask(_w, target);
+        long n = Math.Min((long)(spare * _m.SharesCashShare / Math.Max(0.01, ask)),
+            Math.Min((long)(target.Shares.Total * sm.MaxDailyTradeShare), Corporate.FreeFloat(_w, target)));
+        if (shielded) n = Math.Min(n, (long)(sm.ControlShare * target.Shares.Outstanding) - have);
+        if (target.IsPlayer && _me.TargetsPlayer) n = Math.Min(n, (long)(_m.PredatoryStakeTarget * target.Shares.Outstanding) - have + 1);
+        if (n > 0) Run(new BuySharesCommand(target.Id, n, Money.Zero));
+    }
+
+    /// <summary>Una volta l'anno, l'industria libera più redditizia tra quelle servite dalle proprie
+    /// stazioni, se il margine supera IndustryMinMargin e il prezzo sta in IndustryMaxCashShare della
+    /// cassa libera.</summary>
+    private void BuyIndustry()
+    {
+        if (_s.LastIndustryYear == _ctx.Year || !Tiers.Unlocks(_w, _c).BuyIndustry) return;
+        _s.LastIndustryYear = _ctx.Year;
+        long budget = (long)((_c.Cash.Cents - Reserve() - Committed()) * _m.IndustryMaxCashShare);
+        var net = _w.Network;
+        Industry? best = net.Stations.Where(s => s.Owner == _c.Id && net.IsAlive(s))
+            .SelectMany(s => s.Industries).Distinct().Select(i => _w.Industry(i))
+            .Where(i => !i.Owner.IsValid && !i.Closed && i.Level > 0 && i.Margin >= _m.IndustryMinMargin
+                        && IndustryMath.Valuation(_w, i).Cents <= budget)
+            .MaxBy(i => i.Margin);
+        if (best is not null) Run(new BuyIndustryCommand(best.Id, IndustryMath.Valuation(_w, best)));
+    }
 }
