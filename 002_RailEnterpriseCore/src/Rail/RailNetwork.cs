@@ -175,7 +175,7 @@ public sealed class RailNetwork
         foreach (var (ei, k) in Nearby(p, snapM + 100))
         {
             var e = Edges[ei];
-            if (e.Owner != company || e.State is not (EdgeState.Active or EdgeState.Closed)) continue;
+            if (e.Owner != company || e.State is not (EdgeState.UnderConstruction or EdgeState.Active or EdgeState.Closed)) continue;
             // The last sample starts no segment.
             if (k >= e.S.Length - 1) continue;
             var a = new Vec2(e.X[k], e.Y[k]); var b = new Vec2(e.X[k + 1], e.Y[k + 1]);

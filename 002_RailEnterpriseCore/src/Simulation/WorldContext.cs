@@ -1,3 +1,4 @@
+using RailEnterprise.Core.Common;
 using RailEnterprise.Core.Data;
 
 namespace RailEnterprise.Core.Simulation;
@@ -31,5 +32,5 @@ public sealed class WorldContext(World world)
     /// </summary>
     public void Emit(EventKind kind, EventSeverity severity, string text,
         EntityKind entity = EntityKind.None, int index = -1)
-        => World.Events.Add(new GameEvent(this.Day, kind, severity, text, entity, index));
+        => World.Events.Add(new GameEvent(this.Day, kind, severity, text, entity, index, CompanyId.None));
 }
