@@ -13,6 +13,8 @@ using RailEnterprise.Core.Rail;
 using RailEnterprise.Core.Simulation;
 using RailEnterprise.Protocol;
 using RailEnterprise.Protocol.Messages;
+using EventInfo = RailEnterprise.Protocol.Messages.EventInfo;
+using SaveInfo = RailEnterprise.Protocol.Messages.SaveInfo;
 
 namespace RailEnterprise.Server;
 
@@ -167,10 +169,10 @@ public sealed class GameHost : IDisposable
     public Task<(Session? Session, Reject? Reject)> OpenSessionAsync(Hello hello) =>
         InvokeAsync<(Session?, Reject?)>(w =>
         {
-            if (hello.ProtocolVersion != 1)
+            if (hello.ProtocolVersion != Frame.ProtocolVersion)
                 return (null, new Reject
                 {
-                    Code = RejectCode.VersionMismatch,
+                    Code = RejectCode.ProtocolVersion,
                     Reason = $"Versione del protocollo {hello.ProtocolVersion}, il server usa la 1",
                 });
             if (_config.Token.Length > 0 && !FixedTimeEquals(hello.Token, _config.Token))
@@ -278,7 +280,7 @@ public sealed class GameHost : IDisposable
                         StartYear = ng.StartYear > 0 ? ng.StartYear : null,
                         DifficultyId = baseDif.Id,
                         DifficultyOverride = ng.Overrides.Count > 0 ? DifficultyOverrides.Apply(baseDif, ng.Overrides) : null,
-                        Endless = ng.EndlessFlags != 0 ? (EndlessFlags)ng.EndlessFlags : EndlessFlags.All,
+                        Endless = ng.EndlessFlags != 0 ? (EndlessFlags)ng.EndlessFlags : EndlessFlags.Default,
                     };
                     ReplaceWorld(WorldFactory.Create(_data, s2), $"nuova partita, seme {s2.Seed}");
                 }
@@ -303,6 +305,7 @@ public sealed class GameHost : IDisposable
     private void ReplaceWorld(World world, string why)
     {
         _world = world;
+        if (_record != null) world.CommandLog = []; // la registrazione prosegue sul mondo nuovo
         _pending.Clear(); // i comandi in coda erano per l'altra partita: usciti i risultati li si scarta
         _dayEvents.Clear();
         _lastTerrainHash = world.Terrain.ComputeHash();
@@ -393,9 +396,6 @@ public sealed class GameHost : IDisposable
                 Created = result.Created,
                 Tick = result.Tick,
             });
-            // dopo un voto riuscito chi l'ha chiesto riceve subito il quadro aggiornato
-            if (result.Ok && result.Type is CommandType.CreateVoteMotion or CommandType.CastVote)
-                origin.From.Send(Projection.Employment(world, origin.From.Company));
         }
 
         foreach (var alert in world.Alerts)
@@ -512,7 +512,7 @@ public sealed class GameHost : IDisposable
         var edges = new List<EdgeInfo>();
         foreach (var edge in _world.Network.Edges)
         {
-            if (edge.State == EdgeState.Removed) continue;
+            if (edge.State == EdgeState.Demolished) continue;
             var info = Projection.Edge(_world, edge);
             edges.Add(info);
             s.EdgeHashes[edge.Id.Value] = Projection.Hash(info);
@@ -587,7 +587,7 @@ public sealed class GameHost : IDisposable
         var edges = new List<(int Id, ulong Hash, EdgeInfo Info)>();
         foreach (var edge in _world.Network.Edges)
         {
-            if (edge.State == EdgeState.Removed) continue;
+            if (edge.State == EdgeState.Demolished) continue;
             var info = Projection.Edge(_world, edge);
             edges.Add((edge.Id.Value, Projection.Hash(info), info));
         }
@@ -687,12 +687,12 @@ public sealed class GameHost : IDisposable
         var world = _world;
         switch (m.Kind)
         {
-            case DetailKind.Train when m.Target >= 0 && m.Target < world.Trains.Count:
+            case DetailKind.TrainCard when m.Target >= 0 && m.Target < world.Trains.Count:
                 var train = world.Trains[m.Target];
                 if (train != null && !train.Removed && train.Owner == s.Company)
                     s.Send(Projection.Card(world, train));
                 break;
-            case DetailKind.Depot when m.Target >= 0 && m.Target < world.Network.Depots.Count:
+            case DetailKind.Workshop when m.Target >= 0 && m.Target < world.Network.Depots.Count:
                 var depot = world.Network.Depots[m.Target];
                 if (depot != null && depot.Owner == s.Company && world.Network.IsAlive(depot))
                     s.Send(Projection.Workshop(world, depot));
@@ -700,10 +700,10 @@ public sealed class GameHost : IDisposable
             case DetailKind.Employment:
                 s.Send(Projection.Employment(world, s.Company));
                 break;
-            case DetailKind.CompanyCard when m.Target >= 0 && m.Target < world.Companies.Count:
+            case DetailKind.Company when m.Target >= 0 && m.Target < world.Companies.Count:
                 s.Send(Projection.CompanyCard(world, world.Companies[m.Target]));
                 break;
-            case DetailKind.IndustryCard when m.Target >= 0 && m.Target < world.Industries.Count && !world.Industries[m.Target].Closed:
+            case DetailKind.Industry when m.Target >= 0 && m.Target < world.Industries.Count && !world.Industries[m.Target].Closed:
                 s.Send(Projection.IndustryCard(world, world.Industries[m.Target]));
                 break;
             case DetailKind.Chronicle:

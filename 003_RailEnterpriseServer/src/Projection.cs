@@ -313,26 +313,23 @@ public static class Projection
 
     public static TrainMaintenanceStatus MaintenanceStatus(Train t)
     {
-        // Checks run in precedence order: Delayed beats Towed, Towed beats Workshop, Workshop
-        // beats Broken. A broken train being towed therefore reports Towed, and reordering these
-        // checks changes what players see.
-        if (t.State == TrainState.Delayed)
-        {
-            return TrainMaintenanceStatus.Delayed;
-        }
+        // Checks run in precedence order: Towed beats Workshop, Workshop beats a failure on the
+        // line. A broken train being towed therefore reports Towed, and reordering these checks
+        // changes what players see.
         if (t.Towed)
         {
             return TrainMaintenanceStatus.Towed;
         }
         if (t.InWorkshop)
         {
-            return TrainMaintenanceStatus.Workshop;
+            return t.Failure != FailureKind.None ? TrainMaintenanceStatus.InWorkshop : TrainMaintenanceStatus.Booked;
         }
-        if (t.Failure == FailureKind.Breakdown)
+        return t.Failure switch
         {
-            return TrainMaintenanceStatus.Broken;
-        }
-        return t.MaintenanceDepot.IsValid ? TrainMaintenanceStatus.Assigned : TrainMaintenanceStatus.NoDepot;
+            FailureKind.Minor => TrainMaintenanceStatus.MinorFailure,
+            FailureKind.None => TrainMaintenanceStatus.InService,
+            _ => TrainMaintenanceStatus.Stranded,
+        };
     }
 
     public static MaintenanceCard Card(World w, Train t)
@@ -462,17 +459,17 @@ public static class Projection
     {
         switch (reason)
         {
-            case UncoveredReason.NoPath:
+            case UncoveredReason.NoStation:
                 return "nessuna stazione serve il posto di lavoro";
-            case UncoveredReason.NoTown:
+            case UncoveredReason.NoTownInReach:
                 // The travel-time limit shown depends on the class: staff and workers have
                 // separate maxima, printed as whole minutes.
                 return $"nessuna città raggiungibile entro {(cls == PaxClass.Staff ? w.Data.Balance.Employment.StaffMaxMinutes : w.Data.Balance.Employment.WorkerMaxMinutes):F0} min";
-            case UncoveredReason.NoWorker:
+            case UncoveredReason.NoFreeWorkers:
                 return "le città raggiungibili non hanno lavoratori liberi";
-            case UncoveredReason.NoAmenity:
+            case UncoveredReason.NoStaffServices:
                 return "città senza servizi per il personale";
-            case UncoveredReason.OverCapacity:
+            case UncoveredReason.LineCapacity:
                 // The generic word is used when the line id is invalid or falls outside the line
                 // list.
                 return "capacità delle carrozze insufficiente sulla " + (line.IsValid && line.Value < w.Lines.Count ? w.Lines[line.Value].Name : "linea");
@@ -525,7 +522,7 @@ public static class Projection
             // ReasonText returns an empty string when there is nothing to report, and those are
             // dropped before joining. A workplace with no problem gets an empty reason, and one
             // with both kinds gets the worker text, "; ", then the staff text.
-            string reason = string.Join("; ", new[] { ReasonText(w, p.WorkersReason, p.WorkersReasonLine, PaxClass.Normal), ReasonText(w, p.StaffReason, p.StaffReasonLine, PaxClass.Staff) }.Where(x => x.Length > 0));
+            string reason = string.Join("; ", new[] { ReasonText(w, p.WorkersReason, p.WorkersReasonLine, PaxClass.Worker), ReasonText(w, p.StaffReason, p.StaffReasonLine, PaxClass.Staff) }.Where(x => x.Length > 0));
             report.Rows.Add(new EmploymentRow
             {
                 Industry = p.Ref.Index,
@@ -610,7 +607,7 @@ public static class Projection
     {
         // Removed trains, trains without a route and trains in the Depot state get no motion
         // record, and callers receive null.
-        if (t.Removed || t.Route.Count == 0 || t.State == TrainState.Depot)
+        if (t.Removed || t.Route.Count == 0 || t.State == TrainState.InDepot)
         {
             return null;
         }

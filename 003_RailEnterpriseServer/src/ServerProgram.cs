@@ -118,7 +118,7 @@ public static class ServerProgram
         return app;
     }
 
-    /// Modalità `--health-check`: niente host né socket, solo la richiesta su loopback.
+    /// Modalità `--healthcheck`: niente host né socket, solo la richiesta su loopback.
     private static int HealthCheck(ServerConfig config)
     {
         try
@@ -142,7 +142,7 @@ public sealed class HostHolder
     /// <summary>
     /// Null until the end of Build; do not read it while the app is still being built.
     /// </summary>
-    public GameHost Host { get; set; }
+    public GameHost? Host { get; set; }
 }
 
 /// Una riga dell'archivio per il client: metadati e niente altro (il contenuto non gli serve).

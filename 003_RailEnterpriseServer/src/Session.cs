@@ -54,8 +54,8 @@ public sealed class Session
     /// <summary>Hash delle tratte possedute, per il delta.</summary>
     public Dictionary<int, ulong> EdgeHashes { get; } = [];
 
-    /// <summary>Ultima motion inviata per veicolo.</summary>
-    public Dictionary<int, (long Tick, byte Reliability)> MotionSent { get; } = [];
+    /// <summary>Ultima motion inviata per treno.</summary>
+    public Dictionary<int, (long Tick, byte State)> MotionSent { get; } = [];
 
     /// <summary>Full state obbligatorio al prossimo invio.</summary>
     public bool NeedsFullState { get; set; } = true;

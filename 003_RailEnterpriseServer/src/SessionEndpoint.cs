@@ -6,13 +6,13 @@ using RailEnterprise.Protocol.Messages;
 namespace RailEnterprise.Server;
 
 /// <summary>
-/// Endpoint <c>GET /session</c> con upgrade WebSocket: dopo l'upgrade attende
-/// Hello o Resume entro un tempo massimo, poi inoltra al socket la coda
-/// d'uscita della sessione.
+/// Endpoint <c>GET /ws</c> con upgrade WebSocket: dopo l'upgrade attende
+/// Hello (che può riprendere una sessione) entro un tempo massimo, poi inoltra
+/// al socket la coda d'uscita della sessione e all'host i messaggi del client.
 /// </summary>
 public static class SessionEndpoint
 {
-    /// <summary>Tempo massimo per ricevere Hello o Resume dopo l'upgrade.</summary>
+    /// <summary>Tempo massimo per ricevere Hello dopo l'upgrade.</summary>
     private static readonly TimeSpan HelloTimeout = TimeSpan.FromSeconds(10);
 
     /// <summary>
@@ -51,28 +51,20 @@ public static class SessionEndpoint
         {
             return;
         }
-        Session session;
+        Session? session;
         Reject? reject;
         if (message is Hello hello)
         {
-            (session, reject) = host.Login(hello);
+            (session, reject) = await host.OpenSessionAsync(hello);
             // The check skips building the log arguments when Information is off.
             if (reject is null && log.IsEnabled(Microsoft.Extensions.Logging.LogLevel.Information))
             {
-                log.LogInformation("login {Company} (sessione {Session})", session.Company, session.Id);
-            }
-        }
-        else if (message is Resume resume)
-        {
-            (session, reject) = host.Resume(resume);
-            if (reject is null && log.IsEnabled(Microsoft.Extensions.Logging.LogLevel.Information))
-            {
-                log.LogInformation("resume {Company} (sessione {Session})", session.Company, session.Id);
+                log.LogInformation("login {Company} (sessione {Session})", session!.Company, session.Id);
             }
         }
         else
         {
-            await CloseAsync(socket, WebSocketCloseStatus.PolicyViolation, "attesi Hello o Resume");
+            await CloseAsync(socket, WebSocketCloseStatus.PolicyViolation, "atteso Hello");
             return;
         }
 
@@ -87,30 +79,41 @@ public static class SessionEndpoint
             {
                 // il client se n'è già andato
             }
-            await CloseAsync(socket, WebSocketCloseStatus.PolicyViolation, reject.Text);
+            await CloseAsync(socket, WebSocketCloseStatus.PolicyViolation, reject.Reason);
             return;
         }
 
         using var cts = CancellationTokenSource.CreateLinkedTokenSource(context.RequestAborted);
-        Task sendLoop = session.SendLoopAsync(socket, cts.Token);
+        Task sendLoop = session!.SendLoopAsync(socket, cts.Token);
+        Task receiveLoop = ReceiveLoopAsync(socket, session, host, cts.Token);
         try
         {
-            await sendLoop;
+            // Whichever loop ends first ends the connection.
+            await Task.WhenAny(sendLoop, receiveLoop);
+            cts.Cancel();
+            await Task.WhenAll(sendLoop, receiveLoop);
         }
-        catch (Exception ex) when (ex is OperationCanceledException or IOException or WebSocketException)
+        catch (Exception ex) when (ex is OperationCanceledException or IOException or WebSocketException or ProtocolException)
         {
             // disconnessione normale
         }
         finally
         {
-            // Only the first path to notice the drop stamps the disconnection time.
-            if (session.Connected)
-            {
-                session.MarkDisconnected(host.World.Clock.TotalMs);
-                log.LogInformation("disconnessione {Company} (sessione {Session})", session.Company, session.Id);
-            }
+            // The drop is stamped on the game thread.
+            host.Detach(session);
+            log.LogInformation("disconnessione {Company} (sessione {Session})", session.Company, session.Id);
             // Runs on every exit, including a queue closed for overflow.
             await CloseAsync(socket, WebSocketCloseStatus.NormalClosure, "");
+        }
+    }
+
+    /// <summary>Passa all'host ogni messaggio del client, fino al close.</summary>
+    private static async Task ReceiveLoopAsync(WebSocket socket, Session session, GameHost host, CancellationToken ct)
+    {
+        using var buffer = new MemoryStream();
+        while (await ReceiveAsync(socket, buffer, ct) is { } message)
+        {
+            host.Receive(session, message);
         }
     }
 
