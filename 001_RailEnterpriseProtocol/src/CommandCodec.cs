@@ -96,7 +96,7 @@ public static class CommandCodec
     /// </summary>
     public static GameCommand Read(CommandType type, ref SpanReader r)
     {
-        var command = type switch
+        GameCommand command = type switch
         {
             CommandType.BuildTrack => ReadBuildTrack(ref r),
             CommandType.RenewTrack => new RenewTrackCommand(new EdgeId(r.I32())),
@@ -167,7 +167,7 @@ public static class CommandCodec
     /// </summary>
     private static BuildTrackCommand ReadBuildTrack(ref SpanReader r)
     {
-        var count = r.Count();
+        var count = r.Count(16);
         var polyline = new Vec2[count];
         for (var i = 0; i < count; i++) polyline[i] = r.Vec2();
         return new BuildTrackCommand(
@@ -180,7 +180,7 @@ public static class CommandCodec
     private static ComposeTrainCommand ReadCompose(ref SpanReader r)
     {
         var depot = new DepotId(r.I32());
-        var count = r.Count();
+        var count = r.Count(4);
         var vehicles = new VehicleId[count];
         for (var i = 0; i < count; i++) vehicles[i] = new VehicleId(r.I32());
         return new ComposeTrainCommand(depot, vehicles, OptionalString(ref r));
@@ -188,9 +188,9 @@ public static class CommandCodec
 
     /// <summary>
     /// Each stop takes a fixed 4+1+1+1+4 bytes, assuming Bool is one byte. The reader below must
-    /// keep the same field order.
+    /// keep the same field order. LineInfo uses the same layout.
     /// </summary>
-    private static void Stops(ref SpanWriter w, IReadOnlyList<LineStop> stops)
+    internal static void Stops(ref SpanWriter w, IReadOnlyList<LineStop> stops)
     {
         w.Count(stops.Count);
         foreach (var s in stops)
@@ -200,9 +200,9 @@ public static class CommandCodec
         }
     }
 
-    private static LineStop[] Stops(ref SpanReader r)
+    internal static LineStop[] Stops(ref SpanReader r)
     {
-        var count = r.Count();
+        var count = r.Count(11);
         var stops = new LineStop[count];
         for (var i = 0; i < count; i++)
             stops[i] = new LineStop(new StationId(r.I32()), r.Bool(), r.Bool(), r.Bool(), r.I32());

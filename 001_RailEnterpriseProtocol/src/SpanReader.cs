@@ -99,6 +99,15 @@ public ref struct SpanReader(ReadOnlySpan<byte> data)
         return (int)n;
     }
 
+    /// <summary>Un conteggio di elementi di <paramref name="bytes"/> byte ciascuno, che devono stare in quelli rimasti.</summary>
+    /// <remarks>Per gli array: la lunghezza si alloca prima di leggerli.</remarks>
+    public int Count(int bytes)
+    {
+        int n = Count();
+        if ((long)n * bytes > Remaining) throw new ProtocolException($"conteggio non plausibile: {n}");
+        return n;
+    }
+
     /// <summary>Una stringa codificata in UTF-8.</summary>
     public string String()
     {
@@ -116,6 +125,26 @@ public ref struct SpanReader(ReadOnlySpan<byte> data)
     /// <summary>Un valore che rappresenta le cordinate di un punto nello spazio.</summary>
     public Vec2 Vec2() => new(F64(), F64());
 
+    /// <summary>Un elenco di record, preceduto dal conteggio; ogni elemento lo legge <paramref name="read"/>.</summary>
+    public List<T> List<T>(ReadItem<T> read)
+    {
+        // The list grows only as elements are read, so a forged count allocates nothing.
+        List<T> items = [];
+        for (int i = Count(), n = 0; n < i; n++) items.Add(read(ref this));
+        return items;
+    }
+
+    /// <summary>Un array di interi a 32 bit, preceduto dal conteggio.</summary>
+    public int[] I32s()
+    {
+        int[] values = new int[Count(4)];
+        for (int i = 0; i < values.Length; i++) values[i] = I32();
+        return values;
+    }
+
     /// <summary>Il byte dei flag; se il messaggio è finito vale 0. Implementato per tollerare le versioni compatibili.</summary>
     public byte Flags() => Remaining > 0 ? U8() : (byte)0;
 }
+
+/// <summary>Legge un elemento di un elenco: il <c>Read</c> statico di un record.</summary>
+public delegate T ReadItem<T>(ref SpanReader r);

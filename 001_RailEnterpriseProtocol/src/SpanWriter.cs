@@ -129,6 +129,20 @@ public ref struct SpanWriter
         F64(v.Y);
     }
 
+    /// <summary>Un elenco di record, preceduto dal conteggio.</summary>
+    public void List<T>(IReadOnlyCollection<T> items) where T : Messages.IWritable
+    {
+        Count(items.Count);
+        foreach (T item in items) item.Write(ref this);
+    }
+
+    /// <summary>Un array di interi a 32 bit, preceduto dal conteggio.</summary>
+    public void I32s(int[] values)
+    {
+        Count(values.Length);
+        foreach (int v in values) I32(v);
+    }
+
     /// <summary>Il byte dei flag, riservato per estendere i messaggi.</summary>
     public void Flags(byte flags) => U8(flags);
 }

@@ -432,8 +432,8 @@ public sealed class ClientWorld
 }
 
 /// <summary>Eccezione lanciata quando il server rifiuta la sessione.</summary>
-public sealed class SessionRejectedException : Exception
+public sealed class SessionRejectedException(Reject reject) : Exception(reject.Reason)
 {
     /// <summary>Esito riportato dal server.</summary>
-    public Reject Reject { get; }
+    public Reject Reject { get; } = reject;
 }

@@ -9,9 +9,9 @@ public enum DetailKind : byte
 {
     /// <summary>Scheda locomotore: composizione, manutenzione, usura, officina.</summary>
     TrainCard = 1,
-    /// <summary>Registro dell'officina che ha scritto l'ultimo referto di quel treno.</summary>
+    /// <summary>Registro dell'officina di un deposito: il bersaglio è l'indice del deposito.</summary>
     Workshop = 2,
-    /// <summary>Pagina di colloquio del mercato del lavoro di un comune.</summary>
+    /// <summary>Il mercato del lavoro visto dall'impresa di chi chiede; il bersaglio non conta.</summary>
     Employment = 3,
     /// <summary>Scheda compagnia (D1).</summary>
     Company = 4,

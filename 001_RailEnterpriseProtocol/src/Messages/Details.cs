@@ -27,7 +27,7 @@ public sealed class RequestDetail : IMessage
 }
 
 /// <summary>Descrive la quota d'azioni d'un detentore.</summary>
-public sealed class HoldingInfo
+public sealed class HoldingInfo : IWritable
 {
     /// <summary>Il detentore: un indice d'impresa, oppure <see cref="Founder"/> o <see cref="Market"/>.</summary>
     public int Holder { get; init; }
@@ -60,7 +60,7 @@ public sealed class HoldingInfo
 }
 
 /// <summary>Sintesi di anno d'un'impresa: i conti, la flotta, la rete e il prezzo dell'azione.</summary>
-public sealed class CompanyYearInfo
+public sealed class CompanyYearInfo : IWritable
 {
     public int Year { get; init; }
     public Money NetWorth { get; init; }
@@ -196,7 +196,7 @@ public sealed class CompanyCard : IMessage
 }
 
 /// <summary>Fermata d'un'industria: il giorno e la durata d'impedimento.</summary>
-public sealed class IndustryStopInfo
+public sealed class IndustryStopInfo : IWritable
 {
     /// <summary>Il giorno della fermata.</summary>
     public long Day { get; init; }
@@ -293,7 +293,7 @@ public sealed class IndustryCard : IMessage
 }
 
 /// <summary>Un record della partita: titolo, valore e anno.</summary>
-public sealed class RecordInfo
+public sealed class RecordInfo : IWritable
 {
     /// <summary>Il titolo del record.</summary>
     public string Title { get; init; } = "";
