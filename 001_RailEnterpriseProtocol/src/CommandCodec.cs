@@ -151,7 +151,7 @@ public static class CommandCodec
                 OrderPartsCommand o => o with { Industry = new IndustryId(r.I32()) },
                 RespondBidCommand b => b with
                 {
-                    Defense = Enum<BidDefense>(r.U8(), 3),
+                    Defense = Enum<BidDefense>(r.U8(), 4),
                     Knight = new CompanyId(r.I32()),
                 },
                 _ => command,
