@@ -787,6 +787,36 @@ public static class Projection
         SharePrice = new Money(y.SharePriceCents),
     };
 
+    /// <summary>
+    /// Cronistoria della compagnia del giocatore: anni, traguardi, primati e, a partita finita,
+    /// come è finita.
+    /// </summary>
+    public static Chronicle Chronicle(World w)
+    {
+        Company c = w.Player;
+        var records = new List<RecordInfo>();
+        if (c.History.Count > 0)
+        {
+            CompanyYear revenue = c.History.MaxBy(y => y.RevenueCents);
+            CompanyYear worth = c.History.MaxBy(y => y.NetWorthCents);
+            CompanyYear trains = c.History.MaxBy(y => y.Trains);
+            records.Add(new RecordInfo { Title = "Ricavi più alti", Value = new Money(revenue.RevenueCents).ToString(), Year = revenue.Year });
+            records.Add(new RecordInfo { Title = "Patrimonio più alto", Value = new Money(worth.NetWorthCents).ToString(), Year = worth.Year });
+            records.Add(new RecordInfo { Title = "Flotta più grande", Value = $"{trains.Trains} treni", Year = trains.Year });
+        }
+        return new Chronicle
+        {
+            Company = c.Id.Value,
+            GameOverDay = w.GameOver?.Day ?? -1,
+            GameOverReason = (byte)(w.GameOver?.Reason ?? GameOverReason.None),
+            GameOverText = w.GameOver?.Text ?? "",
+            Winner = w.GameOver?.Winner.Value ?? -1,
+            Years = c.History.Select(YearInfo).ToList(),
+            Milestones = c.Milestones.Select(m => new MilestoneInfo { Day = m.Day, Text = m.Text }).ToList(),
+            Records = records,
+        };
+    }
+
     public static CompanyCard CompanyCard(World w, Company c)
     {
         // Holder -1 is the founder and -2 the public, and both rows are always present even at
