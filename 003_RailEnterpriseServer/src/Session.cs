@@ -95,6 +95,7 @@ public sealed class Session
         EntityHashes.Clear();
         EdgeHashes.Clear();
         MotionSent.Clear();
+        ChronicleSent = false;
         // Forces a full state next, because the delta caches from the previous socket are gone.
         NeedsFullState = true;
     }
