@@ -54,8 +54,8 @@ public sealed class Session
     /// <summary>Hash delle tratte possedute, per il delta.</summary>
     public Dictionary<int, ulong> EdgeHashes { get; } = [];
 
-    /// <summary>Ultima motion inviata per veicolo.</summary>
-    public Dictionary<int, (long Tick, byte Reliability)> MotionSent { get; } = [];
+    /// <summary>Ultima motion inviata per treno.</summary>
+    public Dictionary<int, (long Tick, byte State)> MotionSent { get; } = [];
 
     /// <summary>Full state obbligatorio al prossimo invio.</summary>
     public bool NeedsFullState { get; set; } = true;
@@ -95,6 +95,7 @@ public sealed class Session
         EntityHashes.Clear();
         EdgeHashes.Clear();
         MotionSent.Clear();
+        ChronicleSent = false;
         // Forces a full state next, because the delta caches from the previous socket are gone.
         NeedsFullState = true;
     }
