@@ -52,15 +52,14 @@ public sealed class AiAgent
         double Score, DepotId Supply);
 
     private sealed record Est(VehicleDef Loco, VehicleDef Car, int Cars, int Trains, double Revenue,
-        double Cost, long Capital, double Minutes)
+        double Cost, long Capital, double Minutes, bool Double)
     {
         /// <summary>Annual operating result over the capital: 0.2 means a fifth of the capital back
         /// each year.</summary>
         public double Roi => Capital > 0 ? (Revenue - Cost) / Capital : 0;
     }
 
-    private sealed record Proposal(Cand C, Vec2 A, Vec2 B, List<Vec2> Path, Vec2? Depot, bool DepotAtA,
-        string TrackClass, Est E);
+    private sealed record Proposal(Cand C, Vec2 A, Vec2 B, List<Vec2> Path, Vec2? Depot, string TrackClass, Est E);
 
     // ------------------------------------------------------------------ turni
 
@@ -73,18 +72,13 @@ public sealed class AiAgent
             _s.PolicySet = true;
         }
 
+        // Cassa sotto zero: un prestito prima che i giorni in rosso portino alla bancarotta.
+        if (_c.Cash.IsNegative) Afford(0);
         AnswerBids();
         AnswerAgreements();
-        foreach (AiProject pr in _s.Projects.ToList())
+        foreach (AiProject pr in _s.Projects)
         {
-            if (pr.Stage is AiProjectStage.Construction or AiProjectStage.Equip)
-            {
-                Equip(pr);
-            }
-            else if (pr.Stage == AiProjectStage.Running)
-            {
-                Grow(pr);
-            }
+            if (pr.Stage is AiProjectStage.Construction or AiProjectStage.Equip) Equip(pr);
         }
 
         Gridlock();
@@ -92,6 +86,11 @@ public sealed class AiAgent
 
     public void Monthly()
     {
+        foreach (AiProject pr in _s.Projects)
+        {
+            if (pr.Stage == AiProjectStage.Running && !pr.SupplyFor.IsValid) Grow(pr);
+        }
+
         Review();
         Plan();
         Finance();
@@ -264,30 +263,42 @@ public sealed class AiAgent
     private string DepotSize => _w.Data.Construction.Costs.DepotBySize.MinBy(kv => kv.Value).Key;
 
     /// <summary>
-    /// Il conto di una linea a due capi lunga km: treni che bastano per le unità (o i pendolari) al
-    /// giorno, fino a TrainsPerLine; ricavi e costi d'esercizio di un anno; capitale con le opere
-    /// in infra.
+    /// Il conto di una linea tra due capi a km in linea d'aria (la tariffa) e trackKm di binario (i
+    /// tempi): treni che bastano per le unità (o i pendolari) al giorno; ricavi e costi d'esercizio
+    /// di un anno; capitale con le opere in infra e il binario. Su binario semplice i treni si
+    /// incrociano solo in stazione e ne basta uno; col binario doppio (a costo double) fino a
+    /// TrainsPerLine e ai binari di stazione liberi (room). Vale il conto che rende di più.
     /// </summary>
-    private Est? Estimate(AiProjectKind kind, int good, double km, double units, long infra, double trackSpeed)
+    private Est? Estimate(AiProjectKind kind, int good, double km, double trackKm, double units, long infra,
+        long single, long @double, double trackSpeed, int room)
     {
         VehicleDef? car = kind == AiProjectKind.Freight ? Wagon(good) : _coach;
         if (_loco is null || car is null) return null;
         var sp = _w.Data.Construction.Stations;
         int cars = Math.Clamp(_p.WagonsPerTrain, 1, _w.Data.Construction.Operations.MaxVehiclesPerTrain - 1);
         double speed = Math.Min(trackSpeed, Math.Min(_loco.MaxSpeedKmh, car.MaxSpeedKmh));
-        double days = Estimators.RoundTripDays(_w, km, speed);
+        double days = Estimators.RoundTripDays(_w, trackKm, speed);
         double perTrain = cars * (car.Capacity ?? car.PaxCapacity ?? 0) / days;
         if (perTrain <= 0) return null;
-        int trains = Math.Clamp((int)Math.Ceiling(units / perTrain), 1, Math.Max(1, _p.TrainsPerLine));
-        double carried = Math.Min(units, trains * perTrain) * _w.Calendar.DaysPerYear;
         // Commuters ride twice a day, to work and back.
-        double revenue = kind == AiProjectKind.Freight
-            ? carried * Estimators.FreightPerUnit(_w, good, km)
-            : carried * 2 * Estimators.PassengerPerTrip(_w, PaxClass.Worker, km);
-        double cost = trains * Estimators.TrainCostPerYear(_w, _loco, car, cars) + km * _p.TrackUpkeepPerKmPerYear
-                      + 2 * _p.Platforms * sp.UpkeepPerPlatformPerYear + sp.DepotUpkeepPerYear.GetValueOrDefault(DepotSize);
-        return new Est(_loco, car, cars, trains, revenue, cost,
-            infra + trains * Estimators.TrainPrice(_loco, car, cars), days * _w.Calendar.TrainMinutesPerDay / 2);
+        double fare = kind == AiProjectKind.Freight ? Estimators.FreightPerUnit(_w, good, km)
+            : 2 * Estimators.PassengerPerTrip(_w, PaxClass.Worker, km);
+        double fixedCost = trackKm * _p.TrackUpkeepPerKmPerYear + 2 * _p.Platforms * sp.UpkeepPerPlatformPerYear
+                           + sp.DepotUpkeepPerYear.GetValueOrDefault(DepotSize);
+        Est? best = null;
+        foreach (bool dbl in new[] { false, true })
+        {
+            int trains = Math.Clamp((int)Math.Ceiling(units / perTrain), 1, dbl ? Math.Max(1, Math.Min(_p.TrainsPerLine, room)) : 1);
+            if (dbl && trains < 2) break;
+            double revenue = Math.Min(units, trains * perTrain) * _w.Calendar.DaysPerYear * fare;
+            var e = new Est(_loco, car, cars, trains, revenue,
+                fixedCost + trains * Estimators.TrainCostPerYear(_w, _loco, car, cars),
+                infra + (dbl ? @double : single) + trains * Estimators.TrainPrice(_loco, car, cars),
+                days * _w.Calendar.TrainMinutesPerDay / 2, dbl);
+            if (best is null || e.Roi > best.Roi) best = e;
+        }
+
+        return best;
     }
 
     /// <summary>
@@ -303,10 +314,11 @@ public sealed class AiAgent
         var eb = _w.Data.Balance.Employment;
         int dpm = _w.Calendar.DaysPerMonth;
         var track = TrackClass();
+        // Un'industria già nel bacino di una stazione, di chiunque, dà la merce a quella.
         var served = new HashSet<int>();
         foreach (Station st in net.Stations)
         {
-            if (st.Owner == _c.Id && net.IsAlive(st)) served.UnionWith(st.Industries.Select(i => i.Value));
+            if (net.IsAlive(st)) served.UnionWith(st.Industries.Select(i => i.Value));
         }
 
         foreach (Industry src in _w.Industries)
@@ -317,7 +329,13 @@ public sealed class AiAgent
             {
                 int g = outs[o].GoodIndex;
                 if (_w.Data.Goods[g].Service) continue;
-                double supply = (double)src.Def.Capacity(src.Level) / dpm * outs[o].PerCycle / outs[0].PerCycle;
+                // A plant whose inputs do not arrive makes nothing.
+                double supply = (double)src.Def.Capacity(src.Level) / dpm * outs[o].PerCycle / outs[0].PerCycle
+                                * (src.Def.Recipe.Inputs.Count == 0 ? 1 : src.InputStock.Any(x => x > 0) ? src.CovInput : 0);
+                // A mine that runs dry before the horizon earns only for the years it has left.
+                if (src.Def.Depletable && src.Site.IsValid)
+                    supply *= Math.Min(1, _w.Sites[src.Site.Value].ReserveTonnes
+                                          / (supply * _w.Calendar.DaysPerYear * _p.RevenueHorizonYears));
                 foreach (Industry dst in _w.Industries)
                 {
                     int i = dst.InputIndexOf(g);
@@ -337,15 +355,18 @@ public sealed class AiAgent
             double open = ind.JobsWorkers * (1 - _w.Data.Balance.Industry.OnSiteWorkerShare) - ind.ContractedWorkers;
             foreach (Town t in _w.Towns)
             {
-                if (_w.TownEdgeDistanceKm(t, ind.Position) > eb.WalkRadiusKm)
-                    Add(AiProjectKind.Commuter, -1, Of(t), Of(ind), Math.Min(open, t.FreeWorkers(tb)) * _p.CommuterCoverage);
+                double n = Math.Min(open, t.FreeWorkers(tb)) * _p.CommuterCoverage;
+                if (n >= _p.MinCommuters && _w.TownEdgeDistanceKm(t, ind.Position) > eb.WalkRadiusKm)
+                    Add(AiProjectKind.Commuter, -1, Of(t), Of(ind), n);
             }
         }
 
-        // Depositi propri a corto di ricambi: una linea che li porta da chi li produce o da un polo.
+        // Depositi propri scesi sotto NoPartsFactor della scorta iniziale (o desiderata, se minore):
+        // una linea che porta i ricambi da chi li produce o da un polo.
         foreach (Depot d in net.Depots)
         {
-            if (d.Owner != _c.Id || !net.IsAlive(d) || d.SpareParts >= d.PartsTarget * _p.NoPartsFactor
+            if (d.Owner != _c.Id || !net.IsAlive(d)
+                || d.SpareParts >= _p.NoPartsFactor * Math.Min(d.PartsTarget, _w.Data.Maintenance.Depots.InitialSpareParts)
                 || _s.Projects.Any(p => p.SupplyFor == d.Id && p.Stage != AiProjectStage.Abandoned)) continue;
             Station? st = net.Stations.Where(s => s.Owner == _c.Id && net.IsAlive(s) && s.Depots.Contains(d.Id))
                 .MinBy(s => Vec2.Distance(s.Position, d.Position));
@@ -371,12 +392,14 @@ public sealed class AiAgent
             bool isSupply = a.Station.IsValid || b.Station.IsValid;
             // A rough price: the straight line a fifth longer, two stations and a depot.
             double pathKm = km * 1.2;
-            long infra = Estimators.RoughTrackCost(_w, _c, pathKm) + 2 * Estimators.StationCost(_w, _c, _p.Platforms)
-                         + Estimators.DepotCost(_w, _c, DepotSize);
-            if (Estimate(kind, good, pathKm, units * _p.AssumedEfficiency, infra, track.Speed) is not { } e) return;
+            long rough = Estimators.RoughTrackCost(_w, _c, pathKm);
+            long infra = 2 * Estimators.StationCost(_w, _c, _p.Platforms) + Estimators.DepotCost(_w, _c, DepotSize);
+            if (Estimate(kind, good, km, pathKm, units * _p.AssumedEfficiency, infra, rough,
+                    (long)(rough * _w.Data.Construction.Costs.DoubleTrackMultiplier), track.Speed, 2 * _p.Platforms - 1) is not { } e) return;
             if (kind == AiProjectKind.Commuter && e.Minutes
                 + 2 * _p.StationOffsetsM.FirstOrDefault() / 1000 / eb.WalkSpeedKmh * 60 > eb.WorkerMaxMinutes) return;
             var c = new Cand(kind, good, a, b, units * _p.AssumedEfficiency, key, 0, isSupply ? supply : DepotId.None);
+            if (Environment.GetEnvironmentVariable("AIDBG") != null) Trace($"cand {kind} {good} {km:F1}km units {units:F1} trains {e.Trains} rev {e.Revenue/100:F0} cost {e.Cost/100:F0} cap {e.Capital/100:F0} roi {e.Roi:P1} min {e.Minutes:F0}");
             if (!isSupply && e.Roi < Threshold(c)) return;
             list.Add(c with { Score = isSupply ? double.MaxValue : e.Roi * (Town(c) ? 1 + _p.TownBonus : 1) });
         }
@@ -419,10 +442,8 @@ public sealed class AiAgent
         return null;
     }
 
-    private double NearTown(Vec2 p) => _w.Towns.Count == 0 ? double.MaxValue : _w.Towns.Min(t => _w.TownEdgeDistanceKm(t, p));
-
-    private TrackPlan Preview(IReadOnlyList<Vec2> path, string cls) =>
-        RailCommandHandlers.PreparePlan(_w, _c, new BuildTrackCommand(path, TrackClass: cls) { Issuer = _c.Id }).Plan;
+    private TrackPlan Preview(IReadOnlyList<Vec2> path, string cls, bool dbl = false) =>
+        RailCommandHandlers.PreparePlan(_w, _c, new BuildTrackCommand(path, TrackClass: cls, DoubleTrack: dbl) { Issuer = _c.Id }).Plan;
 
     /// <summary>
     /// Il progetto vero: stazioni, percorso sulla griglia, anteprima del binario e del raccordo del
@@ -439,29 +460,35 @@ public sealed class AiAgent
         if (path is null || path.Count < 2) return Drop("nessun percorso");
         TrackPlan main = Preview(path, track.Id);
         if (!main.Valid) return Drop(main.Errors[0].Message);
-        long infra = main.TotalCost.Cents
-                     + (c.A.Station.IsValid ? 0 : Estimators.StationCost(_w, _c, Platforms(a.Value)))
+        long infra = (c.A.Station.IsValid ? 0 : Estimators.StationCost(_w, _c, Platforms(a.Value)))
                      + (c.B.Station.IsValid ? 0 : Estimators.StationCost(_w, _c, Platforms(b.Value)));
         Vec2? depot = null;
-        bool atA = NearTown(a.Value) <= NearTown(b.Value);
         if (!c.Supply.IsValid)
         {
-            // Il deposito sta dietro la stazione più vicina a una città, dove trova chi ci lavora,
-            // collegato da un raccordo diritto che prolunga la linea.
-            Vec2 end = atA ? a.Value : b.Value;
-            Vec2 back = (end - (atA ? path[1] : path[^2])).Normalized();
-            depot = Turns.Select(t => end + Turn(back, t) * _p.DepotOffsetM).Cast<Vec2?>()
-                .FirstOrDefault(p => Free(p!.Value, a.Value, b.Value));
+            // Il deposito sta dietro la prima stazione, su un raccordo che prolunga la linea.
+            Vec2 end = a.Value;
+            Vec2 back = (end - path[1]).Normalized();
+            TrackPlan? spur = null;
+            foreach (double t in Turns)
+            {
+                Vec2 p = end + Turn(back, t) * _p.DepotOffsetM;
+                if (!Free(p, a.Value, b.Value) || !(spur = Preview([p, end], track.Id)).Valid) continue;
+                depot = p;
+                break;
+            }
+
             if (depot is null) return Drop("nessun posto per il deposito");
-            TrackPlan spur = Preview([depot.Value, end], track.Id);
-            if (!spur.Valid) return Drop("raccordo del deposito: " + spur.Errors[0].Message);
-            infra += spur.TotalCost.Cents + Estimators.DepotCost(_w, _c, DepotSize);
+            infra += spur!.TotalCost.Cents + Estimators.DepotCost(_w, _c, DepotSize);
         }
 
-        Est? e = Estimate(c.Kind, c.Good, main.LengthM / 1000, c.Units, infra, track.Speed);
-        if (e is null) return Drop("nessun rotabile adatto");
+        int room = Room(c.A.Station, Platforms(a.Value), c.B.Station, c.B.Station.IsValid
+            ? _w.Network.Stations[c.B.Station.Value].Platforms : Platforms(b.Value), LineId.None);
+        TrackPlan dbl = Preview(path, track.Id, true);
+        Est? e = room < 1 ? null : Estimate(c.Kind, c.Good, Vec2.Distance(a.Value, b.Value) / 1000, main.LengthM / 1000,
+            c.Units, infra, main.TotalCost.Cents, dbl.Valid ? dbl.TotalCost.Cents : long.MaxValue / 4, track.Speed, room);
+        if (e is null) return Drop("nessun rotabile adatto o nessun binario di stazione libero");
         if (!c.Supply.IsValid && e.Roi < Threshold(c)) return Drop($"ritorno {e.Roi:P1} sotto la soglia {Threshold(c):P1}");
-        return new Proposal(c, a.Value, b.Value, path, depot, atA, track.Id, e);
+        return new Proposal(c, a.Value, b.Value, path, depot, track.Id, e);
 
         Proposal? Drop(string why)
         {
@@ -469,6 +496,15 @@ public sealed class AiAgent
             return null;
         }
     }
+
+    /// <summary>
+    /// Trains two stations hold without locking each other out: one fewer than their platforms,
+    /// less the trains that other lines bring there. A train claims the platform at the far end
+    /// before it enters single track, so with every platform of both ends taken none can leave.
+    /// </summary>
+    private int Room(StationId a, int platA, StationId b, int platB, LineId line) => platA + platB - 1
+        - _w.Trains.Count(t => !t.Removed && t.Line.IsValid && t.Line != line
+                               && _w.Lines[t.Line.Value].Stops.Any(s => s.Station == a || s.Station == b));
 
     private int Platforms(Vec2 p)
     {
@@ -494,7 +530,7 @@ public sealed class AiAgent
         };
         pr.StationA = pp.C.A.Station.IsValid ? pp.C.A.Station : Station(pp.A);
         pr.StationB = !pr.StationA.IsValid ? StationId.None : pp.C.B.Station.IsValid ? pp.C.B.Station : Station(pp.B);
-        bool ok = pr.StationB.IsValid && Track(pp.Path);
+        bool ok = pr.StationB.IsValid && Track(pp.Path, pp.E.Double);
         if (ok && pp.Depot is { } at)
         {
             CommandResult d = Run(new BuildDepotCommand(at, DepotSize));
@@ -504,7 +540,7 @@ public sealed class AiAgent
                 pr.Depot = new DepotId(d.Created[0]);
             }
 
-            ok = d.Ok && Track([at, pp.DepotAtA ? pp.A : pp.B]);
+            ok = d.Ok && Track([at, pp.A]);
         }
         else if (ok)
         {
@@ -532,10 +568,10 @@ public sealed class AiAgent
             return new StationId(r.Created[0]);
         }
 
-        bool Track(IReadOnlyList<Vec2> path)
+        bool Track(IReadOnlyList<Vec2> path, bool dbl = false)
         {
-            var cmd = new BuildTrackCommand(path, TrackClass: pp.TrackClass);
-            TrackPlan plan = Preview(path, pp.TrackClass);
+            var cmd = new BuildTrackCommand(path, TrackClass: pp.TrackClass, DoubleTrack: dbl);
+            TrackPlan plan = Preview(path, pp.TrackClass, dbl);
             if (!plan.Valid) return false;
             CommandResult r = Run(cmd with { ExpectedCostCents = plan.TotalCost.Cents });
             if (!r.Ok) return false;
@@ -591,24 +627,46 @@ public sealed class AiAgent
         Trace($"progetto {pr.Id} in esercizio con {pr.Trains.Count} treni");
     }
 
-    /// <summary>Un treno in più quando ai capi aspettano abbastanza carichi per AddTrainWaitingTrips
-    /// viaggi, o quando la linea è il collo di bottiglia dei pendolari.</summary>
+    /// <summary>
+    /// Quando alla prima stazione aspettano carichi per AddTrainWaitingTrips viaggi, o la linea è il
+    /// collo di bottiglia dei pendolari: binario doppio, poi un treno in più, mai oltre i binari di
+    /// stazione liberi.
+    /// </summary>
     private void Grow(AiProject pr)
     {
-        if (_ctx.Day < pr.GrowAfterDay || pr.Trains.Count >= _p.MaxTrainsPerLine) return;
-        pr.GrowAfterDay = _ctx.Day + 1;
-        double cap = pr.CarsPerTrain * (_w.Data.TryVehicle(pr.Car, out VehicleDef? car) && car is not null
-            ? car.Capacity ?? car.PaxCapacity ?? 0 : 0);
-        long waiting = 0;
-        foreach (StationId id in new[] { pr.StationA, pr.StationB })
+        var net = _w.Network;
+        Station a = net.Stations[pr.StationA.Value];
+        if (_ctx.Day < pr.GrowAfterDay || pr.Trains.Count >= Math.Min(_p.MaxTrainsPerLine,
+                Room(pr.StationA, a.Platforms, pr.StationB, net.Stations[pr.StationB.Value].Platforms, pr.Line))) return;
+        bool more;
+        if (pr.Kind == AiProjectKind.Commuter)
         {
-            foreach (Packet p in _w.Network.Stations[id.Value].Waiting) if (p.HopLine == pr.Line) waiting += p.Units;
+            more = _w.Industries.Any(i => i.WorkersReason == UncoveredReason.LineCapacity && i.WorkersReasonLine == pr.Line);
+        }
+        else
+        {
+            double cap = pr.CarsPerTrain * (_w.Data.TryVehicle(pr.Car, out VehicleDef? car) && car is not null ? car.Capacity ?? 0 : 0);
+            long waiting = a.Waiting.Where(p => p.HopLine == pr.Line && !p.AwaitingConsumer).Sum(p => (long)p.Units);
+            more = cap > 0 && waiting >= _p.AddTrainWaitingTrips * cap;
         }
 
-        bool full = _w.Industries.Any(i => i.WorkersReason == UncoveredReason.LineCapacity && i.WorkersReasonLine == pr.Line);
-        if ((cap > 0 && waiting >= _p.AddTrainWaitingTrips * cap) || full)
+        if (!more) return;
+        // Su binario semplice i treni si incrociano solo in stazione: un secondo treno aspetta il
+        // primo, quindi prima si raddoppia il binario.
+        TrackEdge main = net.Edges[pr.Edges[0].Value];
+        if (!main.DoubleTrack)
         {
-            if (AddTrain(pr)) pr.TrainsPlanned = pr.Trains.Count;
+            if (main.State != EdgeState.Active || !RailNetwork.IsFree(main)) return;
+            var costs = _w.Data.Construction.Costs;
+            string cls = _w.Data.Eras.TrackClasses[main.TrackClass].Id;
+            double cost = (costs.DoubleTrackMultiplier - 1) * main.Length * costs.BasePerMeter * _w.Difficulty.ConstructionCostMultiplier
+                          * _w.Data.Construction.SpeedClasses.First(x => x.TrackClass == cls).CostMultiplier;
+            if (Afford((long)cost + 1) && Run(new UpgradeTrackCommand(main.Id, cls, true, main.Electrified)).Ok)
+                pr.GrowAfterDay = _ctx.Day + _p.IntervalDays;
+        }
+        else if (AddTrain(pr))
+        {
+            pr.TrainsPlanned = pr.Trains.Count;
             pr.GrowAfterDay = _ctx.Day + _p.IntervalDays;
         }
     }
@@ -635,24 +693,34 @@ public sealed class AiAgent
         }
     }
 
-    /// <summary>Dopo due anni di esercizio, una linea che nell'ultimo anno non ha coperto i costi dei
-    /// suoi treni e binari si abbandona: i treni vanno in riserva.</summary>
+    /// <summary>
+    /// Dopo un anno di servizio, una linea i cui ricavi (di quest'anno e dello scorso, riportati a un
+    /// anno) non coprono i costi che fermarla risparmia, manutenzione dei treni e dei binari, si
+    /// abbandona: i treni vanno in riserva e il binario si demolisce per il recupero. I costi
+    /// d'esercizio dei rotabili restano comunque, finché sono della compagnia.
+    /// </summary>
     private void Review()
     {
+        int dpy = _w.Calendar.DaysPerYear;
         foreach (AiProject pr in _s.Projects)
         {
-            if (pr.Stage != AiProjectStage.Running || _ctx.Day - pr.StartDay < 2 * _w.Calendar.DaysPerYear) continue;
+            if (pr.Stage != AiProjectStage.Running || pr.Trains.Count == 0 || pr.SupplyFor.IsValid) continue;
+            long since = _w.Vehicles[_w.Trains[pr.Trains[0].Value].Vehicles[0].Value].BoughtDay;
+            if (_ctx.Day - since < dpy) continue;
+            double scale = (double)dpy / (_ctx.Day - Math.Max(since, _ctx.Day - _ctx.Day % dpy - dpy));
             double revenue = 0;
             double cost = pr.Edges.Sum(e => _w.Network.Edges[e.Value].Length) / 1000 * _p.TrackUpkeepPerKmPerYear;
             foreach (TrainId id in pr.Trains)
             {
                 Train t = _w.Trains[id.Value];
-                revenue += t.RevenueLastYear;
-                cost += t.Vehicles.Sum(v => _w.Vehicles[v.Value].Def.RunningCostPerYear);
+                revenue += (t.RevenueLastYear + t.RevenueThisYear) * scale;
+                cost += (t.MaintenanceLastYear + t.MaintenanceThisYear) * scale;
             }
 
             if (revenue >= cost) continue;
             foreach (TrainId id in pr.Trains) Run(new SetReserveCommand(id, true));
+            TrackEdge main = _w.Network.Edges[pr.Edges[0].Value];
+            if (RailNetwork.IsFree(main)) Run(new DemolishCommand(DemolishTarget.Edge, main.Id.Value));
             pr.Stage = AiProjectStage.Abandoned;
             Forget(pr.Key, $"linea in perdita: {new Money((long)revenue)} di ricavi contro {new Money((long)cost)}");
         }
