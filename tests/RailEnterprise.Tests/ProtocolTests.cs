@@ -1,0 +1,179 @@
+using System.Collections;
+using System.Reflection;
+using RailEnterprise.Core.Commands;
+using RailEnterprise.Core.Common;
+using RailEnterprise.Core.Economy;
+using RailEnterprise.Protocol;
+using RailEnterprise.Protocol.Messages;
+
+namespace RailEnterprise.Tests;
+
+public class ProtocolTests
+{
+    /// <summary>
+    /// Builds an object with every constructor argument and public setter given a distinct value,
+    /// so a field that Write leaves out or Read misplaces comes back different.
+    /// </summary>
+    private sealed class Filler(bool properties = true)
+    {
+        private int _n;
+
+        public object Make(Type t)
+        {
+            int n = ++_n;
+            if (Nullable.GetUnderlyingType(t) is { } inner) return Make(inner);
+            if (t.IsEnum) return Enum.ToObject(t, 1);
+            if (t == typeof(string)) return "s" + n + "è";
+            if (t == typeof(bool)) return true;
+            if (t.IsPrimitive) return Convert.ChangeType(n % 200 + 1 + (t == typeof(float) || t == typeof(double) ? 0.5 : 0), t);
+            if (t == typeof(GameCommand)) return Make(typeof(BuildTrackCommand));
+            if (t.IsArray || t.IsGenericType && t.GetGenericTypeDefinition().Name.Contains("List"))
+            {
+                Type e = t.IsArray ? t.GetElementType()! : t.GetGenericArguments()[0];
+                var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(e))!;
+                list.Add(Make(e));
+                list.Add(Make(e));
+                if (!t.IsArray && !t.IsInterface) return list;
+                Array array = Array.CreateInstance(e, 2);
+                list.CopyTo(array, 0);
+                return array;
+            }
+            ConstructorInfo? ctor = t.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault();
+            object o = ctor is null ? Activator.CreateInstance(t)! : ctor.Invoke(ctor.GetParameters().Select(p => Make(p.ParameterType)).ToArray());
+            // Issuer and Seq travel outside the command codec.
+            if (properties)
+                foreach (PropertyInfo p in t.GetProperties())
+                    if (p.SetMethod is { IsPublic: true } && p.DeclaringType != typeof(GameCommand))
+                        p.SetValue(o, Make(p.PropertyType));
+            return o;
+        }
+    }
+
+    /// <summary>Compares public properties, lists element by element.</summary>
+    private static void Same(object? a, object? b, string path = "")
+    {
+        if (a is null || b is null || a is string || a.GetType().IsValueType)
+        {
+            Assert.True(Equals(a, b), $"{path}: {a} ≠ {b}");
+            return;
+        }
+        Assert.Equal(a.GetType(), b.GetType());
+        if (a is IEnumerable ea)
+        {
+            var la = ea.Cast<object?>().ToList();
+            var lb = ((IEnumerable)b).Cast<object?>().ToList();
+            Assert.Equal(la.Count, lb.Count);
+            for (int i = 0; i < la.Count; i++) Same(la[i], lb[i], $"{path}[{i}]");
+            return;
+        }
+        foreach (PropertyInfo p in a.GetType().GetProperties())
+            if (p.GetIndexParameters().Length == 0) Same(p.GetValue(a), p.GetValue(b), path + "." + p.Name);
+    }
+
+    private static IMessage RoundTrip(IMessage m)
+    {
+        byte[] frame = Frame.Encode(m);
+        IMessage back = Frame.Decode(frame);
+        Same(m, back, m.GetType().Name);
+        Assert.Equal(frame, Frame.Encode(back));
+        return back;
+    }
+
+    private static readonly Type[] MessageClasses = typeof(IMessage).Assembly.GetTypes()
+        .Where(t => typeof(IMessage).IsAssignableFrom(t) && t.IsClass).ToArray();
+
+    public static TheoryData<Type> MessageTypes => new(MessageClasses);
+
+    public static TheoryData<Type> CommandTypes => new(typeof(GameCommand).Assembly.GetTypes()
+        .Where(t => t.IsSubclassOf(typeof(GameCommand)) && !t.IsAbstract));
+
+    [Theory, MemberData(nameof(MessageTypes))]
+    public void EveryMessageComesBackEqual(Type type)
+    {
+        RoundTrip(new Filler().Make(type) switch
+        {
+            // A chunk's layers must match its size, or Read refuses it.
+            MapChunk => new MapChunk { Cx = 1, Cy = 2, Width = 2, Height = 1, Heights = [1, 65535], Types = [3, 4], RiverWidth = [0, 9] },
+            // The command takes its Seq from the message.
+            CommandMessage c => new CommandMessage { Seq = c.Seq, Command = c.Command with { Seq = c.Seq } },
+            var m => (IMessage)m,
+        });
+    }
+
+    [Fact]
+    public void EveryMessageIdButNewspaperHasAType()
+    {
+        var ids = MessageClasses.Select(t => ((IMessage)new Filler().Make(t)).Id).Order();
+        Assert.Equal(Enum.GetValues<MessageId>().Where(i => i != MessageId.Newspaper).Order(), ids);
+    }
+
+    [Theory, MemberData(nameof(CommandTypes))]
+    public void EveryCommandComesBackEqual(Type type)
+    {
+        // Filled: the optional extensions set (OrderParts' industry, RespondBid's defence).
+        // Plain: constructor arguments only, so the short form goes on the wire.
+        foreach (bool extensions in new[] { true, false })
+        {
+            var command = (GameCommand)new Filler(extensions).Make(type);
+            var back = (CommandMessage)RoundTrip(new CommandMessage { Seq = 7, Command = command with { Seq = 7 } });
+            Assert.Equal(type, back.Command.GetType());
+        }
+    }
+
+    [Fact]
+    public void ExtensionsTravelWithTheirDefaults()
+    {
+        GameCommand Back(GameCommand c) => ((CommandMessage)RoundTrip(new CommandMessage { Command = c })).Command;
+        var order = new OrderPartsCommand(new DepotId(1), 5) { Industry = new IndustryId(4) };
+        Assert.Equal(order, Back(order));
+        // Defence alone: the knight stays none; Reject is the last defence the codec accepts.
+        var bid = new RespondBidCommand(new BidId(2), false) { Defense = BidDefense.Reject };
+        Assert.Equal(bid, Back(bid));
+    }
+
+    [Fact]
+    public void BadFramesAreRefused()
+    {
+        byte[] ping = Frame.Encode(new Ping { Nonce = 5 });
+        byte[] Patch(byte[] f, int at, params byte[] bytes)
+        {
+            byte[] copy = (byte[])f.Clone();
+            bytes.CopyTo(copy, at);
+            return copy;
+        }
+        byte[] Body(MessageId id, params byte[] body) => [.. BitConverter.GetBytes(body.Length + 2), .. BitConverter.GetBytes((ushort)id), .. body];
+        byte[][] bad =
+        [
+            ping[..5],                                    // shorter than the header
+            ping[..^1],                                   // shorter than its length says
+            [.. ping, 0],                                 // longer than its length says
+            Patch(ping, 0, 0xFF, 0xFF, 0xFF, 0x7F),       // length over the limit
+            Patch(ping, 4, 132, 0),                       // Newspaper: an id with no type
+            Patch(ping, 4, 0xE7, 0x03),                   // an unknown id
+            Body(MessageId.Pong, 1, 2, 3),                // body cut short
+            Body(MessageId.SaveList, 0xFF, 0xFF, 0x7F),   // count beyond the bytes left
+            Body(MessageId.MapChunk, [.. new byte[16], 1, 0, 0, 0, 0]), // layers not matching 0×0
+            Body(MessageId.SaveList, [1, 0, 0, 0, .. new byte[16], 2]), // a bool that is neither 0 nor 1
+        ];
+        foreach (byte[] frame in bad) Assert.Throws<ProtocolException>(() => Frame.Decode(frame));
+        Assert.Throws<ProtocolException>(() => Frame.Encode(new MapChunk { Types = new byte[Frame.MaxLength] }));
+        Assert.Throws<ProtocolException>(() => Frame.Decode(Body(MessageId.Command, [.. new byte[4], 0xFF, 0xFF, 0])));
+    }
+
+    [Fact]
+    public void CommandLogKeepsTickIssuerAndSeq()
+    {
+        var stream = new MemoryStream();
+        CommandLogFile.WriteHeader(stream);
+        GameCommand a = new RenewTrackCommand(new EdgeId(3)) { Issuer = new CompanyId(2), Seq = 9 };
+        GameCommand b = new TakeLoanCommand(new Money(500)) { Issuer = new CompanyId(0), Seq = 10 };
+        CommandLogFile.Append(stream, 100, a);
+        CommandLogFile.Append(stream, 250, b);
+        Assert.Equal(new List<(long, GameCommand)> { (100, a), (250, b) }, CommandLogFile.ReadAll(stream.ToArray()));
+
+        byte[] newer = stream.ToArray();
+        newer[4] = (byte)(CommandLogFile.Version + 1);
+        Assert.Throws<ProtocolException>(() => CommandLogFile.ReadAll(newer));
+        Assert.Throws<ProtocolException>(() => CommandLogFile.ReadAll(stream.ToArray()[..^1]));
+    }
+}
