@@ -1,9 +1,13 @@
 using System.Collections;
 using System.Reflection;
 using RailEnterprise.Core.Commands;
+using RailEnterprise.Core.Data;
+using RailEnterprise.Core.Map;
+using RailEnterprise.Core.Rail;
 using RailEnterprise.Core.Common;
 using RailEnterprise.Core.Economy;
 using RailEnterprise.Protocol;
+using RailEnterprise.Protocol.Client;
 using RailEnterprise.Protocol.Messages;
 
 namespace RailEnterprise.Tests;
@@ -175,5 +179,66 @@ public class ProtocolTests
         newer[4] = (byte)(CommandLogFile.Version + 1);
         Assert.Throws<ProtocolException>(() => CommandLogFile.ReadAll(newer));
         Assert.Throws<ProtocolException>(() => CommandLogFile.ReadAll(stream.ToArray()[..^1]));
+    }
+
+    [Fact]
+    public void ClientWorldRebuildsFromMessages()
+    {
+        var world = new ClientWorld(GameData.LoadDefault());
+        bool Apply(IMessage m) => world.Apply(RoundTrip(m));
+        Assert.True(Apply(new Welcome
+        {
+            SessionId = 9,
+            Summary = new() { StartYear = 1900, Tick = 50, WidthCells = 4, HeightCells = 4, CellSizeM = 100, ChunkCells = 2, Speed = 2 }
+        }));
+        Assert.Equal((9ul, 50L, (byte)2, 1900), (world.SessionId, world.Tick, world.Speed, world.Year));
+
+        // Chunk (1, 0) covers cells x 2–3, y 0–1 of the 4×4 map.
+        Apply(new MapChunk { Cx = 1, Width = 2, Height = 2, Heights = [1, 2, 3, 4], Types = [5, 6, 7, 8], RiverWidth = [0, 0, 9, 0] });
+        Terrain terrain = world.Terrain!;
+        Assert.Equal((ushort)3, terrain.Heights[6]);
+        Assert.Equal((byte)6, terrain.Types[3]);
+        Assert.Equal((byte)9, terrain.RiverWidth[6]);
+        Assert.Contains((1, 0), world.Chunks);
+
+        Apply(new EntitySnapshot
+        {
+            Tick = 60,
+            Entities = new()
+            {
+                Companies = [new() { Id = 0, Name = "A" }],
+                Nodes = [new() { Id = 0, Edges = [0], Depot = 0 }, new() { Id = 1, Position = new Vec2(100, 0), Edges = [0], Station = 0 }],
+                Stations = [new() { Id = 0, Node = 1, Name = "S", Platforms = 2 }],
+                Depots = [new() { Id = 0, Node = 0, Size = "small" }],
+                Trains = [new() { Id = 3 }],
+            }
+        });
+        Assert.Equal(60, world.Tick);
+        Assert.Equal(2, world.Network.Nodes.Count);
+        Assert.Equal(new StationId(0), world.Network.Nodes[1].Station);
+        Assert.Equal(("S", 2), (world.Network.Stations[0].Name, world.Network.Stations[0].Platforms));
+        Assert.Equal("small", world.Network.Depots[0].Size);
+        Assert.Contains(3, world.Trains.Keys);
+
+        double[] two = [0, 0];
+        Apply(new TrackWorks
+        {
+            Edges = [new() { Id = 0, A = 0, B = 1, State = (byte)EdgeState.Active, S = [0, 100], X = [0, 100], Y = two, H = two, Ground = two, Kinds = [0, 0], SpeedLimitKmh = [80, 80], Signals = [50] }]
+        });
+        TrackEdge edge = world.Network.Edges[0];
+        Assert.Equal((new NodeId(1), EdgeState.Active, 100d, 1), (edge.B, edge.State, edge.Length, edge.Signals.Count));
+
+        // The head is 20 m in and runs at 10 m/s: after 3 s it is halfway along the edge.
+        Apply(new TrainMotion { TrainId = 3, Tick = 70, Speed = 10, HeadDistance = 20, Segments = [new(0, true, 0, 100)] });
+        Assert.Equal(new Vec2(50, 0), world.TrainHead(3, 3));
+
+        Apply(new EntityDelta { Tick = 80, Changed = new() { Companies = [new() { Id = 0, Name = "B" }] }, Removed = [(EntityType.Train, 3)] });
+        Assert.Equal("B", world.Companies[0].Name);
+        Assert.Empty(world.Trains);
+        Assert.Empty(world.Motions);
+
+        Apply(new TrackWorks { Removed = [0] });
+        Assert.Empty(world.Edges);
+        Assert.Equal(EdgeState.Closed, world.Network.Edges[0].State);
     }
 }
