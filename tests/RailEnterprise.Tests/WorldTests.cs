@@ -1,0 +1,80 @@
+using System.IO.Compression;
+using RailEnterprise.Core.Commands;
+using RailEnterprise.Core.Common;
+using RailEnterprise.Core.Persistence;
+using RailEnterprise.Core.Simulation.Scenarios;
+
+namespace RailEnterprise.Tests;
+
+public class WorldTests
+{
+    [Fact]
+    public void CreatedWorldHasItsMapAndCompaniesAndRuns()
+    {
+        var w = TestWorld.Create();
+        Assert.NotEmpty(w.Towns);
+        Assert.NotEmpty(w.Industries);
+        Assert.NotEmpty(w.Hubs);
+        Assert.True(w.Player.IsPlayer);
+        Assert.Equal(w.Difficulty.AiCompetitors, w.Companies.Count(c => !c.IsPlayer));
+        string start = w.Clock.Date.ToString();
+        w.RunDays(60);
+        Assert.Equal(60, w.Clock.Day);
+        Assert.NotEqual(start, w.Clock.Date.ToString());
+    }
+
+    [Fact]
+    public void SaveAndLoadGiveTheSameWorld()
+    {
+        var w = TestWorld.Create();
+        w.RunDays(3);
+        string path = Path.Combine(Directory.CreateTempSubdirectory("re-save-").FullName, "a.resave");
+        SaveFile.SaveToFile(w, path, "test", CompressionLevel.Fastest);
+
+        var loaded = SaveFile.LoadFromFile(TestWorld.Data, path);
+        Assert.Equal(w.Clock.Date, loaded.Clock.Date);
+        Assert.Equal(StateHasher.Compute(w), StateHasher.Compute(loaded));
+        // Both go on the same way.
+        w.RunDays(1);
+        loaded.RunDays(1);
+        Assert.Equal(w.LastStateHash, loaded.LastStateHash);
+
+        var info = SaveFile.ReadInfo(File.ReadAllBytes(path));
+        Assert.Equal((w.Player.Name, w.Settings.Seed), (info.CompanyName, info.Seed));
+
+        byte[] damaged = File.ReadAllBytes(path);
+        damaged[0] ^= 0xFF;
+        Assert.ThrowsAny<Exception>(() => SaveFile.Load(TestWorld.Data, damaged));
+        Assert.ThrowsAny<Exception>(() => SaveFile.Load(TestWorld.Data, File.ReadAllBytes(path)[..^20]));
+    }
+
+    [Fact]
+    public void ScenarioBuildsItsTownsIndustriesAndRoutes()
+    {
+        var s = ScenarioLoader.LoadFile(TestWorld.Data, Path.Combine(AppContext.BaseDirectory, "Data", "scenario.json"));
+        Assert.Equal(["Alfa", "Beta"], s.World.Towns.Select(t => t.Name));
+        Assert.Equal("Miniera Alfa", Assert.Single(s.World.Industries).Name);
+        Assert.Equal(123456789, s.World.Player.Cash.Cents);
+        Assert.Equal(1910, s.World.Clock.Year);
+        var route = s.Route("alfa-beta", s.World.Player.Id);
+        Assert.Equal(new Vec2(2500, 4000), route.Polyline[0]);
+        Assert.Equal(new Vec2(8500, 4000), route.Polyline[^1]);
+    }
+
+    [Fact]
+    public void CommandsFromUnknownMergedOrBankruptCompaniesAreRefused()
+    {
+        var w = TestWorld.Create();
+        var loan = new TakeLoanCommand(new Money(100_00));
+        Assert.Equal(CommandError.UnknownCompany, TestWorld.Run(w, loan, new CompanyId(99)).Error);
+        Assert.Equal(CommandError.UnknownCompany, TestWorld.Run(w, loan, CompanyId.None).Error);
+        var ai = w.Companies.First(c => !c.IsPlayer);
+        ai.Bankrupt = true;
+        Assert.Equal(CommandError.Bankrupt, TestWorld.Run(w, loan, ai.Id).Error);
+        ai.Bankrupt = false;
+        ai.Merged = true;
+        Assert.Equal(CommandError.NotAllowed, TestWorld.Run(w, loan, ai.Id).Error);
+        // What the code does not offer yet stays refused.
+        Assert.Equal(CommandError.NotImplemented, TestWorld.Run(w, new FundResearchCommand("x", new Money(1))).Error);
+    }
+}
