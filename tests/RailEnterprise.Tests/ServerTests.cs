@@ -6,6 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 using RailEnterprise.Core.Commands;
 using RailEnterprise.Core.Common;
 using RailEnterprise.Core.Data;
+using RailEnterprise.Core.Rail;
 using RailEnterprise.Protocol;
 using RailEnterprise.Protocol.Client;
 using RailEnterprise.Protocol.Messages;
@@ -127,6 +128,24 @@ public class ServerTests(ServerFixture server) : IClassFixture<ServerFixture>
         await ServerFixture.Pump(client, world, m => m is TrackWorks);
         Assert.NotEmpty(world.Edges);
 
+        // Once the track is in service: a depot, a train, and the detail cards that need them.
+        await ServerFixture.Pump(client, world, _ => world.Edges.Values.All(e => e.State == (byte)EdgeState.Active));
+        var depot = await Command(client, world, new BuildDepotCommand(centre + new Vec2(3000, 0), "small"));
+        var cars = await Command(client, world, new BuyVehicleCommand("steam_freight", new DepotId(depot.Created[0])));
+        var train = await Command(client, world, new ComposeTrainCommand(new DepotId(depot.Created[0]), [new VehicleId(cars.Created[0])]));
+        foreach (var (kind, target) in new[] { (DetailKind.TrainCard, train.Created[0]), (DetailKind.Workshop, depot.Created[0]),
+            (DetailKind.Employment, 0), (DetailKind.Company, 0), (DetailKind.Industry, world.Industries.Keys.First()), (DetailKind.Chronicle, 0) })
+            await client.SendAsync(new RequestDetail { Kind = kind, Target = target });
+        await ServerFixture.Next<MaintenanceCard>(client);
+        await ServerFixture.Next<WorkshopRegister>(client);
+        await ServerFixture.Next<EmploymentReport>(client);
+        await ServerFixture.Next<CompanyCard>(client);
+        await ServerFixture.Next<IndustryCard>(client);
+        await ServerFixture.Next<Chronicle>(client);
+        // Each day brings its digest and the market tape.
+        await ServerFixture.Next<DailyDigest>(client);
+        await ServerFixture.Next<MarketTape>(client);
+
         // Pause: the server tick stops.
         await client.SendAsync(new SetSpeed { Speed = 0 });
         await client.SendAsync(new Ping { Nonce = 1 });
@@ -141,6 +160,14 @@ public class ServerTests(ServerFixture server) : IClassFixture<ServerFixture>
         var list = await ServerFixture.Next<SaveList>(client, l => l.Saves.Any(x => x.SaveId.Contains("prova")));
         await client.SendAsync(new Load { SaveId = list.Saves.First(x => x.SaveId.Contains("prova")).SaveId });
         Assert.Equal(welcome.SessionId, (await ServerFixture.Next<Welcome>(client)).SessionId);
+    }
+
+    private static async Task<CommandResultMessage> Command(ProtocolClient client, ClientWorld world, GameCommand command)
+    {
+        uint seq = await client.SendCommandAsync(command);
+        var r = (CommandResultMessage)await ServerFixture.Pump(client, world, m => m is CommandResultMessage r && r.Seq == seq);
+        Assert.True(r.Error == 0, r.Message);
+        return r;
     }
 
     [Fact]
@@ -172,5 +199,44 @@ public class ServerTests(ServerFixture server) : IClassFixture<ServerFixture>
 
         Assert.Equal(0, ServerProgram.Main(["--healthcheck", "--port", server.Port.ToString()]));
         Assert.Equal(1, ServerProgram.Main(["--healthcheck", "--port", "1"]));
+    }
+}
+
+public class ServerStartTests
+{
+    [Fact]
+    public async Task StartResumesTheNewestAutosaveAndRecordsCommands()
+    {
+        string dir = Directory.CreateTempSubdirectory("re-start-").FullName;
+        var store = new SaveStore(Path.Combine(dir, "saves"), "test");
+        var w = TestWorld.Create();
+        for (int i = 0; i < SaveStore.AutosaveKeep + 2; i++)
+        {
+            w.RunDays(1);
+            store.Autosave(w);
+        }
+        Assert.Equal(SaveStore.AutosaveKeep, store.List().Count(s => s.Autosave));
+
+        string log = Path.Combine(dir, "comandi.log");
+        var app = ServerProgram.Build(new ServerConfig { Local = true, DataDir = dir, TickMs = 1000, RecordPath = log }, data: TestWorld.Data);
+        await app.StartAsync();
+        int port = new Uri(app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First()).Port;
+        await using (var client = await ProtocolClient.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/ws")))
+        {
+            var welcome = await client.HandshakeAsync(new Hello());
+            Assert.Equal(w.Clock.Date.ToString(), welcome.Summary.Date);
+            uint seq = await client.SendCommandAsync(new TakeLoanCommand(new Money(1000_00)));
+            Assert.Equal(0, (await ServerFixture.Next<CommandResultMessage>(client, r => r.Seq == seq)).Error);
+
+            // A new game replaces the world and greets again.
+            await client.SendAsync(new NewGame { Seed = 5, SizeKm = 16 });
+            Assert.Equal(5UL, (await ServerFixture.Next<Welcome>(client)).Summary.Seed);
+        }
+        await app.StopAsync();
+        await app.DisposeAsync();
+
+        var recorded = Assert.Single(CommandLogFile.ReadAll(File.ReadAllBytes(log)));
+        Assert.IsType<TakeLoanCommand>(recorded.Command);
+        Assert.Equal(w.Clock.Date.ToString(), Core.Persistence.SaveFile.ReadInfo(File.ReadAllBytes(log + ".start.vfsave")).Date);
     }
 }
