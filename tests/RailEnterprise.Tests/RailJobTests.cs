@@ -68,7 +68,7 @@ public class RailJobTests
         // Another station within twice the area radius is refused.
         Assert.Equal(CommandError.NotAllowed, TestWorld.Run(w, new BuildStationCommand(station.Position + new Vec2(100, 0), 1)).Error);
 
-        // A depot halfway splits the opened track and joins the stations' catchment.
+        // A depot halfway splits the opened track and joins the catchment of the stations in reach.
         var cash = w.Player.Cash;
         var rd = TestWorld.Run(w, new BuildDepotCommand(edge.PointAt(edge.Length / 2), "small"));
         Assert.True(rd.Ok, rd.Message);
@@ -76,7 +76,7 @@ public class RailJobTests
         Assert.Equal(cash - new Money(costs.DepotBySize["small"]), w.Player.Cash);
         Assert.Equal(depot.Node, edge.B);
         Assert.Equal(2, w.Network.Nodes[depot.Node.Value].Edges.Count);
-        Assert.Contains(depot.Id, station.Depots);
+        Assert.Equal(Vec2.Distance(depot.Position, station.Position) <= w.Data.Construction.Stations.CatchmentKm * 1000, station.Depots.Contains(depot.Id));
 
         // A signal is paid at its list price and splits the edge in two blocks; removing it refunds nothing.
         var signal = w.Data.Eras.Signals.Where(s => s.From <= w.Clock.Year).MaxBy(s => s.From)!;
