@@ -49,7 +49,7 @@ public sealed class AiAgent
     private readonly record struct Anchor(Vec2 Pos, double Inner, int Ref, StationId Station, bool Town);
 
     private sealed record Cand(AiProjectKind Kind, int Good, Anchor A, Anchor B, double Units, long Key,
-        double Score, DepotId Supply);
+        double Score, DepotId Supply, double Bonus);
 
     private sealed record Est(VehicleDef Loco, VehicleDef Car, int Cars, int Trains, double Revenue,
         double Cost, long Capital, double Minutes, bool Double)
@@ -361,47 +361,49 @@ public sealed class AiAgent
             }
         }
 
-        // Depositi propri scesi sotto NoPartsFactor della scorta iniziale (o desiderata, se minore):
-        // una linea che porta i ricambi da chi li produce o da un polo.
+        // Depositi propri sotto la scorta desiderata: una linea che porta i ricambi da chi li produce
+        // o da un polo. Senza ricambi i treni del deposito renderebbero solo NoPartsFactor dei loro
+        // ricavi, e il resto entra nel conto della linea.
         foreach (Depot d in net.Depots)
         {
-            if (d.Owner != _c.Id || !net.IsAlive(d)
-                || d.SpareParts >= _p.NoPartsFactor * Math.Min(d.PartsTarget, _w.Data.Maintenance.Depots.InitialSpareParts)
+            if (d.Owner != _c.Id || !net.IsAlive(d) || d.SpareParts >= d.PartsTarget
                 || _s.Projects.Any(p => p.SupplyFor == d.Id && p.Stage != AiProjectStage.Abandoned)) continue;
             Station? st = net.Stations.Where(s => s.Owner == _c.Id && net.IsAlive(s) && s.Depots.Contains(d.Id))
                 .MinBy(s => Vec2.Distance(s.Position, d.Position));
             if (st is null) continue;
             double need = Math.Max(1.0, d.PartsTarget - d.SpareParts) / dpm;
+            double kept = (1 - _p.NoPartsFactor) * _w.Trains.Where(t => !t.Removed && t.HomeDepot == d.Id).Sum(t => t.RevenueLastYear);
             int parts = _w.Data.SparePartsGood;
             foreach (Industry ind in _w.Industries)
             {
-                if (!ind.Closed && ind.Level > 0 && ind.OutputIndexOf(parts) >= 0) Add(AiProjectKind.Freight, parts, Of(ind), Of(st), need, d.Id);
+                if (!ind.Closed && ind.Level > 0 && ind.OutputIndexOf(parts) >= 0) Add(AiProjectKind.Freight, parts, Of(ind), Of(st), need, d.Id, kept);
             }
 
-            foreach (Hub h in _w.Hubs) Add(AiProjectKind.Freight, parts, Of(h), Of(st), need, d.Id);
+            foreach (Hub h in _w.Hubs) Add(AiProjectKind.Freight, parts, Of(h), Of(st), need, d.Id, kept);
         }
 
         return list.OrderByDescending(c => c.Score).Take(_p.MaxCandidates).ToList();
 
-        void Add(AiProjectKind kind, int good, Anchor a, Anchor b, double units, DepotId supply = default)
+        void Add(AiProjectKind kind, int good, Anchor a, Anchor b, double units, DepotId? depot = null, double bonus = 0)
         {
+            DepotId supply = depot ?? DepotId.None;
             double km = Vec2.Distance(a.Pos, b.Pos) / 1000;
             if (units <= 0 || km < _p.CandidateMinDistanceKm || km > _p.CandidateMaxDistanceKm) return;
             long key = ((long)kind << 58) | ((long)(good + 1) << 44) | ((long)a.Ref << 22) | (uint)b.Ref;
             if (_s.Failed.Contains(key) || _s.Projects.Any(p => p.Key == key)) return;
-            bool isSupply = a.Station.IsValid || b.Station.IsValid;
-            // A rough price: the straight line a fifth longer, two stations and a depot.
+            // A rough price: the straight line a fifth longer, two stations and a depot (one
+            // station and no depot for a supply line).
             double pathKm = km * 1.2;
             long rough = Estimators.RoughTrackCost(_w, _c, pathKm);
-            long infra = 2 * Estimators.StationCost(_w, _c, _p.Platforms) + Estimators.DepotCost(_w, _c, DepotSize);
+            long infra = supply.IsValid ? Estimators.StationCost(_w, _c, _p.Platforms)
+                : 2 * Estimators.StationCost(_w, _c, _p.Platforms) + Estimators.DepotCost(_w, _c, DepotSize);
             if (Estimate(kind, good, km, pathKm, units * _p.AssumedEfficiency, infra, rough,
                     (long)(rough * _w.Data.Construction.Costs.DoubleTrackMultiplier), track.Speed, 2 * _p.Platforms - 1) is not { } e) return;
             if (kind == AiProjectKind.Commuter && e.Minutes
                 + 2 * _p.StationOffsetsM.FirstOrDefault() / 1000 / eb.WalkSpeedKmh * 60 > eb.WorkerMaxMinutes) return;
-            var c = new Cand(kind, good, a, b, units * _p.AssumedEfficiency, key, 0, isSupply ? supply : DepotId.None);
-            if (Environment.GetEnvironmentVariable("AIDBG") != null) Trace($"cand {kind} {good} {km:F1}km units {units:F1} trains {e.Trains} rev {e.Revenue/100:F0} cost {e.Cost/100:F0} cap {e.Capital/100:F0} roi {e.Roi:P1} min {e.Minutes:F0}");
-            if (!isSupply && e.Roi < Threshold(c)) return;
-            list.Add(c with { Score = isSupply ? double.MaxValue : e.Roi * (Town(c) ? 1 + _p.TownBonus : 1) });
+            var c = new Cand(kind, good, a, b, units * _p.AssumedEfficiency, key, 0, supply, bonus);
+            double roi = (e with { Revenue = e.Revenue + bonus }).Roi;
+            if (roi >= Threshold(c)) list.Add(c with { Score = roi * (Town(c) ? 1 + _p.TownBonus : 1) });
         }
     }
 
@@ -487,7 +489,8 @@ public sealed class AiAgent
         Est? e = room < 1 ? null : Estimate(c.Kind, c.Good, Vec2.Distance(a.Value, b.Value) / 1000, main.LengthM / 1000,
             c.Units, infra, main.TotalCost.Cents, dbl.Valid ? dbl.TotalCost.Cents : long.MaxValue / 4, track.Speed, room);
         if (e is null) return Drop("nessun rotabile adatto o nessun binario di stazione libero");
-        if (!c.Supply.IsValid && e.Roi < Threshold(c)) return Drop($"ritorno {e.Roi:P1} sotto la soglia {Threshold(c):P1}");
+        e = e with { Revenue = e.Revenue + c.Bonus };
+        if (e.Roi < Threshold(c)) return Drop($"ritorno {e.Roi:P1} sotto la soglia {Threshold(c):P1}");
         return new Proposal(c, a.Value, b.Value, path, depot, track.Id, e);
 
         Proposal? Drop(string why)
@@ -608,9 +611,18 @@ public sealed class AiAgent
     {
         if (pr.Edges.Any(e => _w.Network.Edges[e.Value].State != EdgeState.Active)) return;
         pr.Stage = AiProjectStage.Equip;
+        long rejected = _s.Rejected;
         while (pr.Trains.Count < pr.TrainsPlanned)
         {
-            if (!AddTrain(pr)) return;
+            if (AddTrain(pr)) continue;
+            // Short of cash it waits; a refused command ends the project.
+            if (_s.Rejected > rejected)
+            {
+                pr.Stage = AiProjectStage.Abandoned;
+                Forget(pr.Key, "treni rifiutati");
+            }
+
+            return;
         }
 
         if (!pr.Line.IsValid)

@@ -1,0 +1,77 @@
+using System.Text.Json.Nodes;
+using RailEnterprise.Core.Commands;
+using RailEnterprise.Core.Common;
+using RailEnterprise.Core.Data;
+using RailEnterprise.Core.Economy;
+using RailEnterprise.Core.Simulation;
+using RailEnterprise.Core.Simulation.Ai;
+
+namespace RailEnterprise.Tests;
+
+public class AiTests
+{
+    private static World NewGame(GameData data) => WorldFactory.Create(data, new NewGameSettings { Seed = 1 });
+
+    [Fact]
+    public void AiCompanyBuildsALineThatRunsTrainsAndEarns()
+    {
+        var w = NewGame(TestWorld.Data);
+        w.RunYears(2);
+        var running = w.AiStates.SelectMany(s => s.Projects.Select(p => (s, p)))
+            .Where(x => x.p.Stage == AiProjectStage.Running).ToList();
+        Assert.NotEmpty(running);
+        foreach (var (s, p) in running)
+        {
+            Assert.True(p.Line.IsValid);
+            Assert.NotEmpty(p.Trains);
+            Assert.All(p.Trains, t => Assert.Equal(p.Line, w.Trains[t.Value].Line));
+            Assert.True(p.Trains.Sum(t => w.Trains[t.Value].RevenueThisYear + w.Trains[t.Value].RevenueLastYear) > 0);
+            Assert.True(w.Company(s.Company).LastYearEntries[(int)LedgerEntry.FreightRevenue] > 0);
+            // Every command went through the processor and the counts follow its results.
+            Assert.True(s.Issued > 0 && s.RejectedShare <= w.Data.Ai.Planning.MaxRejectedShare);
+        }
+    }
+
+    [Fact]
+    public void ProjectUnderTheThresholdIsNotStarted()
+    {
+        var files = MemoryDataSource.Snapshot(DirectoryDataSource.FindDefault());
+        var ai = JsonNode.Parse(files["ai.json"])!;
+        foreach (var p in ai["personalities"]!.AsArray()) p!["roiThreshold"] = 100.0;
+        files["ai.json"] = ai.ToJsonString();
+        var w = NewGame(GameData.Load(new MemoryDataSource(files)));
+        var why = new List<string>();
+        AiSystem.Trace = why.Add;
+        try
+        {
+            w.RunDays(90);
+        }
+        finally
+        {
+            AiSystem.Trace = null;
+        }
+
+        Assert.All(w.AiStates, s => Assert.Empty(s.Projects));
+        Assert.DoesNotContain(w.Network.Stations, st => !w.Company(st.Owner).IsPlayer);
+        Assert.DoesNotContain(w.Companies, c => !c.IsPlayer && c.Cash < new Money(w.Difficulty.InitialCapital) * w.Difficulty.AiCapitalMultiplier);
+    }
+
+    [Fact]
+    public void BidForAnAiCompanyGetsItsAnswer()
+    {
+        var w = TestWorld.Create();
+        var player = w.Player;
+        player.Tier = w.Data.Tiers.Tiers.Count;
+        w.Money.Transfer(Account.External, Account.Of(player.Id), new Money(1_000_000_000_00), LedgerEntry.Other);
+        var target = w.Companies.First(c => !c.IsPlayer);
+
+        // A premium under what the founder takes: the board defends.
+        var low = new Money((long)Math.Ceiling(target.SharePrice * 1.12));
+        var r = TestWorld.Run(w, new LaunchBidCommand(target.Id, low, 0.6));
+        Assert.True(r.Ok, r.Message);
+        var bid = w.Bids.Single(b => b.Id.Value == r.Created[0]);
+        w.RunDays(1);
+        Assert.Contains(bid.Id.Value, w.AiStates.Single(s => s.Company == target.Id).Responded);
+        Assert.NotEqual(0, bid.Defenses);
+    }
+}
