@@ -9,10 +9,9 @@ using RailEnterprise.Core.Simulation.Systems;
 namespace RailEnterprise.Core.Simulation.Ai;
 
 /// <summary>
-/// Il cervello di una compagnia IA per un giorno: progetta linee merci e pendolari, le costruisce,
-/// le attrezza, le fa crescere o le abbandona; gestisce prestiti, azioni, industrie, offerte e
-/// convenzioni. Agisce solo con i comandi di un giocatore, con la propria compagnia come mittente,
-/// quindi ogni regola dei gestori vale anche per lei. Quel che deve durare sta in AiState.
+/// Il cervello di una compagnia IA per un giorno: linee da progettare, costruire, attrezzare, far
+/// crescere o abbandonare; prestiti, azioni, industrie, offerte, convenzioni. Agisce solo coi
+/// comandi di un giocatore, a nome della sua compagnia. Quel che deve durare sta in AiState.
 /// </summary>
 public sealed class AiAgent
 {
@@ -32,34 +31,28 @@ public sealed class AiAgent
 
     public AiAgent(World w, WorldContext ctx, AiState state, GridPath path)
     {
-        _w = w;
-        _ctx = ctx;
-        _s = state;
-        _path = path;
-        _c = w.Company(state.Company);
-        _p = w.Data.Ai.Planning;
-        _m = w.Data.Ai.Market;
+        (_w, _ctx, _s, _path, _c) = (w, ctx, state, path, w.Company(state.Company));
+        (_p, _m) = (w.Data.Ai.Planning, w.Data.Ai.Market);
         _me = w.Data.Ai.Personalities.FirstOrDefault(p => p.Id == _c.AiPersonality) ?? w.Data.Ai.Personalities[0];
         _loco = Estimators.BestLocomotive(w, ctx.Year);
         _coach = Estimators.CoachFor(w, PaxClass.Worker, ctx.Year);
     }
 
-    /// <summary>Un capo di una linea candidata: città, industria, polo o una stazione propria già
-    /// esistente. Inner è il raggio dell'abitato, fuori dal quale va la stazione.</summary>
-    private readonly record struct Anchor(Vec2 Pos, double Inner, int Ref, StationId Station, bool Town);
+    /// <summary>Capo di una linea: industria, città (Inner è il raggio dell'abitato), polo o stazione
+    /// propria.</summary>
+    private readonly record struct Anchor(Vec2 Pos, double Inner, int Ref, StationId Station);
 
     private sealed record Cand(AiProjectKind Kind, int Good, Anchor A, Anchor B, double Units, long Key,
         double Score, DepotId Supply, double Bonus);
 
-    private sealed record Est(VehicleDef Loco, VehicleDef Car, int Cars, int Trains, double Revenue,
+    private sealed record Est(VehicleDef Car, int Cars, int Trains, double Revenue,
         double Cost, long Capital, double Minutes, bool Double)
     {
-        /// <summary>Annual operating result over the capital: 0.2 means a fifth of the capital back
-        /// each year.</summary>
+        /// <summary>Yearly operating result over the capital.</summary>
         public double Roi => Capital > 0 ? (Revenue - Cost) / Capital : 0;
     }
 
-    private sealed record Proposal(Cand C, Vec2 A, Vec2 B, List<Vec2> Path, Vec2? Depot, string TrackClass, Est E);
+    private sealed record Proposal(Cand C, Vec2 A, Vec2 B, List<Vec2> Path, Vec2? Depot, Est E);
 
     // ------------------------------------------------------------------ turni
 
@@ -67,30 +60,23 @@ public sealed class AiAgent
     {
         if (!_s.PolicySet)
         {
-            Run(new SetMaintenancePolicyCommand(MaintenanceScope.Company, 0,
-                _me.MaintenancePolicy.ToString().ToLowerInvariant()));
+            Run(new SetMaintenancePolicyCommand(MaintenanceScope.Company, 0, _me.MaintenancePolicy.ToString().ToLowerInvariant()));
             _s.PolicySet = true;
         }
 
-        // Cassa sotto zero: un prestito prima che i giorni in rosso portino alla bancarotta.
+        // A loan before the days in the red add up to bankruptcy.
         if (_c.Cash.IsNegative) Afford(0);
         AnswerBids();
         AnswerAgreements();
         foreach (AiProject pr in _s.Projects)
-        {
             if (pr.Stage is AiProjectStage.Construction or AiProjectStage.Equip) Equip(pr);
-        }
-
         Gridlock();
     }
 
     public void Monthly()
     {
         foreach (AiProject pr in _s.Projects)
-        {
             if (pr.Stage == AiProjectStage.Running && !pr.SupplyFor.IsValid) Grow(pr);
-        }
-
         Review();
         Plan();
         Finance();
@@ -99,10 +85,9 @@ public sealed class AiAgent
     }
 
     /// <summary>
-    /// The command runs at once through the processor instead of w.Enqueue: the agent needs the
-    /// created ids in the same step, the queue's results are drained for the server's sessions,
-    /// and the command log that a replay feeds back must not hold what the agent issues again
-    /// when the replay runs it.
+    /// Runs at once rather than through w.Enqueue: the agent needs the created ids now, queued
+    /// results go to the server's sessions, and a replayed log must not hold what the agent issues
+    /// again on replay.
     /// </summary>
     private CommandResult Run(GameCommand cmd)
     {
@@ -126,71 +111,48 @@ public sealed class AiAgent
     {
         var sp = _w.Data.Construction.Stations;
         var net = _w.Network;
-        double year = 0;
-        foreach (Vehicle v in _w.Vehicles)
-        {
-            if (v.Owner == _c.Id && !v.Sold) year += v.Def.RunningCostPerYear;
-        }
-
-        foreach (Station s in net.Stations)
-        {
-            if (s.Owner == _c.Id && net.IsAlive(s)) year += s.Platforms * sp.UpkeepPerPlatformPerYear;
-        }
-
-        foreach (Depot d in net.Depots)
-        {
-            if (d.Owner == _c.Id && net.IsAlive(d)) year += sp.DepotUpkeepPerYear.GetValueOrDefault(d.Size);
-        }
-
-        foreach (TrackEdge e in net.Edges)
-        {
-            if (e.Owner == _c.Id && e.State != EdgeState.Demolished) year += e.Length / 1000 * _p.TrackUpkeepPerKmPerYear;
-        }
-
-        double month = year / _w.Calendar.MonthsPerYear;
-        foreach (Loan l in _c.Loans) month += FinanceSystem.MonthlyPayment(l.Remaining, l.AnnualRate, l.MonthsLeft).Cents;
-        return month;
+        double year = _w.Vehicles.Where(v => v.Owner == _c.Id && !v.Sold).Sum(v => (double)v.Def.RunningCostPerYear)
+            + net.Stations.Where(s => s.Owner == _c.Id && net.IsAlive(s)).Sum(s => s.Platforms * sp.UpkeepPerPlatformPerYear)
+            + net.Depots.Where(d => d.Owner == _c.Id && net.IsAlive(d)).Sum(d => sp.DepotUpkeepPerYear.GetValueOrDefault(d.Size))
+            + net.Edges.Where(e => e.Owner == _c.Id && e.State != EdgeState.Demolished).Sum(e => e.Length / 1000 * _p.TrackUpkeepPerKmPerYear);
+        return year / _w.Calendar.MonthsPerYear
+               + _c.Loans.Sum(l => FinanceSystem.MonthlyPayment(l.Remaining, l.AnnualRate, l.MonthsLeft).Cents);
     }
 
     private long Reserve() => (long)(MonthlyCost() * _p.CashReserveMonths);
 
     /// <summary>Trains still to buy for the projects under way.</summary>
-    private long Committed() => _s.Projects
-        .Where(p => p.Stage is AiProjectStage.Construction or AiProjectStage.Equip)
-        .Sum(p => (long)Math.Max(0, p.TrainsPlanned - p.Trains.Count) * TrainPrice(p));
+    private long Committed() => _s.Projects.Where(p => p.Stage is AiProjectStage.Construction or AiProjectStage.Equip)
+        .Sum(p => Math.Max(0, p.TrainsPlanned - p.Trains.Count) * (Def(p.Loco)?.Price + Def(p.Car)?.Price * p.CarsPerTrain ?? 0));
 
-    private long TrainPrice(AiProject p) => _w.Data.TryVehicle(p.Loco, out var l) && l is not null
-        && _w.Data.TryVehicle(p.Car, out var c) && c is not null ? Estimators.TrainPrice(l, c, p.CarsPerTrain) : 0;
+    private VehicleDef? Def(string id) => _w.Data.TryVehicle(id, out VehicleDef? d) ? d : null;
 
-    /// <summary>Fido ancora usabile: la quota della personalità sul massimo concesso, meno il debito.</summary>
+    /// <summary>La quota di fido della personalità, meno il debito.</summary>
     private long Credit() => _c.Receivership ? 0
         : Math.Max(0, (long)(FinanceSystem.MaxLoan(_w, _c).Cents * _me.LoanShareOfCredit) - _c.Debt.Cents);
 
     private long Budget() => _c.Cash.Cents - Reserve() - Committed() + Credit();
 
-    /// <summary>Cassa per una spesa lasciando intatta la riserva; il mancante si chiede in prestito.</summary>
+    /// <summary>Cassa per una spesa oltre la riserva, col prestito che manca.</summary>
     private bool Afford(long cents)
     {
         long missing = cents + Reserve() - _c.Cash.Cents;
-        if (missing <= 0) return true;
-        return missing <= Credit() && Run(new TakeLoanCommand(new Money(missing))).Ok;
+        return missing <= 0 || (missing <= Credit() && Run(new TakeLoanCommand(new Money(missing))).Ok);
     }
 
-    /// <summary>Con la cassa oltre i mesi di rimborso si estinguono prima i prestiti più cari.</summary>
+    /// <summary>La cassa oltre RepayCashMonths estingue prima i prestiti più cari.</summary>
     private void Finance()
     {
         long surplus = _c.Cash.Cents - Committed() - (long)(MonthlyCost() * _p.RepayCashMonths);
         foreach (Loan l in _c.Loans.OrderByDescending(l => l.AnnualRate).ToList())
         {
-            if (surplus <= 0) break;
             long pay = Math.Min(surplus, l.Remaining.Cents);
-            if (Run(new RepayLoanCommand(l.Id, new Money(pay))).Ok) surplus -= pay;
+            if (pay > 0 && Run(new RepayLoanCommand(l.Id, new Money(pay))).Ok) surplus -= pay;
         }
     }
 
     // ------------------------------------------------------------------ progetti
 
-    /// <summary>Chiave fallita, ricordata per FailedMemory progetti.</summary>
     private void Forget(long key, string why)
     {
         Trace($"progetto {key:X} scartato: {why}");
@@ -198,60 +160,38 @@ public sealed class AiAgent
         while (_s.Failed.Count > Math.Max(0, _p.FailedMemory)) _s.Failed.RemoveAt(0);
     }
 
-    private bool Town(Cand c) => c.A.Town || c.B.Town;
+    private static bool Town(Cand c) => c.A.Inner > 0 || c.B.Inner > 0;
 
     private double Threshold(Cand c) => _me.RoiThreshold * (Town(c) ? _p.TownRoiFactor : 1);
 
     private void Plan()
     {
-        if (_s.RejectedShare > _p.MaxRejectedShare)
-        {
-            Trace($"{_s.RejectedShare:P0} di comandi rifiutati: nessun nuovo progetto");
-            return;
-        }
-
-        if (_s.Projects.Count > 0 && _ctx.Day - _s.Projects.Max(p => p.StartDay) < _p.IntervalDays) return;
+        // Too many refused commands: something is wrong.
+        if (_s.RejectedShare > _p.MaxRejectedShare
+            || (_s.Projects.Count > 0 && _ctx.Day - _s.Projects.Max(p => p.StartDay) < _p.IntervalDays)) return;
         int started = 0, evaluated = 0;
         foreach (Cand c in Candidates())
         {
-            if (started >= _p.MaxProjectsPerMonth || evaluated >= _p.EvaluateTop
+            if (started >= _p.MaxProjectsPerMonth || evaluated++ >= _p.EvaluateTop
                 || _s.Projects.Count(p => p.Stage < AiProjectStage.Running) >= _p.MaxConcurrentProjects) break;
-            evaluated++;
             if (Evaluate(c) is not { } pp) continue;
-            if (pp.E.Capital > Budget() && _c.Listed
-                && (double)_c.Shares.Public / _c.Shares.Total + _m.IssueShare <= Math.Min(_m.IssueFloatMax,
-                    _w.Data.Balance.StockMarket.SecondaryMaxFloat))
-            {
-                // Un aumento di capitale per un progetto che rende ma non sta nel bilancio.
+            // New shares for a project that pays but does not fit the budget.
+            if (pp.E.Capital > Budget() && _c.Listed && (double)_c.Shares.Public / _c.Shares.Total + _m.IssueShare
+                <= Math.Min(_m.IssueFloatMax, _w.Data.Balance.StockMarket.SecondaryMaxFloat))
                 Run(new IpoCommand(_m.IssueShare));
-            }
-
-            if (pp.E.Capital > Budget())
-            {
-                Trace($"progetto {c.Key:X} rinviato: servono {new Money(pp.E.Capital)}");
-                continue;
-            }
-
-            if (Start(pp)) started++;
+            if (pp.E.Capital <= Budget() && Start(pp)) started++;
         }
     }
 
-    private Anchor Of(Industry i) => new(i.Position, 0, i.Id.Value, StationId.None, false);
+    private static Anchor Of(Industry i) => new(i.Position, 0, i.Id.Value, StationId.None);
+    private Anchor Of(Town t) => new(t.Position, t.RadiusCells * _w.Terrain.CellSizeM, (1 << 20) | t.Id.Value, StationId.None);
+    private static Anchor Of(Hub h) => new(h.Position, 0, (2 << 20) | h.Id.Value, StationId.None);
+    private static Anchor Of(Station s) => new(s.Position, 0, (3 << 20) | s.Id.Value, s.Id);
 
-    private Anchor Of(Town t) => new(t.Position, t.RadiusCells * _w.Terrain.CellSizeM, (1 << 20) | t.Id.Value,
-        StationId.None, true);
+    private VehicleDef? Wagon(int good) =>
+        _wagons.TryGetValue(good, out VehicleDef? v) ? v : _wagons[good] = Estimators.WagonFor(_w, good, _ctx.Year);
 
-    private Anchor Of(Hub h) => new(h.Position, 0, (2 << 20) | h.Id.Value, StationId.None, false);
-
-    private Anchor Of(Station s) => new(s.Position, 0, (3 << 20) | s.Id.Value, s.Id, false);
-
-    private VehicleDef? Wagon(int good)
-    {
-        if (!_wagons.TryGetValue(good, out VehicleDef? v)) _wagons[good] = v = Estimators.WagonFor(_w, good, _ctx.Year);
-        return v;
-    }
-
-    /// <summary>La classe di binario disponibile più economica, col raggio minimo e la velocità.</summary>
+    /// <summary>La classe di binario più economica dell'epoca.</summary>
     private (string Id, double MinRadius, double Speed) TrackClass()
     {
         var best = _w.Data.Eras.TrackClasses.Where(t => t.From <= _ctx.Year)
@@ -263,21 +203,18 @@ public sealed class AiAgent
     private string DepotSize => _w.Data.Construction.Costs.DepotBySize.MinBy(kv => kv.Value).Key;
 
     /// <summary>
-    /// Il conto di una linea tra due capi a km in linea d'aria (la tariffa) e trackKm di binario (i
-    /// tempi): treni che bastano per le unità (o i pendolari) al giorno; ricavi e costi d'esercizio
-    /// di un anno; capitale con le opere in infra e il binario. Su binario semplice i treni si
-    /// incrociano solo in stazione e ne basta uno; col binario doppio (a costo double) fino a
-    /// TrainsPerLine e ai binari di stazione liberi (room). Vale il conto che rende di più.
+    /// Il conto di una linea a km in linea d'aria (tariffa) e trackKm di binario (tempi): treni per
+    /// le unità al giorno, ricavi e costi annui, capitale. Su binario semplice basta un treno (si
+    /// incrociano solo in stazione); sul doppio fino a TrainsPerLine e a room. Vale il migliore.
     /// </summary>
     private Est? Estimate(AiProjectKind kind, int good, double km, double trackKm, double units, long infra,
-        long single, long @double, double trackSpeed, int room)
+        long single, long dbl, double trackSpeed, int room)
     {
         VehicleDef? car = kind == AiProjectKind.Freight ? Wagon(good) : _coach;
         if (_loco is null || car is null) return null;
         var sp = _w.Data.Construction.Stations;
         int cars = Math.Clamp(_p.WagonsPerTrain, 1, _w.Data.Construction.Operations.MaxVehiclesPerTrain - 1);
-        double speed = Math.Min(trackSpeed, Math.Min(_loco.MaxSpeedKmh, car.MaxSpeedKmh));
-        double days = Estimators.RoundTripDays(_w, trackKm, speed);
+        double days = Estimators.RoundTripDays(_w, trackKm, Math.Min(trackSpeed, Math.Min(_loco.MaxSpeedKmh, car.MaxSpeedKmh)));
         double perTrain = cars * (car.Capacity ?? car.PaxCapacity ?? 0) / days;
         if (perTrain <= 0) return null;
         // Commuters ride twice a day, to work and back.
@@ -286,15 +223,14 @@ public sealed class AiAgent
         double fixedCost = trackKm * _p.TrackUpkeepPerKmPerYear + 2 * _p.Platforms * sp.UpkeepPerPlatformPerYear
                            + sp.DepotUpkeepPerYear.GetValueOrDefault(DepotSize);
         Est? best = null;
-        foreach (bool dbl in new[] { false, true })
+        foreach (bool two in new[] { false, true })
         {
-            int trains = Math.Clamp((int)Math.Ceiling(units / perTrain), 1, dbl ? Math.Max(1, Math.Min(_p.TrainsPerLine, room)) : 1);
-            if (dbl && trains < 2) break;
-            double revenue = Math.Min(units, trains * perTrain) * _w.Calendar.DaysPerYear * fare;
-            var e = new Est(_loco, car, cars, trains, revenue,
+            int trains = Math.Clamp((int)Math.Ceiling(units / perTrain), 1, two ? Math.Max(1, Math.Min(_p.TrainsPerLine, room)) : 1);
+            if (two && trains < 2) break;
+            var e = new Est(car, cars, trains, Math.Min(units, trains * perTrain) * _w.Calendar.DaysPerYear * fare,
                 fixedCost + trains * Estimators.TrainCostPerYear(_w, _loco, car, cars),
-                infra + (dbl ? @double : single) + trains * Estimators.TrainPrice(_loco, car, cars),
-                days * _w.Calendar.TrainMinutesPerDay / 2, dbl);
+                infra + (two ? dbl : single) + trains * Estimators.TrainPrice(_loco, car, cars),
+                days * _w.Calendar.TrainMinutesPerDay / 2, two);
             if (best is null || e.Roi > best.Roi) best = e;
         }
 
@@ -302,28 +238,21 @@ public sealed class AiAgent
     }
 
     /// <summary>
-    /// Le coppie possibili con un conto di massima sulla distanza in linea d'aria: merci da
-    /// un'industria non ancora servita a chi ne consuma (industria, città, polo), pendolari da una
-    /// città ai posti di lavoro liberi di un'industria, ricambi per i depositi rimasti senza.
+    /// Coppie con un conto di massima: merci da un'industria non servita a chi le consuma, pendolari
+    /// da una città ai posti liberi di un'industria, ricambi per i depositi sotto scorta.
     /// </summary>
     private List<Cand> Candidates()
     {
         var list = new List<Cand>();
         var net = _w.Network;
-        var tb = _w.Data.Balance.Town;
         var eb = _w.Data.Balance.Employment;
         int dpm = _w.Calendar.DaysPerMonth;
         var track = TrackClass();
-        // Un'industria già nel bacino di una stazione, di chiunque, dà la merce a quella.
-        var served = new HashSet<int>();
-        foreach (Station st in net.Stations)
-        {
-            if (net.IsAlive(st)) served.UnionWith(st.Industries.Select(i => i.Value));
-        }
-
+        // An industry in any station's catchment gives its goods to that one.
+        var served = net.Stations.Where(net.IsAlive).SelectMany(st => st.Industries).ToHashSet();
         foreach (Industry src in _w.Industries)
         {
-            if (src.Closed || src.Level <= 0 || served.Contains(src.Id.Value)) continue;
+            if (src.Closed || src.Level <= 0 || served.Contains(src.Id)) continue;
             var outs = src.Def.Recipe.Outputs;
             for (int o = 0; o < outs.Count; o++)
             {
@@ -334,16 +263,11 @@ public sealed class AiAgent
                                 * (src.Def.Recipe.Inputs.Count == 0 ? 1 : src.InputStock.Any(x => x > 0) ? src.CovInput : 0);
                 // A mine that runs dry before the horizon earns only for the years it has left.
                 if (src.Def.Depletable && src.Site.IsValid)
-                    supply *= Math.Min(1, _w.Sites[src.Site.Value].ReserveTonnes
-                                          / (supply * _w.Calendar.DaysPerYear * _p.RevenueHorizonYears));
+                    supply *= Math.Min(1, _w.Sites[src.Site.Value].ReserveTonnes / (supply * _w.Calendar.DaysPerYear * _p.RevenueHorizonYears));
                 foreach (Industry dst in _w.Industries)
-                {
-                    int i = dst.InputIndexOf(g);
-                    if (!dst.Closed && dst.Level > 0 && i >= 0)
-                        Add(AiProjectKind.Freight, g, Of(src), Of(dst), Math.Min(supply,
-                            dst.CyclesPerDayAtFullCapacity(dpm) * dst.Def.Recipe.Inputs[i].PerCycle));
-                }
-
+                    if (!dst.Closed && dst.Level > 0 && dst.InputIndexOf(g) is int i and >= 0)
+                        Add(AiProjectKind.Freight, g, Of(src), Of(dst),
+                            Math.Min(supply, dst.CyclesPerDayAtFullCapacity(dpm) * dst.Def.Recipe.Inputs[i].PerCycle));
                 foreach (Town t in _w.Towns) Add(AiProjectKind.Freight, g, Of(src), Of(t), Math.Min(supply, t.DemandToday[g]));
                 foreach (Hub h in _w.Hubs) Add(AiProjectKind.Freight, g, Of(src), Of(h), Math.Min(supply, h.MonthlyCapacity * _p.HubShare / dpm));
             }
@@ -355,15 +279,15 @@ public sealed class AiAgent
             double open = ind.JobsWorkers * (1 - _w.Data.Balance.Industry.OnSiteWorkerShare) - ind.ContractedWorkers;
             foreach (Town t in _w.Towns)
             {
-                double n = Math.Min(open, t.FreeWorkers(tb)) * _p.CommuterCoverage;
+                double n = Math.Min(open, t.FreeWorkers(_w.Data.Balance.Town)) * _p.CommuterCoverage;
                 if (n >= _p.MinCommuters && _w.TownEdgeDistanceKm(t, ind.Position) > eb.WalkRadiusKm)
                     Add(AiProjectKind.Commuter, -1, Of(t), Of(ind), n);
             }
         }
 
-        // Depositi propri sotto la scorta desiderata: una linea che porta i ricambi da chi li produce
-        // o da un polo. Senza ricambi i treni del deposito renderebbero solo NoPartsFactor dei loro
-        // ricavi, e il resto entra nel conto della linea.
+        // Without spare parts a depot's trains would earn NoPartsFactor of their revenue; the rest
+        // counts for the line that brings them.
+        int parts = _w.Data.SparePartsGood;
         foreach (Depot d in net.Depots)
         {
             if (d.Owner != _c.Id || !net.IsAlive(d) || d.SpareParts >= d.PartsTarget
@@ -373,12 +297,8 @@ public sealed class AiAgent
             if (st is null) continue;
             double need = Math.Max(1.0, d.PartsTarget - d.SpareParts) / dpm;
             double kept = (1 - _p.NoPartsFactor) * _w.Trains.Where(t => !t.Removed && t.HomeDepot == d.Id).Sum(t => t.RevenueLastYear);
-            int parts = _w.Data.SparePartsGood;
             foreach (Industry ind in _w.Industries)
-            {
                 if (!ind.Closed && ind.Level > 0 && ind.OutputIndexOf(parts) >= 0) Add(AiProjectKind.Freight, parts, Of(ind), Of(st), need, d.Id, kept);
-            }
-
             foreach (Hub h in _w.Hubs) Add(AiProjectKind.Freight, parts, Of(h), Of(st), need, d.Id, kept);
         }
 
@@ -391,66 +311,49 @@ public sealed class AiAgent
             if (units <= 0 || km < _p.CandidateMinDistanceKm || km > _p.CandidateMaxDistanceKm) return;
             long key = ((long)kind << 58) | ((long)(good + 1) << 44) | ((long)a.Ref << 22) | (uint)b.Ref;
             if (_s.Failed.Contains(key) || _s.Projects.Any(p => p.Key == key)) return;
-            // A rough price: the straight line a fifth longer, two stations and a depot (one
-            // station and no depot for a supply line).
-            double pathKm = km * 1.2;
-            long rough = Estimators.RoughTrackCost(_w, _c, pathKm);
-            long infra = supply.IsValid ? Estimators.StationCost(_w, _c, _p.Platforms)
-                : 2 * Estimators.StationCost(_w, _c, _p.Platforms) + Estimators.DepotCost(_w, _c, DepotSize);
-            if (Estimate(kind, good, km, pathKm, units * _p.AssumedEfficiency, infra, rough,
-                    (long)(rough * _w.Data.Construction.Costs.DoubleTrackMultiplier), track.Speed, 2 * _p.Platforms - 1) is not { } e) return;
-            if (kind == AiProjectKind.Commuter && e.Minutes
-                + 2 * _p.StationOffsetsM.FirstOrDefault() / 1000 / eb.WalkSpeedKmh * 60 > eb.WorkerMaxMinutes) return;
+            // Rough: track a fifth longer than the straight line.
+            long rough = Estimators.RoughTrackCost(_w, _c, km * 1.2);
+            long infra = Estimators.StationCost(_w, _c, _p.Platforms)
+                         * (supply.IsValid ? 1 : 2) + (supply.IsValid ? 0 : Estimators.DepotCost(_w, _c, DepotSize));
+            if (Estimate(kind, good, km, km * 1.2, units * _p.AssumedEfficiency, infra, rough,
+                    (long)(rough * _w.Data.Construction.Costs.DoubleTrackMultiplier), track.Speed, 2 * _p.Platforms - 1) is not { } e
+                || (kind == AiProjectKind.Commuter
+                    && e.Minutes + 2 * _p.StationOffsetsM.FirstOrDefault() / 1000 / eb.WalkSpeedKmh * 60 > eb.WorkerMaxMinutes)) return;
             var c = new Cand(kind, good, a, b, units * _p.AssumedEfficiency, key, 0, supply, bonus);
             double roi = (e with { Revenue = e.Revenue + bonus }).Roi;
             if (roi >= Threshold(c)) list.Add(c with { Score = roi * (Town(c) ? 1 + _p.TownBonus : 1) });
         }
     }
 
-    /// <summary>Un punto libero per stazione o deposito: dentro la mappa, su terreno edificabile,
-    /// lontano da stazioni e depositi esistenti e da quelli già scelti.</summary>
     private bool Free(Vec2 p, params Vec2[] taken)
     {
         Terrain t = _w.Terrain;
         var net = _w.Network;
-        double gap = _w.Data.Construction.Stations.AreaRadiusM * 2 + 1;
-        double edge = 2 * t.CellSizeM;
+        double gap = _w.Data.Construction.Stations.AreaRadiusM * 2 + 1, edge = 2 * t.CellSizeM;
         return p.X > edge && p.Y > edge && p.X < t.WidthM - edge && p.Y < t.HeightM - edge
                && _w.Sampler.TypeAt(p) is not (CellType.Town or CellType.Industry or CellType.Water or CellType.Sea or CellType.Marsh)
-               && !net.Stations.Any(s => net.IsAlive(s) && Vec2.Distance(s.Position, p) < gap)
-               && !net.Depots.Any(d => net.IsAlive(d) && Vec2.Distance(d.Position, p) < gap)
-               && !taken.Any(q => Vec2.Distance(q, p) < gap);
+               && !net.Stations.Where(net.IsAlive).Select(s => s.Position)
+                   .Concat(net.Depots.Where(net.IsAlive).Select(d => d.Position)).Concat(taken).Any(q => Vec2.Distance(q, p) < gap);
     }
 
     private static Vec2 Turn(Vec2 d, double a) =>
         new(d.X * DMath.Cos(a) - d.Y * DMath.Sin(a), d.X * DMath.Sin(a) + d.Y * DMath.Cos(a));
 
-    /// <summary>La stazione di un capo: a una delle distanze StationOffsetsM dall'abitato o
-    /// dall'impianto, verso l'altro capo o girando di lato, purché resti nel bacino.</summary>
+    /// <summary>Stazione a StationOffsetsM dal capo, verso l'altro o di lato, nel bacino.</summary>
     private Vec2? Place(Anchor a, Vec2 toward, params Vec2[] taken)
     {
         if (a.Station.IsValid) return a.Pos;
         Vec2 dir = (toward - a.Pos).Normalized();
-        double reach = _w.Data.Construction.Stations.CatchmentKm * 1000;
-        foreach (double off in _p.StationOffsetsM.Where(o => o <= reach))
-        {
+        foreach (double off in _p.StationOffsetsM.Where(o => o <= _w.Data.Construction.Stations.CatchmentKm * 1000))
             foreach (double turn in Turns)
-            {
-                Vec2 p = a.Pos + Turn(dir, turn) * (a.Inner + off);
-                if (Free(p, taken)) return p;
-            }
-        }
-
+                if (a.Pos + Turn(dir, turn) * (a.Inner + off) is var p && Free(p, taken)) return p;
         return null;
     }
 
     private TrackPlan Preview(IReadOnlyList<Vec2> path, string cls, bool dbl = false) =>
         RailCommandHandlers.PreparePlan(_w, _c, new BuildTrackCommand(path, TrackClass: cls, DoubleTrack: dbl) { Issuer = _c.Id }).Plan;
 
-    /// <summary>
-    /// Il progetto vero: stazioni, percorso sulla griglia, anteprima del binario e del raccordo del
-    /// deposito, conto con i costi dell'anteprima. Null, e la chiave ricordata, se non si fa.
-    /// </summary>
+    /// <summary>Stazioni, percorso, anteprime di binario e raccordo, conto; null se non si fa.</summary>
     private Proposal? Evaluate(Cand c)
     {
         Vec2? a = Place(c.A, c.B.Pos);
@@ -460,38 +363,35 @@ public sealed class AiAgent
         List<Vec2>? path = _path.Find(_w, _c.Id, a.Value, b.Value, _p.PathMarginKm, _p.SimplifyToleranceM, track.MinRadius)
                            ?? _path.Find(_w, _c.Id, a.Value, b.Value, _p.PathMarginRetryKm, _p.SimplifyToleranceM, track.MinRadius);
         if (path is null || path.Count < 2) return Drop("nessun percorso");
-        TrackPlan main = Preview(path, track.Id);
+        TrackPlan main = Preview(path, track.Id), two = Preview(path, track.Id, true);
         if (!main.Valid) return Drop(main.Errors[0].Message);
         long infra = (c.A.Station.IsValid ? 0 : Estimators.StationCost(_w, _c, Platforms(a.Value)))
                      + (c.B.Station.IsValid ? 0 : Estimators.StationCost(_w, _c, Platforms(b.Value)));
         Vec2? depot = null;
         if (!c.Supply.IsValid)
         {
-            // Il deposito sta dietro la prima stazione, su un raccordo che prolunga la linea.
-            Vec2 end = a.Value;
-            Vec2 back = (end - path[1]).Normalized();
-            TrackPlan? spur = null;
+            // The depot stands behind the first station, on a spur that prolongs the line.
+            Vec2 back = (a.Value - path[1]).Normalized();
             foreach (double t in Turns)
             {
-                Vec2 p = end + Turn(back, t) * _p.DepotOffsetM;
-                if (!Free(p, a.Value, b.Value) || !(spur = Preview([p, end], track.Id)).Valid) continue;
+                Vec2 p = a.Value + Turn(back, t) * _p.DepotOffsetM;
+                if (!Free(p, a.Value, b.Value) || Preview([p, a.Value], track.Id) is not { Valid: true } spur) continue;
                 depot = p;
+                infra += spur.TotalCost.Cents + Estimators.DepotCost(_w, _c, DepotSize);
                 break;
             }
 
             if (depot is null) return Drop("nessun posto per il deposito");
-            infra += spur!.TotalCost.Cents + Estimators.DepotCost(_w, _c, DepotSize);
         }
 
-        int room = Room(c.A.Station, Platforms(a.Value), c.B.Station, c.B.Station.IsValid
-            ? _w.Network.Stations[c.B.Station.Value].Platforms : Platforms(b.Value), LineId.None);
-        TrackPlan dbl = Preview(path, track.Id, true);
+        int room = Room(c.A.Station, Platforms(a.Value), c.B.Station,
+            c.B.Station.IsValid ? _w.Network.Stations[c.B.Station.Value].Platforms : Platforms(b.Value), LineId.None);
         Est? e = room < 1 ? null : Estimate(c.Kind, c.Good, Vec2.Distance(a.Value, b.Value) / 1000, main.LengthM / 1000,
-            c.Units, infra, main.TotalCost.Cents, dbl.Valid ? dbl.TotalCost.Cents : long.MaxValue / 4, track.Speed, room);
-        if (e is null) return Drop("nessun rotabile adatto o nessun binario di stazione libero");
+            c.Units, infra, main.TotalCost.Cents, two.Valid ? two.TotalCost.Cents : long.MaxValue / 4, track.Speed, room);
+        if (e is null) return Drop("nessun rotabile adatto o binario di stazione libero");
         e = e with { Revenue = e.Revenue + c.Bonus };
         if (e.Roi < Threshold(c)) return Drop($"ritorno {e.Roi:P1} sotto la soglia {Threshold(c):P1}");
-        return new Proposal(c, a.Value, b.Value, path, depot, track.Id, e);
+        return new Proposal(c, a.Value, b.Value, path, depot, e);
 
         Proposal? Drop(string why)
         {
@@ -501,9 +401,8 @@ public sealed class AiAgent
     }
 
     /// <summary>
-    /// Trains two stations hold without locking each other out: one fewer than their platforms,
-    /// less the trains that other lines bring there. A train claims the platform at the far end
-    /// before it enters single track, so with every platform of both ends taken none can leave.
+    /// Trains two stations hold without locking out: one fewer than their platforms, less other
+    /// lines' trains. A train claims the far platform before entering single track.
     /// </summary>
     private int Room(StationId a, int platA, StationId b, int platB, LineId line) => platA + platB - 1
         - _w.Trains.Count(t => !t.Removed && t.Line.IsValid && t.Line != line
@@ -511,15 +410,13 @@ public sealed class AiAgent
 
     private int Platforms(Vec2 p)
     {
-        double reach = _w.Data.Construction.Stations.CatchmentKm * 1000;
-        int n = _w.Hubs.Any(h => Vec2.Distance(h.Position, p) <= reach) ? _p.HubPlatforms : _p.Platforms;
-        return Math.Clamp(n, 1, _w.Data.Construction.Stations.MaxPlatforms);
+        var sp = _w.Data.Construction.Stations;
+        int n = _w.Hubs.Any(h => Vec2.Distance(h.Position, p) <= sp.CatchmentKm * 1000) ? _p.HubPlatforms : _p.Platforms;
+        return Math.Clamp(n, 1, sp.MaxPlatforms);
     }
 
-    /// <summary>
-    /// Apre il progetto: prestito se serve, poi stazioni, binario (col costo dell'anteprima come
-    /// ExpectedCost), deposito e raccordo. Se un comando è rifiutato si demolisce quanto già fatto.
-    /// </summary>
+    /// <summary>Stazioni, binario (ExpectedCost dall'anteprima), deposito e raccordo; a un rifiuto
+    /// si demolisce il fatto.</summary>
     private bool Start(Proposal pp)
     {
         if (!Afford(pp.E.Capital)) return false;
@@ -528,8 +425,8 @@ public sealed class AiAgent
         {
             Id = _s.NextProjectId++, Kind = pp.C.Kind, Good = pp.C.Good, PaxClass = (int)PaxClass.Worker,
             Key = pp.C.Key, StartDay = _ctx.Day, CapitalCents = pp.E.Capital, RevenuePerYearCents = (long)pp.E.Revenue,
-            TrainsPlanned = pp.E.Trains, Loco = pp.E.Loco.Id, Car = pp.E.Car.Id, CarsPerTrain = pp.E.Cars,
-            SupplyFor = pp.C.Supply,
+            TrainsPlanned = pp.E.Trains, Loco = _loco!.Id, Car = pp.E.Car.Id, CarsPerTrain = pp.E.Cars,
+            SupplyFor = pp.C.Supply, Depot = pp.C.Supply,
         };
         pr.StationA = pp.C.A.Station.IsValid ? pp.C.A.Station : Station(pp.A);
         pr.StationB = !pr.StationA.IsValid ? StationId.None : pp.C.B.Station.IsValid ? pp.C.B.Station : Station(pp.B);
@@ -537,17 +434,8 @@ public sealed class AiAgent
         if (ok && pp.Depot is { } at)
         {
             CommandResult d = Run(new BuildDepotCommand(at, DepotSize));
-            if (d.Ok)
-            {
-                built.Add((DemolishTarget.Depot, d.Created[0]));
-                pr.Depot = new DepotId(d.Created[0]);
-            }
-
-            ok = d.Ok && Track([at, pp.A]);
-        }
-        else if (ok)
-        {
-            pr.Depot = pp.C.Supply;
+            if (d.Ok) built.Add((DemolishTarget.Depot, (pr.Depot = new DepotId(d.Created[0])).Value));
+            ok = d.Ok && Track([at, pp.A], false);
         }
 
         if (!ok)
@@ -559,25 +447,24 @@ public sealed class AiAgent
 
         pr.Stage = AiProjectStage.Construction;
         _s.Projects.Add(pr);
-        Trace($"progetto {pr.Id} avviato: {pr.Kind} {(pr.Good >= 0 ? _w.Data.Goods[pr.Good].Id : "pendolari")}, "
-              + $"{pp.Path.Count} vertici, {pr.TrainsPlanned} treni, {new Money(pr.CapitalCents)}, ritorno {pp.E.Roi:P1}");
+        Trace($"progetto {pr.Id} avviato: {pr.Kind} {pr.Good}, {new Money(pr.CapitalCents)}, ritorno {pp.E.Roi:P1}");
         return true;
 
         StationId Station(Vec2 p)
         {
             CommandResult r = Run(new BuildStationCommand(p, Platforms(p)));
-            if (!r.Ok) return StationId.None;
-            built.Add((DemolishTarget.Station, r.Created[0]));
-            return new StationId(r.Created[0]);
+            if (r.Ok) built.Add((DemolishTarget.Station, r.Created[0]));
+            return r.Ok ? new StationId(r.Created[0]) : StationId.None;
         }
 
-        bool Track(IReadOnlyList<Vec2> path, bool dbl = false)
+        bool Track(IReadOnlyList<Vec2> path, bool dbl)
         {
-            var cmd = new BuildTrackCommand(path, TrackClass: pp.TrackClass, DoubleTrack: dbl);
-            TrackPlan plan = Preview(path, pp.TrackClass, dbl);
-            if (!plan.Valid) return false;
-            CommandResult r = Run(cmd with { ExpectedCostCents = plan.TotalCost.Cents });
-            if (!r.Ok) return false;
+            string cls = TrackClass().Id;
+            TrackPlan plan = Preview(path, cls, dbl);
+            CommandResult? r = plan.Valid
+                ? Run(new BuildTrackCommand(path, TrackClass: cls, DoubleTrack: dbl, ExpectedCostCents: plan.TotalCost.Cents))
+                : null;
+            if (r is not { Ok: true }) return false;
             built.Add((DemolishTarget.Edge, r.Created[0]));
             pr.Edges.Add(new EdgeId(r.Created[0]));
             return true;
@@ -585,28 +472,25 @@ public sealed class AiAgent
     }
 
     private VehicleDef? Current(string id, Func<VehicleDef?> instead) =>
-        _w.Data.TryVehicle(id, out VehicleDef? d) && d is not null && d.EraFrom <= _ctx.Year
-        && !(d.EraTo is int to && _ctx.Year > to) ? d : instead();
+        Def(id) is { } d && d.EraFrom <= _ctx.Year && !(d.EraTo is int to && _ctx.Year > to) ? d : instead();
 
-    /// <summary>Un treno in più: locomotiva e carri comprati nel deposito, composti, sulla linea.</summary>
     private bool AddTrain(AiProject pr)
     {
         VehicleDef? loco = Current(pr.Loco, () => _loco);
         VehicleDef? car = Current(pr.Car, () => pr.Kind == AiProjectKind.Freight ? Wagon(pr.Good) : _coach);
         if (loco is null || car is null || !Afford(Estimators.TrainPrice(loco, car, pr.CarsPerTrain))) return false;
         CommandResult l = Run(new BuyVehicleCommand(loco.Id, pr.Depot));
-        if (!l.Ok) return false;
-        CommandResult cs = Run(new BuyVehicleCommand(car.Id, pr.Depot, pr.CarsPerTrain));
-        if (!cs.Ok) return false;
-        CommandResult t = Run(new ComposeTrainCommand(pr.Depot,
-            [new VehicleId(l.Created[0]), .. cs.Created.Select(v => new VehicleId(v))]));
-        if (!t.Ok) return false;
+        CommandResult? cs = l.Ok ? Run(new BuyVehicleCommand(car.Id, pr.Depot, pr.CarsPerTrain)) : null;
+        CommandResult? t = cs is { Ok: true }
+            ? Run(new ComposeTrainCommand(pr.Depot, [new VehicleId(l.Created[0]), .. cs.Created.Select(v => new VehicleId(v))]))
+            : null;
+        if (t is not { Ok: true }) return false;
         pr.Trains.Add(new TrainId(t.Created[0]));
         if (pr.Line.IsValid) Run(new AssignTrainCommand(pr.Trains[^1], pr.Line));
         return true;
     }
 
-    /// <summary>A binari aperti: treni, linea tra le due stazioni, treni in servizio.</summary>
+    /// <summary>A binari aperti: treni, linea, servizio.</summary>
     private void Equip(AiProject pr)
     {
         if (pr.Edges.Any(e => _w.Network.Edges[e.Value].State != EdgeState.Active)) return;
@@ -615,7 +499,7 @@ public sealed class AiAgent
         while (pr.Trains.Count < pr.TrainsPlanned)
         {
             if (AddTrain(pr)) continue;
-            // Short of cash it waits; a refused command ends the project.
+            // Short of cash it waits; a refusal ends the project.
             if (_s.Rejected > rejected)
             {
                 pr.Stage = AiProjectStage.Abandoned;
@@ -627,8 +511,7 @@ public sealed class AiAgent
 
         if (!pr.Line.IsValid)
         {
-            CommandResult r = Run(new CreateLineCommand("", _c.Color,
-                [new LineStop(pr.StationA), new LineStop(pr.StationB)]));
+            CommandResult r = Run(new CreateLineCommand("", _c.Color, [new LineStop(pr.StationA), new LineStop(pr.StationB)]));
             if (!r.Ok) return;
             pr.Line = new LineId(r.Created[0]);
             foreach (TrainId t in pr.Trains) Run(new AssignTrainCommand(t, pr.Line));
@@ -636,36 +519,24 @@ public sealed class AiAgent
 
         pr.Stage = AiProjectStage.Running;
         pr.GrowAfterDay = _ctx.Day + _p.IntervalDays;
-        Trace($"progetto {pr.Id} in esercizio con {pr.Trains.Count} treni");
     }
 
-    /// <summary>
-    /// Quando alla prima stazione aspettano carichi per AddTrainWaitingTrips viaggi, o la linea è il
-    /// collo di bottiglia dei pendolari: binario doppio, poi un treno in più, mai oltre i binari di
-    /// stazione liberi.
-    /// </summary>
+    /// <summary>Carichi per AddTrainWaitingTrips viaggi in attesa, o pendolari fermi per la linea:
+    /// binario doppio, poi un treno in più.</summary>
     private void Grow(AiProject pr)
     {
         var net = _w.Network;
         Station a = net.Stations[pr.StationA.Value];
         if (_ctx.Day < pr.GrowAfterDay || pr.Trains.Count >= Math.Min(_p.MaxTrainsPerLine,
                 Room(pr.StationA, a.Platforms, pr.StationB, net.Stations[pr.StationB.Value].Platforms, pr.Line))) return;
-        bool more;
-        if (pr.Kind == AiProjectKind.Commuter)
-        {
-            more = _w.Industries.Any(i => i.WorkersReason == UncoveredReason.LineCapacity && i.WorkersReasonLine == pr.Line);
-        }
-        else
-        {
-            double cap = pr.CarsPerTrain * (_w.Data.TryVehicle(pr.Car, out VehicleDef? car) && car is not null ? car.Capacity ?? 0 : 0);
-            long waiting = a.Waiting.Where(p => p.HopLine == pr.Line && !p.AwaitingConsumer).Sum(p => (long)p.Units);
-            more = cap > 0 && waiting >= _p.AddTrainWaitingTrips * cap;
-        }
-
+        bool more = pr.Kind == AiProjectKind.Commuter
+            ? _w.Industries.Any(i => i.WorkersReason == UncoveredReason.LineCapacity && i.WorkersReasonLine == pr.Line)
+            : a.Waiting.Where(p => p.HopLine == pr.Line && !p.AwaitingConsumer).Sum(p => (long)p.Units)
+              >= Math.Max(1, _p.AddTrainWaitingTrips * pr.CarsPerTrain * (Def(pr.Car)?.Capacity ?? 0));
         if (!more) return;
-        // Su binario semplice i treni si incrociano solo in stazione: un secondo treno aspetta il
-        // primo, quindi prima si raddoppia il binario.
+        // On single track a second train only waits for the first.
         TrackEdge main = net.Edges[pr.Edges[0].Value];
+        bool done;
         if (!main.DoubleTrack)
         {
             if (main.State != EdgeState.Active || !RailNetwork.IsFree(main)) return;
@@ -673,43 +544,34 @@ public sealed class AiAgent
             string cls = _w.Data.Eras.TrackClasses[main.TrackClass].Id;
             double cost = (costs.DoubleTrackMultiplier - 1) * main.Length * costs.BasePerMeter * _w.Difficulty.ConstructionCostMultiplier
                           * _w.Data.Construction.SpeedClasses.First(x => x.TrackClass == cls).CostMultiplier;
-            if (Afford((long)cost + 1) && Run(new UpgradeTrackCommand(main.Id, cls, true, main.Electrified)).Ok)
-                pr.GrowAfterDay = _ctx.Day + _p.IntervalDays;
+            done = Afford((long)cost + 1) && Run(new UpgradeTrackCommand(main.Id, cls, true, main.Electrified)).Ok;
         }
-        else if (AddTrain(pr))
+        else if (done = AddTrain(pr))
         {
             pr.TrainsPlanned = pr.Trains.Count;
-            pr.GrowAfterDay = _ctx.Day + _p.IntervalDays;
         }
+
+        if (done) pr.GrowAfterDay = _ctx.Day + _p.IntervalDays;
     }
 
-    /// <summary>Un treno fermo in attesa di via libera oltre il limite d'avviso: la sua linea ha un
-    /// treno di troppo, che passa alla riserva del deposito.</summary>
+    /// <summary>Un treno fermo oltre WaitWarningDays: un treno della linea va in riserva.</summary>
     private void Gridlock()
     {
         if (_ctx.Day - _s.LastGridlockDay < _p.IntervalDays) return;
         long limit = (long)_w.Data.Construction.Operations.WaitWarningDays * _w.Calendar.TicksPerDay;
-        foreach (AiProject pr in _s.Projects)
-        {
-            if (pr.Stage != AiProjectStage.Running || pr.Trains.Count < 2
-                || !pr.Trains.Any(t => _w.Trains[t.Value] is { State: TrainState.Waiting } tr && _ctx.Tick - tr.WaitingSinceTick > limit)) continue;
-            _s.LastGridlockDay = _ctx.Day;
-            if (Run(new SetReserveCommand(pr.Trains[^1], true)).Ok)
-            {
-                pr.Trains.RemoveAt(pr.Trains.Count - 1);
-                pr.TrainsPlanned = pr.Trains.Count;
-                pr.GrowAfterDay = _ctx.Day + _p.IntervalDays;
-            }
-
-            return;
-        }
+        AiProject? pr = _s.Projects.FirstOrDefault(p => p.Stage == AiProjectStage.Running && p.Trains.Count > 1
+            && p.Trains.Any(t => _w.Trains[t.Value] is { State: TrainState.Waiting } tr && _ctx.Tick - tr.WaitingSinceTick > limit));
+        if (pr is null) return;
+        _s.LastGridlockDay = _ctx.Day;
+        if (!Run(new SetReserveCommand(pr.Trains[^1], true)).Ok) return;
+        pr.Trains.RemoveAt(pr.Trains.Count - 1);
+        pr.TrainsPlanned = pr.Trains.Count;
+        pr.GrowAfterDay = _ctx.Day + _p.IntervalDays;
     }
 
     /// <summary>
-    /// Dopo un anno di servizio, una linea i cui ricavi (di quest'anno e dello scorso, riportati a un
-    /// anno) non coprono i costi che fermarla risparmia, manutenzione dei treni e dei binari, si
-    /// abbandona: i treni vanno in riserva e il binario si demolisce per il recupero. I costi
-    /// d'esercizio dei rotabili restano comunque, finché sono della compagnia.
+    /// Dopo un anno di servizio, una linea i cui ricavi annui non coprono quel che fermarla risparmia
+    /// (manutenzione di treni e binari) si abbandona: treni in riserva, binario demolito.
     /// </summary>
     private void Review()
     {
@@ -720,15 +582,10 @@ public sealed class AiAgent
             long since = _w.Vehicles[_w.Trains[pr.Trains[0].Value].Vehicles[0].Value].BoughtDay;
             if (_ctx.Day - since < dpy) continue;
             double scale = (double)dpy / (_ctx.Day - Math.Max(since, _ctx.Day - _ctx.Day % dpy - dpy));
-            double revenue = 0;
-            double cost = pr.Edges.Sum(e => _w.Network.Edges[e.Value].Length) / 1000 * _p.TrackUpkeepPerKmPerYear;
-            foreach (TrainId id in pr.Trains)
-            {
-                Train t = _w.Trains[id.Value];
-                revenue += (t.RevenueLastYear + t.RevenueThisYear) * scale;
-                cost += (t.MaintenanceLastYear + t.MaintenanceThisYear) * scale;
-            }
-
+            var trains = pr.Trains.Select(id => _w.Trains[id.Value]).ToList();
+            double revenue = trains.Sum(t => (double)t.RevenueLastYear + t.RevenueThisYear) * scale;
+            double cost = trains.Sum(t => (double)t.MaintenanceLastYear + t.MaintenanceThisYear) * scale
+                          + pr.Edges.Sum(e => _w.Network.Edges[e.Value].Length) / 1000 * _p.TrackUpkeepPerKmPerYear;
             if (revenue >= cost) continue;
             foreach (TrainId id in pr.Trains) Run(new SetReserveCommand(id, true));
             TrackEdge main = _w.Network.Edges[pr.Edges[0].Value];
@@ -741,9 +598,8 @@ public sealed class AiAgent
     // ------------------------------------------------------------------ mercato
 
     /// <summary>
-    /// Offerte pubbliche. Da bersaglio: un premio che il fondatore accetta è già la risposta (le
-    /// sue azioni aderiscono da sole); altrimenti ci si difende. Da socio: si aderisce quando il
-    /// premio supera HolderAcceptPremium.
+    /// Offerte: da bersaglio, sotto FounderAcceptPremium (sopra, il fondatore aderisce da sé) ci si
+    /// difende: riacquisto, cavaliere bianco o rifiuto; da socio si aderisce da HolderAcceptPremium.
     /// </summary>
     private void AnswerBids()
     {
@@ -753,68 +609,51 @@ public sealed class AiAgent
             if (bid.State != BidState.Open || bid.Bidder == _c.Id || _s.Responded.Contains(bid.Id.Value)) continue;
             Company target = _w.Company(bid.Target);
             double premium = bid.PricePerShare / Math.Max(0.01, target.SharePrice) - 1;
-            if (target.Id == _c.Id)
+            if (target.Id != _c.Id)
             {
-                _s.Responded.Add(bid.Id.Value);
-                if (premium < _m.FounderAcceptPremium) Defend(bid);
-            }
-            else if (target.Shares.Of(_c.Id) > 0 && premium >= _m.HolderAcceptPremium)
-            {
+                if (target.Shares.Of(_c.Id) <= 0 || premium < _m.HolderAcceptPremium) continue;
                 _s.Responded.Add(bid.Id.Value);
                 Run(new RespondBidCommand(bid.Id, true));
+                continue;
             }
+
+            _s.Responded.Add(bid.Id.Value);
+            if (premium >= _m.FounderAcceptPremium) continue;
+            long free = Corporate.FreeFloat(_w, _c);
+            double knightCost = free * bid.PricePerShare * (1 + _w.Data.Balance.StockMarket.WhiteKnightPremium);
+            Company? knight = _w.Companies.Where(k => !k.IsPlayer && !k.Defunct && k.Id != _c.Id && k.Id != bid.Bidder
+                                                      && free > 0 && k.Cash.Cents >= knightCost * _m.KnightCashMultiple)
+                .MaxBy(k => k.Cash.Cents);
+            Run(new RespondBidCommand(bid.Id, false)
+            {
+                Defense = free > 0 && free * Corporate.Ask(_w, _c) <= Math.Max(0, _c.Cash.Cents) * _m.BuybackCashShare
+                    ? BidDefense.Buyback : knight is null ? BidDefense.Reject : BidDefense.WhiteKnight,
+                Knight = knight?.Id ?? CompanyId.None,
+            });
         }
     }
 
-    /// <summary>Riacquisto se il flottante costa meno di BuybackCashShare della cassa; altrimenti un
-    /// cavaliere bianco con KnightCashMultiple volte la cassa che serve; altrimenti un rifiuto.</summary>
-    private void Defend(TakeoverBid bid)
-    {
-        long free = Corporate.FreeFloat(_w, _c);
-        double buyback = free * Corporate.Ask(_w, _c);
-        if (free > 0 && buyback <= Math.Max(0, _c.Cash.Cents) * _m.BuybackCashShare)
-        {
-            Run(new RespondBidCommand(bid.Id, false) { Defense = BidDefense.Buyback });
-            return;
-        }
-
-        double knightCost = free * bid.PricePerShare * (1 + _w.Data.Balance.StockMarket.WhiteKnightPremium);
-        Company? knight = _w.Companies.Where(k => !k.IsPlayer && !k.Defunct && k.Id != _c.Id && k.Id != bid.Bidder
-                                                  && free > 0 && k.Cash.Cents >= knightCost * _m.KnightCashMultiple)
-            .MaxBy(k => k.Cash.Cents);
-        Run(new RespondBidCommand(bid.Id, false)
-        {
-            Defense = knight is null ? BidDefense.Reject : BidDefense.WhiteKnight,
-            Knight = knight?.Id ?? CompanyId.None,
-        });
-    }
-
-    /// <summary>Convenzioni proposte: si accettano se i pendolari verso quella fabbrica viaggiano già
-    /// con la copertura CommuterCoverage, perché una convenzione saltata costa una penale.</summary>
+    /// <summary>Convenzioni: sì se i pendolari vi arrivano già con CommuterCoverage (saltarle costa).</summary>
     private void AnswerAgreements()
     {
-        foreach (CommuteAgreement a in _w.Agreements.ToList())
+        foreach (CommuteAgreement a in _w.Agreements.Where(a => a.State == AgreementState.Proposed && a.Carrier == _c.Id).ToList())
         {
-            if (a.State != AgreementState.Proposed || a.Carrier != _c.Id) continue;
             var mine = _w.Commutes.Where(c => !c.Walking && c.Carrier == _c.Id && c.Workplace == WorkplaceRef.Of(a.Industry)).ToList();
-            bool ok = mine.Count > 0 && mine.Average(c => c.Coverage) >= _p.CommuterCoverage;
-            Run(ok ? new AcceptAgreementCommand(a.Id) : new RejectAgreementCommand(a.Id));
+            Run(mine.Count > 0 && mine.Average(c => c.Coverage) >= _p.CommuterCoverage
+                ? new AcceptAgreementCommand(a.Id) : new RejectAgreementCommand(a.Id));
         }
     }
 
     /// <summary>
-    /// Borsa, secondo la personalità: a corto di cassa si vendono le partecipazioni; senza debiti,
-    /// con cassa d'avanzo, si comprano azioni (di chi gioca fino a PredatoryStakeTarget, se la
-    /// personalità lo prende di mira, altrimenti della società che rende di più) e, oltre BidMinStake,
-    /// si lancia un'offerta per il controllo.
+    /// Borsa: a corto di cassa si vende; senza debiti e con cassa d'avanzo si compra (chi gioca, se
+    /// preso di mira, o chi rende di più) e, oltre BidMinStake, si offre per il controllo.
     /// </summary>
     private void Shares()
     {
         var sm = _w.Data.Balance.StockMarket;
         if (_c.Cash.Cents < Reserve())
         {
-            Company? held = _w.Companies.FirstOrDefault(o => o.Id != _c.Id && !o.Defunct && o.Shares.Of(_c.Id) > 0);
-            if (held is not null)
+            if (_w.Companies.FirstOrDefault(o => o.Id != _c.Id && !o.Defunct && o.Shares.Of(_c.Id) > 0) is { } held)
                 Run(new SellSharesCommand(held.Id, Math.Min(held.Shares.Of(_c.Id), (long)(held.Shares.Total * sm.MaxDailyTradeShare)), Money.Zero));
             return;
         }
@@ -822,38 +661,32 @@ public sealed class AiAgent
         long spare = _c.Cash.Cents - Committed() - (long)(MonthlyCost() * _p.RepayCashMonths);
         if (!_me.BuysShares || _c.Debt.Cents > 0 || spare <= 0) return;
         Company player = _w.Player;
-        bool open(Company o) => o.Listed && !o.Defunct && o.Id != _c.Id && o.ControlledBy != _c.Id;
-        Company? target = _me.TargetsPlayer && open(player) && player.Shares.FractionOf(_c.Id) < _m.PredatoryStakeTarget
+        bool Open(Company o) => o.Listed && !o.Defunct && o.Id != _c.Id && o.ControlledBy != _c.Id;
+        Company? target = _me.TargetsPlayer && Open(player) && player.Shares.FractionOf(_c.Id) < _m.PredatoryStakeTarget
             ? player
-            : _w.Companies.Where(o => open(o) && o.AnnualProfit > 0).MaxBy(o => o.AnnualProfit / Math.Max(1, o.MarketCap));
+            : _w.Companies.Where(o => Open(o) && o.AnnualProfit > 0).MaxBy(o => o.AnnualProfit / Math.Max(1, o.MarketCap));
         if (target is null) return;
         bool shielded = target.IsPlayer && _w.Difficulty.PlayerTakeover == TakeoverRule.Disabled;
         long have = target.Shares.Of(_c.Id);
+        double share = Math.Min(1, sm.ControlShare + 0.01);
+        double price = Math.Ceiling(target.SharePrice * (1 + Math.Clamp(_m.BidPremium, sm.BidPremiumMin + 0.001, sm.BidPremiumMax - 0.001)));
         if (target.Shares.FractionOf(_c.Id) >= _m.BidMinStake && !shielded
-            && !_w.Bids.Any(b => b.State == BidState.Open && b.Target == target.Id))
+            && !_w.Bids.Any(b => b.State == BidState.Open && b.Target == target.Id)
+            && _c.Cash.Cents >= (Math.Ceiling(share * target.Shares.Outstanding) - have) * price * _m.BidCashMultiple)
         {
-            double premium = Math.Clamp(_m.BidPremium, sm.BidPremiumMin + 0.001, sm.BidPremiumMax - 0.001);
-            double price = Math.Ceiling(target.SharePrice * (1 + premium));
-            double share = Math.Min(1, sm.ControlShare + 0.01);
-            double cost = (Math.Ceiling(share * target.Shares.Outstanding) - have) * price;
-            if (_c.Cash.Cents >= cost * _m.BidCashMultiple)
-            {
-                Run(new LaunchBidCommand(target.Id, new Money((long)price), share));
-                return;
-            }
+            Run(new LaunchBidCommand(target.Id, new Money((long)price), share));
+            return;
         }
 
-        double ask = Corporate.Ask(_w, target);
-        long n = Math.Min((long)(spare * _m.SharesCashShare / Math.Max(0.01, ask)),
+        long n = Math.Min((long)(spare * _m.SharesCashShare / Math.Max(0.01, Corporate.Ask(_w, target))),
             Math.Min((long)(target.Shares.Total * sm.MaxDailyTradeShare), Corporate.FreeFloat(_w, target)));
         if (shielded) n = Math.Min(n, (long)(sm.ControlShare * target.Shares.Outstanding) - have);
         if (target.IsPlayer && _me.TargetsPlayer) n = Math.Min(n, (long)(_m.PredatoryStakeTarget * target.Shares.Outstanding) - have + 1);
         if (n > 0) Run(new BuySharesCommand(target.Id, n, Money.Zero));
     }
 
-    /// <summary>Una volta l'anno, l'industria libera più redditizia tra quelle servite dalle proprie
-    /// stazioni, se il margine supera IndustryMinMargin e il prezzo sta in IndustryMaxCashShare della
-    /// cassa libera.</summary>
+    /// <summary>Ogni anno l'industria servita più redditizia, oltre IndustryMinMargin e entro
+    /// IndustryMaxCashShare della cassa.</summary>
     private void BuyIndustry()
     {
         if (_s.LastIndustryYear == _ctx.Year || !Tiers.Unlocks(_w, _c).BuyIndustry) return;
@@ -861,7 +694,7 @@ public sealed class AiAgent
         long budget = (long)((_c.Cash.Cents - Reserve() - Committed()) * _m.IndustryMaxCashShare);
         var net = _w.Network;
         Industry? best = net.Stations.Where(s => s.Owner == _c.Id && net.IsAlive(s))
-            .SelectMany(s => s.Industries).Distinct().Select(i => _w.Industry(i))
+            .SelectMany(s => s.Industries).Distinct().Select(_w.Industry)
             .Where(i => !i.Owner.IsValid && !i.Closed && i.Level > 0 && i.Margin >= _m.IndustryMinMargin
                         && IndustryMath.Valuation(_w, i).Cents <= budget)
             .MaxBy(i => i.Margin);
