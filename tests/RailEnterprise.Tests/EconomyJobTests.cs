@@ -1,0 +1,128 @@
+using RailEnterprise.Core.Commands;
+using RailEnterprise.Core.Common;
+using RailEnterprise.Core.Data;
+using RailEnterprise.Core.Economy;
+using RailEnterprise.Core.Map;
+using RailEnterprise.Core.Rail;
+using RailEnterprise.Core.Simulation;
+
+namespace RailEnterprise.Tests;
+
+/// <summary>Economy commands and the month's finance, driven through World as the server drives them.</summary>
+public class EconomyJobTests
+{
+    [Fact]
+    public void ReserveCoversALineWhileAServiceBookedByHandRuns()
+    {
+        var w = TestWorld.Create(seed: 3);
+        var (depot, line) = (new DepotId(Ok(w, new BuildDepotCommand(FreeLand(w), "small"))[0]), StationLine(w));
+        var (a, b) = (Train(w, depot), Train(w, depot));
+
+        // Policy at every scope; inherit only below the company.
+        Ok(w, new SetMaintenancePolicyCommand(MaintenanceScope.Company, 0, "thorough"));
+        Assert.Equal(MaintenancePolicy.Thorough, w.Player.MaintenancePolicy);
+        Ok(w, new SetMaintenancePolicyCommand(MaintenanceScope.Train, a.Id.Value, "economy"));
+        Assert.Equal(MaintenancePolicy.Economy, a.Policy);
+        Ok(w, new SetMaintenancePolicyCommand(MaintenanceScope.Line, line.Value, "inherit"));
+        Assert.Equal(CommandError.InvalidArgument, Run(w, new SetMaintenancePolicyCommand(MaintenanceScope.Company, 0, "inherit")));
+        Assert.Equal(CommandError.InvalidArgument, Run(w, new SetMaintenancePolicyCommand(MaintenanceScope.Train, a.Id.Value, "cheap")));
+
+        // A train on a line that becomes a reserve leaves the line.
+        Ok(w, new AssignTrainCommand(b.Id, line));
+        Ok(w, new SetReserveCommand(b.Id, true));
+        Assert.True(b.Reserve);
+        Assert.False(b.Line.IsValid);
+
+        // A service booked by hand takes the train into the workshop of the depot; a job of five
+        // days or more has the reserve take over the line.
+        Assert.Equal(CommandError.InvalidArgument, Run(w, new ScheduleServiceCommand(a.Id, "repair_major")));
+        Ok(w, new AssignTrainCommand(a.Id, line));
+        Assert.Equal([depot.Value], Ok(w, new ScheduleServiceCommand(a.Id, "service")));
+        w.RunDays(2);
+        Assert.True(a.InWorkshop);
+        Assert.Equal(CommandError.NotAllowed, Run(w, new ScheduleServiceCommand(a.Id, "inspection")));
+        Assert.Equal((a.Id, line), (b.Covering, b.Line));
+        Assert.Equal(CommandError.NotAllowed, Run(w, new SetReserveCommand(b.Id, true)));
+        w.RunDays(30);
+        Assert.False(a.InWorkshop);
+        Assert.Equal("service", w.Data.Maintenance.Interventions[Assert.Single(a.History).Intervention].Id);
+        Assert.Equal((TrainId.None, LineId.None), (b.Covering, b.Line));
+        Ok(w, new SetReserveCommand(b.Id, false));
+        Assert.False(b.Reserve);
+
+        // Depot parts target within 0..max.
+        Ok(w, new OrderPartsCommand(depot, 120));
+        Assert.Equal(120, w.Network.Depots[depot.Value].PartsTarget);
+        Assert.Equal(CommandError.InvalidArgument, Run(w, new OrderPartsCommand(depot, w.Data.Maintenance.Depots.MaxSpareParts + 1)));
+        Assert.Equal(CommandError.NotFound, Run(w, new OrderPartsCommand(depot, 10), w.Companies[1].Id));
+    }
+
+    [Fact]
+    public void AnsweredAgreementsPayTheirFeeAndBreakWithAPenalty()
+    {
+        var w = TestWorld.Create(seed: 5);
+        var plants = w.Industries.Where(i => !i.Closed && i.Level > 0).ToList();
+        // Proposals come from rail commuters an industry already gets; here they are laid down.
+        CommuteAgreement Propose(Industry ind, CompanyId carrier)
+        {
+            var a = new CommuteAgreement { Id = new AgreementId(w.NextIds.Agreement++), Industry = ind.Id, Carrier = carrier,
+                SeatsPerDay = 40, MonthlyFee = new Money(12_000_00), ProposedDay = w.Clock.Day };
+            w.Agreements.Add(a);
+            return a;
+        }
+        var (kept, refused, foreign) = (Propose(plants[0], w.Player.Id), Propose(plants[1], w.Player.Id), Propose(plants[2], w.Companies[1].Id));
+
+        Assert.Equal(CommandError.NotFound, Run(w, new AcceptAgreementCommand(foreign.Id)));
+        Ok(w, new RejectAgreementCommand(refused.Id));
+        Ok(w, new AcceptAgreementCommand(kept.Id));
+        Assert.Equal((AgreementState.Rejected, AgreementState.Active), (refused.State, kept.State));
+        Assert.Equal(CommandError.NotAllowed, Run(w, new AcceptAgreementCommand(refused.Id)));
+        Assert.Equal(kept.StartDay + 24 * 30, kept.EndDay);
+
+        // The month's fee comes from the industry; seats never filled break the agreement.
+        w.RunDays(30);
+        Assert.Equal(12_000_00, w.Player.YearEntries[(int)LedgerEntry.Contracts]);
+        w.RunDays(30);
+        Assert.Equal(AgreementState.Broken, kept.State);
+        Assert.Equal(-36_000_00, w.Player.YearEntries[(int)LedgerEntry.Penalties]);
+    }
+
+    // ------------------------------------------------------------------ helpers
+
+    private static CommandError Run(World w, GameCommand c, CompanyId? who = null) => TestWorld.Run(w, c, who).Error;
+
+    private static int[] Ok(World w, GameCommand c, CompanyId? who = null)
+    {
+        var r = TestWorld.Run(w, c, who);
+        Assert.True(r.Ok, $"{c.Type}: {r.Error} {r.Message}");
+        return r.Created;
+    }
+
+    /// <summary>Plain land away from every station and depot.</summary>
+    private static Vec2 FreeLand(World w)
+    {
+        var t = w.Terrain;
+        var built = w.Network.Stations.Select(s => s.Position).Concat(w.Network.Depots.Select(d => d.Position)).ToList();
+        for (int y = t.Height / 3; y < t.Height; y++)
+        for (int x = t.Width / 3; x < t.Width; x++)
+        {
+            var p = t.CellCenter(x, y);
+            if (t.TypeAt(x, y) == CellType.Plain && built.All(b => Vec2.Distance(b, p) > 800)) return p;
+        }
+        throw new InvalidOperationException("no free land");
+    }
+
+    private static LineId StationLine(World w)
+    {
+        var s1 = new StationId(Ok(w, new BuildStationCommand(FreeLand(w), 1))[0]);
+        var s2 = new StationId(Ok(w, new BuildStationCommand(FreeLand(w), 1))[0]);
+        return new LineId(Ok(w, new CreateLineCommand("L", "#ffffff", [new LineStop(s1), new LineStop(s2)]))[0]);
+    }
+
+    private static Train Train(World w, DepotId depot)
+    {
+        int loco = Ok(w, new BuyVehicleCommand("steam_freight", depot))[0];
+        int car = Ok(w, new BuyVehicleCommand("hopper", depot))[0];
+        return w.Trains[Ok(w, new ComposeTrainCommand(depot, [new VehicleId(loco), new VehicleId(car)]))[0]];
+    }
+}
