@@ -87,6 +87,41 @@ public class EconomyJobTests
         Assert.Equal(-36_000_00, w.Player.YearEntries[(int)LedgerEntry.Penalties]);
     }
 
+    [Fact]
+    public void LoansStayWithinTheCreditLimitAndArePaidBack()
+    {
+        var w = TestWorld.Create(seed: 7);
+        var p = w.Player;
+        long cash = p.Cash.Cents;
+        // Credit limit at tier 1 = base credit (300 000 lire); rate = base 5 % + BBB spread 2 %.
+        Ok(w, new TakeLoanCommand(new Money(200_000_00)));
+        var loan = Assert.Single(p.Loans);
+        Assert.Equal(0.07, loan.AnnualRate, 9);
+        Assert.Equal(120, loan.MonthsLeft);
+        Assert.Equal(cash + 200_000_00, p.Cash.Cents);
+        Assert.Equal(CommandError.CreditLimit, Run(w, new TakeLoanCommand(new Money(100_000_01))));
+        Assert.Equal(CommandError.InvalidArgument, Run(w, new TakeLoanCommand(Money.Zero)));
+        Ok(w, new TakeLoanCommand(new Money(100_000_00)));
+        Assert.Equal(300_000_00, p.Debt.Cents);
+        var second = p.Loans[1];
+
+        // The month's instalment: interest on what is owed plus a share of the principal.
+        w.RunDays(30);
+        Assert.Equal(-(1_166_67 + 583_33), p.YearEntries[(int)LedgerEntry.Interest]);
+        Assert.Equal(119, loan.MonthsLeft);
+        Assert.InRange(loan.Remaining.Cents, 197_000_00, 199_999_99);
+
+        Assert.Equal(CommandError.NotFound, Run(w, new RepayLoanCommand(new LoanId(99), new Money(1))));
+        Ok(w, new RepayLoanCommand(loan.Id, new Money(50_000_00)));
+        long left = second.Remaining.Cents;
+        long before = p.Cash.Cents;
+        Ok(w, new RepayLoanCommand(second.Id, new Money(500_000_00)));
+        Assert.Equal(before - left, p.Cash.Cents);
+        Assert.Equal(loan, Assert.Single(p.Loans));
+        p.Receivership = true;
+        Assert.Equal(CommandError.Bankrupt, Run(w, new TakeLoanCommand(new Money(1_00))));
+    }
+
     // ------------------------------------------------------------------ helpers
 
     private static CommandError Run(World w, GameCommand c, CompanyId? who = null) => TestWorld.Run(w, c, who).Error;
