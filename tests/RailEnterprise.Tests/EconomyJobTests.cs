@@ -5,6 +5,7 @@ using RailEnterprise.Core.Economy;
 using RailEnterprise.Core.Map;
 using RailEnterprise.Core.Rail;
 using RailEnterprise.Core.Simulation;
+using RailEnterprise.Core.Simulation.Systems;
 
 namespace RailEnterprise.Tests;
 
@@ -120,6 +121,54 @@ public class EconomyJobTests
         Assert.Equal(loan, Assert.Single(p.Loans));
         p.Receivership = true;
         Assert.Equal(CommandError.Bankrupt, Run(w, new TakeLoanCommand(new Money(1_00))));
+    }
+
+    [Fact]
+    public void OwnedIndustriesTakeBudgetPartsOverhaulAndUpgrade()
+    {
+        var w = TestWorld.Create(seed: 2);
+        var p = w.Player;
+        // Plants within the trucks' reach of a hub get their machinery without rail.
+        var (a, b) = (w.Industries[1], w.Industries[2]);
+        Assert.All(new[] { a, b }, i => Assert.Contains(w.Hubs, h => Vec2.Distance(h.Position, i.Position) <= 5000));
+
+        // Tier 1 may not buy; tier 2 may, at no less than the valuation (it moves daily).
+        Assert.Equal(CommandError.TierLocked, Run(w, new BuyIndustryCommand(a.Id, p.Cash)));
+        Assert.Equal(CommandError.NotAllowed, Run(w, new SetIndustryPolicyCommand(a.Id, IndustryBudget.High)));
+        p.Tier = 2;
+        var price = IndustryMath.Valuation(w, a);
+        Assert.Equal(CommandError.InvalidArgument, Run(w, new BuyIndustryCommand(a.Id, price - new Money(1))));
+        long cash = p.Cash.Cents;
+        Assert.Equal([a.Id.Value], Ok(w, new BuyIndustryCommand(a.Id, price)));
+        Assert.Equal((p.Id, cash - price.Cents), (a.Owner, p.Cash.Cents));
+        Assert.Equal(CommandError.NotAllowed, Run(w, new BuyIndustryCommand(a.Id, price)));
+        var bought = IndustryMath.Valuation(w, b);
+        Ok(w, new BuyIndustryCommand(b.Id, bought));
+        Assert.Equal(CommandError.NotAllowed, Run(w, new OverhaulIndustryCommand(a.Id), w.Companies[1].Id));
+
+        Ok(w, new SetIndustryPolicyCommand(a.Id, IndustryBudget.High));
+        Assert.Equal(IndustryBudget.High, a.Budget);
+        Assert.Equal(CommandError.InvalidArgument, Run(w, new SetIndustryPolicyCommand(a.Id, (IndustryBudget)3)));
+        Ok(w, new OrderPartsCommand(DepotId.None, 20) { Industry = a.Id });
+        Assert.Equal(20, a.PartsOrdered);
+        Assert.Equal(CommandError.InvalidArgument, Run(w, new OrderPartsCommand(DepotId.None, 31) { Industry = a.Id }));
+
+        // Work waits for its machinery, then stops the plant; the owner pays the upgrade when it starts.
+        Ok(w, new OverhaulIndustryCommand(a.Id));
+        Assert.Equal(CommandError.NotAllowed, Run(w, new UpgradeIndustryCommand(a.Id)));
+        Ok(w, new UpgradeIndustryCommand(b.Id));
+        int level = b.Level;
+        var upgrade = IndustryMaintenanceSystem.UpgradeCost(b);
+        w.RunDays(20);
+        Assert.Equal((IndustryStop.Overhaul, IndustryStop.Upgrade), (a.StopKind, b.StopKind));
+        Assert.Equal(-(price + bought + upgrade).Cents, p.YearEntries[(int)LedgerEntry.IndustryPurchase]);
+        w.RunDays(70);
+        Assert.Equal((IndustryStop.None, level + 1), (b.StopKind, b.Level));
+        Assert.Equal(100, a.Condition);
+        // Each month the owner takes the plants' cash above their reserve or makes up the shortfall.
+        long reserve = w.Data.Balance.IndustryMaintenance.OwnerCashReserve;
+        Assert.Equal((reserve, reserve), (a.Cash.Cents, b.Cash.Cents));
+        Assert.NotEqual(0, p.YearEntries[(int)LedgerEntry.Industries]);
     }
 
     // ------------------------------------------------------------------ helpers
