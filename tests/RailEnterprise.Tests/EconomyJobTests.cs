@@ -16,7 +16,13 @@ public class EconomyJobTests
     public void ReserveCoversALineWhileAServiceBookedByHandRuns()
     {
         var w = TestWorld.Create(seed: 3);
-        var (depot, line) = (new DepotId(Ok(w, new BuildDepotCommand(FreeLand(w), "small"))[0]), StationLine(w));
+        // A station by a hub with the depot in its catchment, and a line from there.
+        var hub = w.Hubs[0].Position;
+        var s1 = new StationId(Ok(w, new BuildStationCommand(FreeLand(w, q => Vec2.Distance(q, hub) < 1800), 1))[0]);
+        var near = w.Network.Stations[s1.Value].Position;
+        var depot = new DepotId(Ok(w, new BuildDepotCommand(FreeLand(w, q => Vec2.Distance(q, near) < 1800), "small"))[0]);
+        var s2 = new StationId(Ok(w, new BuildStationCommand(FreeLand(w), 1))[0]);
+        var line = new LineId(Ok(w, new CreateLineCommand("L", "#ffffff", [new LineStop(s1), new LineStop(s2)]))[0]);
         var (a, b) = (Train(w, depot), Train(w, depot));
 
         // Policy at every scope; inherit only below the company.
@@ -46,14 +52,19 @@ public class EconomyJobTests
         Assert.Equal(CommandError.NotAllowed, Run(w, new SetReserveCommand(b.Id, true)));
         w.RunDays(30);
         Assert.False(a.InWorkshop);
-        Assert.Equal("service", w.Data.Maintenance.Interventions[Assert.Single(a.History).Intervention].Id);
+        var done = Assert.Single(a.History);
+        Assert.Equal("service", w.Data.Maintenance.Interventions[done.Intervention].Id);
+        // Priced on the train's vehicles at the train's own (economy) policy.
+        Assert.Equal((3_000_000 + 200_000) * 0.01 * 0.7, done.CostCents, 0.5);
         Assert.Equal((TrainId.None, LineId.None), (b.Covering, b.Line));
         Ok(w, new SetReserveCommand(b.Id, false));
         Assert.False(b.Reserve);
 
-        // Depot parts target within 0..max.
+        // The depot's parts target, within 0..max, is filled from the hub through the station.
         Ok(w, new OrderPartsCommand(depot, 120));
         Assert.Equal(120, w.Network.Depots[depot.Value].PartsTarget);
+        w.RunDays(1);
+        Assert.Equal(120, w.Network.Depots[depot.Value].SpareParts);
         Assert.Equal(CommandError.InvalidArgument, Run(w, new OrderPartsCommand(depot, w.Data.Maintenance.Depots.MaxSpareParts + 1)));
         Assert.Equal(CommandError.NotFound, Run(w, new OrderPartsCommand(depot, 10), w.Companies[1].Id));
     }
@@ -133,7 +144,9 @@ public class EconomyJobTests
         Assert.All(new[] { a, b }, i => Assert.Contains(w.Hubs, h => Vec2.Distance(h.Position, i.Position) <= 5000));
 
         // Tier 1 may not buy; tier 2 may, at no less than the valuation (it moves daily).
-        Assert.Equal(CommandError.TierLocked, Run(w, new BuyIndustryCommand(a.Id, p.Cash)));
+        var locked = TestWorld.Run(w, new BuyIndustryCommand(a.Id, p.Cash));
+        Assert.Equal(CommandError.TierLocked, locked.Error);
+        Assert.Contains(UnlockedBy(w, u => u.BuyIndustry), locked.Message);
         Assert.Equal(CommandError.NotAllowed, Run(w, new SetIndustryPolicyCommand(a.Id, IndustryBudget.High)));
         p.Tier = 2;
         var price = IndustryMath.Valuation(w, a);
@@ -171,7 +184,134 @@ public class EconomyJobTests
         Assert.NotEqual(0, p.YearEntries[(int)LedgerEntry.Industries]);
     }
 
+    [Fact]
+    public void SharesDividendsBidsAndDefencesLeadToAMerger()
+    {
+        var w = TestWorld.Create(seed: 4);
+        var (p, ai, rival) = (w.Player, w.Companies[1], w.Companies[2]);
+
+        // Listing unlocks at tier 3; the float is capped.
+        var locked = TestWorld.Run(w, new IpoCommand(0.3));
+        Assert.Equal(CommandError.TierLocked, locked.Error);
+        Assert.Contains(UnlockedBy(w, u => u.Ipo), locked.Message);
+        p.Tier = 3;
+        long cash = p.Cash.Cents;
+        Ok(w, new IpoCommand(0.3));
+        Assert.Equal((700_000L, 300_000L, true), (p.Shares.Founder, p.Shares.Public, p.Listed));
+        Assert.True(p.Cash.Cents > cash);
+        Assert.Equal(CommandError.Limit, Run(w, new IpoCommand(0.5)));
+        // Buying one's own shares takes them back from the market to the founder.
+        Ok(w, new BuySharesCommand(p.Id, 10_000, Money.Zero));
+        Assert.Equal((710_000L, 290_000L), (p.Shares.Founder, p.Shares.Public));
+
+        // Shares of others: an order is capped at 5 % of the company.
+        Assert.Equal(CommandError.Limit, Run(w, new BuySharesCommand(ai.Id, 50_001, Money.Zero)));
+        Ok(w, new BuySharesCommand(ai.Id, 50_000, Money.Zero));
+        Ok(w, new SellSharesCommand(ai.Id, 10_000, Money.Zero));
+        Assert.Equal((40_000L, 360_000L), (ai.Shares.Of(p.Id), ai.Shares.Public));
+        Assert.Equal(CommandError.InvalidArgument, Run(w, new SellSharesCommand(ai.Id, 40_001, Money.Zero)));
+
+        // A dividend reaches each holding company for its shares.
+        cash = p.Cash.Cents;
+        Ok(w, new PayDividendCommand(new Money(1)), ai.Id);
+        Assert.Equal(cash + 40_000, p.Cash.Cents);
+        Assert.Equal(CommandError.InsufficientFunds, Run(w, new PayDividendCommand(new Money(1_000_00)), ai.Id));
+
+        // Hostile bids unlock at tier 5, at a premium between 10 and 50 %.
+        var offer = Money.FromCentsRounded(ai.SharePrice * 1.4);
+        locked = TestWorld.Run(w, new LaunchBidCommand(ai.Id, offer, 0.6));
+        Assert.Equal(CommandError.TierLocked, locked.Error);
+        Assert.Contains(UnlockedBy(w, u => u.HostileTakeover), locked.Message);
+        p.Tier = 5;
+        Assert.Equal(CommandError.Limit, Run(w, new LaunchBidCommand(ai.Id, Money.FromCentsRounded(ai.SharePrice * 1.6), 0.6)));
+        Ok(w, new LaunchBidCommand(ai.Id, offer, 0.6));
+        Ok(w, new LaunchBidCommand(rival.Id, Money.FromCentsRounded(rival.SharePrice * 1.2), 0.6));
+        var (bid, bid2) = (w.Bids[0], w.Bids[1]);
+        // The targets defend: an extra dividend pays out a share of cash; a buyback takes the
+        // float off the market, and the founder's block alone then costs more than the bidder has.
+        long aiCash = ai.Cash.Cents;
+        Ok(w, new RespondBidCommand(bid.Id, false) { Defense = BidDefense.ExtraDividend }, ai.Id);
+        Assert.Equal(aiCash * 8 / 10, ai.Cash.Cents);
+        Ok(w, new RespondBidCommand(bid2.Id, false) { Defense = BidDefense.Buyback }, rival.Id);
+        Assert.Equal(0, rival.Shares.Public);
+        Assert.Equal(CommandError.NotAllowed, Run(w, new RespondBidCommand(bid.Id, true)));
+        w.RunDays(1);
+        Assert.Equal((BidState.Succeeded, BidState.Failed), (bid.State, bid2.State));
+        Assert.Equal(p.Id, ai.ControlledBy);
+
+        // A subsidiary merges after a year of control; its cash and assets pass to the parent.
+        Assert.Equal(CommandError.NotAllowed, Run(w, new MergeCompanyCommand(ai.Id)));
+        w.RunDays(360);
+        cash = p.Cash.Cents;
+        aiCash = ai.Cash.Cents;
+        double minorities = ai.Shares.Public * ai.SharePrice;
+        Ok(w, new MergeCompanyCommand(ai.Id));
+        Assert.True(ai.Merged);
+        Assert.Equal(cash + aiCash - (long)Math.Round(minorities), p.Cash.Cents);
+        Assert.Equal(CommandError.NotFound, Run(w, new BuySharesCommand(ai.Id, 1, Money.Zero)));
+    }
+
+    [Fact]
+    public void TheMonthChargesRunningCostsRatesTheCompanyAndRaisesItsTier()
+    {
+        var w = WithDifficulty(d => d with { InitialCapital = 800_000_00 });
+        var p = w.Player;
+        var depot = new DepotId(Ok(w, new BuildDepotCommand(FreeLand(w), "small"))[0]);
+        var train = Train(w, depot);
+        // Two towns over 5 000 inhabitants joined by a line a train serves.
+        var stops = w.Towns.Take(2).Select(t => new LineStop(new StationId(
+            Ok(w, new BuildStationCommand(FreeLand(w, q => w.TownEdgeDistanceKm(t, q) < 1.5), 1))[0]))).ToList();
+        Ok(w, new AssignTrainCommand(train.Id, new LineId(Ok(w, new CreateLineCommand("L", "#ffffff", stops))[0])));
+
+        // A day's running costs: vehicles, platforms and the depot, a year's worth over 360 days.
+        long costs = p.YearEntries[(int)LedgerEntry.RunningCosts];
+        w.RunDays(1);
+        double perYear = w.Vehicles.Sum(v => v.Def.RunningCostPerYear) + 2 * 30_000 + 60_000;
+        Assert.Equal(-perYear / 360, p.YearEntries[(int)LedgerEntry.RunningCosts] - costs, 1.0);
+
+        // At the month's close: no revenue and no debt rate A, which with the net worth and the
+        // towns is enough for tier 2.
+        Assert.Equal((CreditRating.BBB, 1), (p.Rating, p.Tier));
+        w.RunDays(30);
+        Assert.Equal((CreditRating.A, 2), (p.Rating, p.Tier));
+        Assert.Contains(p.Milestones, m => m.Text.Contains(w.Data.Tiers.Tiers[1].NameIt));
+        Assert.Equal(p.YearEntries[(int)LedgerEntry.RunningCosts], p.ProfitRing[0] + p.MonthEntries[(int)LedgerEntry.RunningCosts]);
+    }
+
+    [Fact]
+    public void NegativeCashBankruptsThePlayerAndEndsTheGameWithItsChronicle()
+    {
+        var w = WithDifficulty(d => d with { InitialCapital = 0, PlayerTakeover = TakeoverRule.Disabled, BankruptcyDays = 20 });
+        var p = w.Player;
+        // Everything borrowed is spent; the first instalment leaves the cash negative.
+        Ok(w, new TakeLoanCommand(p.BaseCredit));
+        var depot = new DepotId(Ok(w, new BuildDepotCommand(FreeLand(w), "small"))[0]);
+        foreach (var type in new[] { "steam_freight", "hopper" })
+            Ok(w, new BuyVehicleCommand(type, depot, (int)(p.Cash.Cents / w.Data.Vehicles.First(v => v.Id == type).Price)));
+        w.RunDays(31);
+        Assert.True(p.Cash.IsNegative);
+        Assert.Null(w.GameOver);
+        w.RunDays(20);
+        Assert.True(p.Bankrupt);
+        Assert.Equal(GameOverReason.Bankruptcy, w.GameOver!.Reason);
+        Assert.Equal(CommandError.Bankrupt, Run(w, new RepayLoanCommand(p.Loans[0].Id, new Money(1))));
+        // The AI goes on.
+        Ok(w, new BuySharesCommand(w.Companies[2].Id, 1, Money.Zero), w.Companies[1].Id);
+
+        var chronicle = RailEnterprise.Server.Projection.Chronicle(w);
+        Assert.Equal((byte)GameOverReason.Bankruptcy, chronicle.GameOverReason);
+        Assert.Equal(w.GameOver.Text, chronicle.GameOverText);
+        Assert.Equal(w.Clock.Year, Assert.Single(chronicle.Years).Year);
+        Assert.Contains(chronicle.Milestones, m => m.Text.StartsWith("fine della partita"));
+    }
+
     // ------------------------------------------------------------------ helpers
+
+    private static World WithDifficulty(Func<DifficultyDef, DifficultyDef> change) => WorldFactory.Create(TestWorld.Data,
+        new NewGameSettings { Seed = 1, SizeKm = 16, DifficultyOverride = change(TestWorld.Data.DifficultyPreset("imprenditore")) });
+
+    /// <summary>The name of the first tier whose unlocks pass the test.</summary>
+    private static string UnlockedBy(World w, Func<TierUnlocks, bool> unlock) => w.Data.Tiers.Tiers.First(t => unlock(t.Unlocks)).NameIt;
 
     private static CommandError Run(World w, GameCommand c, CompanyId? who = null) => TestWorld.Run(w, c, who).Error;
 
@@ -183,24 +323,17 @@ public class EconomyJobTests
     }
 
     /// <summary>Plain land away from every station and depot.</summary>
-    private static Vec2 FreeLand(World w)
+    private static Vec2 FreeLand(World w, Func<Vec2, bool>? where = null)
     {
         var t = w.Terrain;
         var built = w.Network.Stations.Select(s => s.Position).Concat(w.Network.Depots.Select(d => d.Position)).ToList();
-        for (int y = t.Height / 3; y < t.Height; y++)
-        for (int x = t.Width / 3; x < t.Width; x++)
+        for (int y = 0; y < t.Height; y++)
+        for (int x = 0; x < t.Width; x++)
         {
             var p = t.CellCenter(x, y);
-            if (t.TypeAt(x, y) == CellType.Plain && built.All(b => Vec2.Distance(b, p) > 800)) return p;
+            if (t.TypeAt(x, y) == CellType.Plain && built.All(b => Vec2.Distance(b, p) > 800) && (where?.Invoke(p) ?? true)) return p;
         }
         throw new InvalidOperationException("no free land");
-    }
-
-    private static LineId StationLine(World w)
-    {
-        var s1 = new StationId(Ok(w, new BuildStationCommand(FreeLand(w), 1))[0]);
-        var s2 = new StationId(Ok(w, new BuildStationCommand(FreeLand(w), 1))[0]);
-        return new LineId(Ok(w, new CreateLineCommand("L", "#ffffff", [new LineStop(s1), new LineStop(s2)]))[0]);
     }
 
     private static Train Train(World w, DepotId depot)
