@@ -123,13 +123,13 @@ public class EconomyJobTests
         Assert.Equal(119, loan.MonthsLeft);
         Assert.InRange(loan.Remaining.Cents, 197_000_00, 199_999_99);
 
-        Assert.Equal(CommandError.NotFound, Run(w, new RepayLoanCommand(new LoanId(99), new Money(1))));
         Ok(w, new RepayLoanCommand(loan.Id, new Money(50_000_00)));
         long left = second.Remaining.Cents;
         long before = p.Cash.Cents;
         Ok(w, new RepayLoanCommand(second.Id, new Money(500_000_00)));
         Assert.Equal(before - left, p.Cash.Cents);
         Assert.Equal(loan, Assert.Single(p.Loans));
+        Assert.Equal(CommandError.NotFound, Run(w, new RepayLoanCommand(second.Id, new Money(1))));
         p.Receivership = true;
         Assert.Equal(CommandError.Bankrupt, Run(w, new TakeLoanCommand(new Money(1_00))));
     }
@@ -281,18 +281,12 @@ public class EconomyJobTests
     [Fact]
     public void NegativeCashBankruptsThePlayerAndEndsTheGameWithItsChronicle()
     {
-        var w = WithDifficulty(d => d with { InitialCapital = 0, PlayerTakeover = TakeoverRule.Disabled, BankruptcyDays = 20 });
+        // Without takeovers the game ends after the days of negative cash.
+        var w = Broke(d => d with { PlayerTakeover = TakeoverRule.Disabled, BankruptcyDays = 20 });
         var p = w.Player;
-        // Everything borrowed is spent; the first instalment leaves the cash negative.
-        Ok(w, new TakeLoanCommand(p.BaseCredit));
-        var depot = new DepotId(Ok(w, new BuildDepotCommand(FreeLand(w), "small"))[0]);
-        foreach (var type in new[] { "steam_freight", "hopper" })
-            Ok(w, new BuyVehicleCommand(type, depot, (int)(p.Cash.Cents / w.Data.Vehicles.First(v => v.Id == type).Price)));
-        w.RunDays(31);
-        Assert.True(p.Cash.IsNegative);
-        Assert.Null(w.GameOver);
-        w.RunDays(20);
+        w.RunDays(60);
         Assert.True(p.Bankrupt);
+        Assert.Equal(20, p.NegativeCashDays);
         Assert.Equal(GameOverReason.Bankruptcy, w.GameOver!.Reason);
         Assert.Equal(CommandError.Bankrupt, Run(w, new RepayLoanCommand(p.Loans[0].Id, new Money(1))));
         // The AI goes on.
@@ -303,9 +297,54 @@ public class EconomyJobTests
         Assert.Equal(w.GameOver.Text, chronicle.GameOverText);
         Assert.Equal(w.Clock.Year, Assert.Single(chronicle.Years).Year);
         Assert.Contains(chronicle.Milestones, m => m.Text.StartsWith("fine della partita"));
+
+        // With the default rule the creditors sell the company to the richest competitor that
+        // pays its debts: receivership, each time to whoever now holds the shares, until the
+        // ransom years run out.
+        w = Broke(d => d with { BankruptcyDays = 20, TakeoverRansomYears = 1 });
+        p = w.Player;
+        w.RunDays(60);
+        Assert.Null(w.GameOver);
+        Assert.True(p.Receivership);
+        Assert.Equal(CommandError.Bankrupt, Run(w, new TakeLoanCommand(new Money(1_00))));
+        Assert.Equal(p.Shares.Total, p.Shares.Of(p.ReceivershipBy));
+        w.RunYears(1);
+        Assert.Equal((GameOverReason.ReceivershipExpired, p.ReceivershipBy), (w.GameOver!.Reason, w.GameOver.Winner));
+        Assert.Equal(p.Shares.Total, p.Shares.Of(p.ReceivershipBy));
+    }
+
+    [Fact]
+    public void CommandsNotYetAvailableStayRefusedAndChangeNothing()
+    {
+        var w = TestWorld.Create();
+        long cash = w.Player.Cash.Cents;
+        GameCommand[] refused =
+        [
+            new BuyGoodsCommand(new StationId(0), "coal", 10, new Money(1_00)),
+            new SellGoodsCommand(new StationId(0), "coal", 10, new Money(1_00)),
+            new BuyConcessionCommand(new RegionId(0)),
+            new AcceptContractCommand(new ContractId(0)),
+            new FundResearchCommand("x", new Money(1_00)),
+            new DelegateRegionCommand(new RegionId(0), "grow", new Money(1_00)),
+        ];
+        Assert.All(refused, c => Assert.Equal(CommandError.NotImplemented, Run(w, c)));
+        Assert.Equal(cash, w.Player.Cash.Cents);
     }
 
     // ------------------------------------------------------------------ helpers
+
+    /// <summary>A player that has borrowed all it may and spent everything on a depot full of vehicles.</summary>
+    private static World Broke(Func<DifficultyDef, DifficultyDef> change)
+    {
+        var w = WithDifficulty(change);
+        var p = w.Player;
+        Ok(w, new TakeLoanCommand(p.BaseCredit));
+        var depot = new DepotId(Ok(w, new BuildDepotCommand(FreeLand(w), "small"))[0]);
+        foreach (var type in new[] { "steam_freight", "hopper" })
+            for (long n; (n = Math.Min(50, p.Cash.Cents / w.Data.Vehicles.First(v => v.Id == type).Price)) > 0;)
+                Ok(w, new BuyVehicleCommand(type, depot, (int)n));
+        return w;
+    }
 
     private static World WithDifficulty(Func<DifficultyDef, DifficultyDef> change) => WorldFactory.Create(TestWorld.Data,
         new NewGameSettings { Seed = 1, SizeKm = 16, DifficultyOverride = change(TestWorld.Data.DifficultyPreset("imprenditore")) });

@@ -127,7 +127,7 @@ public static class CommandProcessor
         w.Money.Transfer(Account.Of(company.Id), Account.External, payment, LedgerEntry.LoanRepaid);
         loan.Remaining -= payment;
         // A fully repaid loan is removed from the company's list. An unknown id then fails with
-        // UnknownTarget.
+        // NotFound.
         if (loan.Remaining.Cents <= 0) company.Loans.Remove(loan);
         return result(CommandError.None, $"Rimborsati {payment}");
     }

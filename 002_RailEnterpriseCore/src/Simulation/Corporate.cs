@@ -324,9 +324,10 @@ namespace RailEnterprise.Core.Simulation
                     return;
                 default:
                     // An existing receivership is not restarted, so its deadline is never
-                    // extended.
+                    // extended; the ransom is owed to the new controller.
                     if (p.Receivership)
                     {
+                        p.ReceivershipBy = controller.Id;
                         return;
                     }
                     p.Receivership = true;

@@ -317,7 +317,7 @@ public sealed class StockMarketSystem : ISimSystem
         if (ctx.Day >= player.ReceivershipUntilDay)
         {
             var bidder = player.ReceivershipBy.IsValid ? w.Company(player.ReceivershipBy) : null;
-            Corporate.EndGame(ctx, GameOverReason.Takeover,
+            Corporate.EndGame(ctx, GameOverReason.ReceivershipExpired,
                 $"scaduti i termini per il riscatto: {player.Name} passa definitivamente a " + (bidder?.Name ?? "un concorrente"),
                 player.ReceivershipBy);
             return;
