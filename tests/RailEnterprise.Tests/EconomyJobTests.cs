@@ -55,7 +55,7 @@ public class EconomyJobTests
         var done = Assert.Single(a.History);
         Assert.Equal("service", w.Data.Maintenance.Interventions[done.Intervention].Id);
         // Priced on the train's vehicles at the train's own (economy) policy.
-        Assert.Equal((3_000_000 + 200_000) * 0.01 * 0.7, done.CostCents, 0.5);
+        Assert.Equal(a.Vehicles.Sum(v => w.Vehicles[v.Value].Def.Price) * 0.01 * 0.7, done.CostCents, 0.5);
         Assert.Equal((TrainId.None, LineId.None), (b.Covering, b.Line));
         Ok(w, new SetReserveCommand(b.Id, false));
         Assert.False(b.Reserve);
@@ -178,6 +178,8 @@ public class EconomyJobTests
         w.RunDays(70);
         Assert.Equal((IndustryStop.None, level + 1), (b.StopKind, b.Level));
         Assert.Equal(100, a.Condition);
+        // The parts order, once delivered from the hub, is closed at the month's end.
+        Assert.Equal(0, a.PartsOrdered);
         // Each month the owner takes the plants' cash above their reserve or makes up the shortfall.
         long reserve = w.Data.Balance.IndustryMaintenance.OwnerCashReserve;
         Assert.Equal((reserve, reserve), (a.Cash.Cents, b.Cash.Cents));
@@ -275,7 +277,11 @@ public class EconomyJobTests
         w.RunDays(30);
         Assert.Equal((CreditRating.A, 2), (p.Rating, p.Tier));
         Assert.Contains(p.Milestones, m => m.Text.Contains(w.Data.Tiers.Tiers[1].NameIt));
+        // The closed month's operating result is kept in the profit ring.
         Assert.Equal(p.YearEntries[(int)LedgerEntry.RunningCosts], p.ProfitRing[0] + p.MonthEntries[(int)LedgerEntry.RunningCosts]);
+        // Tier 2 lends 1.5 times the base credit, and the A rating lowers the rate to 5 + 1 %.
+        Ok(w, new TakeLoanCommand(p.BaseCredit * 1.5));
+        Assert.Equal(0.06, Assert.Single(p.Loans).AnnualRate, 9);
     }
 
     [Fact]

@@ -210,8 +210,8 @@ public sealed class IndustryMaintenanceSystem : ISimSystem
         ind.SpareParts -= use;
         w.Goods.Consumed[w.Data.SparePartsGood] += use;   // così il bilancio mensile vede la domanda reale dei ricambi
         ind.PartsShort = use < need;
-        // L'ordine in corso si chiude quando i ricambi sono tornati sopra l'obiettivo.
-        if (ind.PartsOrdered > 0 && ind.SpareParts >= IndustryMath.PartsTarget(ind, m)) ind.PartsOrdered = 0;
+        // L'ordine in corso si chiude quando i ricambi, prima del consumo del mese, sono tornati all'obiettivo.
+        if (ind.PartsOrdered > 0 && ind.SpareParts + use >= IndustryMath.PartsTarget(ind, m)) ind.PartsOrdered = 0;
     }
 
     /// <summary>Proprietario NPC: margine alto → budget alto, in perdita → nessun budget; revisione o ammodernamento
