@@ -55,7 +55,8 @@ public class EconomyJobTests
         var done = Assert.Single(a.History);
         Assert.Equal("service", w.Data.Maintenance.Interventions[done.Intervention].Id);
         // Priced on the train's vehicles at the train's own (economy) policy.
-        Assert.Equal(a.Vehicles.Sum(v => w.Vehicles[v.Value].Def.Price) * 0.01 * 0.7, done.CostCents, 0.5);
+        double share = w.Data.Maintenance.Interventions[done.Intervention].CostShare * w.Data.Maintenance.Policy(MaintenancePolicy.Economy).CostFactor;
+        Assert.Equal(a.Vehicles.Sum(v => w.Vehicles[v.Value].Def.Price) * share, done.CostCents, 0.5);
         Assert.Equal((TrainId.None, LineId.None), (b.Covering, b.Line));
         Ok(w, new SetReserveCommand(b.Id, false));
         Assert.False(b.Reserve);
@@ -140,8 +141,9 @@ public class EconomyJobTests
         var w = TestWorld.Create(seed: 2);
         var p = w.Player;
         // Plants within the trucks' reach of a hub get their machinery without rail.
-        var (a, b) = (w.Industries[1], w.Industries[2]);
-        Assert.All(new[] { a, b }, i => Assert.Contains(w.Hubs, h => Vec2.Distance(h.Position, i.Position) <= 5000));
+        var reach = w.Data.Balance.LocalTransport.RadiusKm * 1000;
+        var near = w.Industries.Where(i => i.Level is > 0 and < 5 && w.Hubs.Any(h => Vec2.Distance(h.Position, i.Position) <= reach)).ToList();
+        var (a, b) = (near[0], near[1]);
 
         // Tier 1 may not buy; tier 2 may, at no less than the valuation (it moves daily).
         var locked = TestWorld.Run(w, new BuyIndustryCommand(a.Id, p.Cash));
@@ -191,6 +193,7 @@ public class EconomyJobTests
     {
         var w = TestWorld.Create(seed: 4);
         var (p, ai, rival) = (w.Player, w.Companies[1], w.Companies[2]);
+        long n = w.Data.Balance.StockMarket.Shares / 100;   // 1 % of a company
 
         // Listing unlocks at tier 3; the float is capped.
         var locked = TestWorld.Run(w, new IpoCommand(0.3));
@@ -199,24 +202,24 @@ public class EconomyJobTests
         p.Tier = 3;
         long cash = p.Cash.Cents;
         Ok(w, new IpoCommand(0.3));
-        Assert.Equal((700_000L, 300_000L, true), (p.Shares.Founder, p.Shares.Public, p.Listed));
+        Assert.Equal((70 * n, 30 * n, true), (p.Shares.Founder, p.Shares.Public, p.Listed));
         Assert.True(p.Cash.Cents > cash);
         Assert.Equal(CommandError.Limit, Run(w, new IpoCommand(0.5)));
         // Buying one's own shares takes them back from the market to the founder.
-        Ok(w, new BuySharesCommand(p.Id, 10_000, Money.Zero));
-        Assert.Equal((710_000L, 290_000L), (p.Shares.Founder, p.Shares.Public));
+        Ok(w, new BuySharesCommand(p.Id, n, Money.Zero));
+        Assert.Equal((71 * n, 29 * n), (p.Shares.Founder, p.Shares.Public));
 
         // Shares of others: an order is capped at 5 % of the company.
-        Assert.Equal(CommandError.Limit, Run(w, new BuySharesCommand(ai.Id, 50_001, Money.Zero)));
-        Ok(w, new BuySharesCommand(ai.Id, 50_000, Money.Zero));
-        Ok(w, new SellSharesCommand(ai.Id, 10_000, Money.Zero));
-        Assert.Equal((40_000L, 360_000L), (ai.Shares.Of(p.Id), ai.Shares.Public));
-        Assert.Equal(CommandError.InvalidArgument, Run(w, new SellSharesCommand(ai.Id, 40_001, Money.Zero)));
+        Assert.Equal(CommandError.Limit, Run(w, new BuySharesCommand(ai.Id, 5 * n + 1, Money.Zero)));
+        Ok(w, new BuySharesCommand(ai.Id, 5 * n, Money.Zero));
+        Ok(w, new SellSharesCommand(ai.Id, n, Money.Zero));
+        Assert.Equal((4 * n, 36 * n), (ai.Shares.Of(p.Id), ai.Shares.Public));
+        Assert.Equal(CommandError.InvalidArgument, Run(w, new SellSharesCommand(ai.Id, 4 * n + 1, Money.Zero)));
 
         // A dividend reaches each holding company for its shares.
         cash = p.Cash.Cents;
         Ok(w, new PayDividendCommand(new Money(1)), ai.Id);
-        Assert.Equal(cash + 40_000, p.Cash.Cents);
+        Assert.Equal(cash + 4 * n, p.Cash.Cents);
         Assert.Equal(CommandError.InsufficientFunds, Run(w, new PayDividendCommand(new Money(1_000_00)), ai.Id));
 
         // Hostile bids unlock at tier 5, at a premium between 10 and 50 %.
@@ -244,6 +247,7 @@ public class EconomyJobTests
         // A subsidiary merges after a year of control; its cash and assets pass to the parent.
         Assert.Equal(CommandError.NotAllowed, Run(w, new MergeCompanyCommand(ai.Id)));
         w.RunDays(360);
+        Ok(w, new TakeLoanCommand(new Money(200_000_00)));   // to buy out the minorities
         cash = p.Cash.Cents;
         aiCash = ai.Cash.Cents;
         double minorities = ai.Shares.Public * ai.SharePrice;
@@ -268,7 +272,8 @@ public class EconomyJobTests
         // A day's running costs: vehicles, platforms and the depot, a year's worth over 360 days.
         long costs = p.YearEntries[(int)LedgerEntry.RunningCosts];
         w.RunDays(1);
-        double perYear = w.Vehicles.Sum(v => v.Def.RunningCostPerYear) + 2 * 30_000 + 60_000;
+        var sp = w.Data.Construction.Stations;
+        double perYear = w.Vehicles.Sum(v => v.Def.RunningCostPerYear) + 2 * sp.UpkeepPerPlatformPerYear + sp.DepotUpkeepPerYear["small"];
         Assert.Equal(-perYear / 360, p.YearEntries[(int)LedgerEntry.RunningCosts] - costs, 1.0);
 
         // At the month's close: no revenue and no debt rate A, which with the net worth and the
