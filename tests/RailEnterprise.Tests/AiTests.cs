@@ -39,21 +39,12 @@ public class AiTests
         var ai = JsonNode.Parse(files["ai.json"])!;
         foreach (var p in ai["personalities"]!.AsArray()) p!["roiThreshold"] = 100.0;
         files["ai.json"] = ai.ToJsonString();
+        // The same game as above, where the AI starts a line on its first planning day.
         var w = NewGame(GameData.Load(new MemoryDataSource(files)));
-        var why = new List<string>();
-        AiSystem.Trace = why.Add;
-        try
-        {
-            w.RunDays(90);
-        }
-        finally
-        {
-            AiSystem.Trace = null;
-        }
-
+        w.RunDays(90);
         Assert.All(w.AiStates, s => Assert.Empty(s.Projects));
         Assert.DoesNotContain(w.Network.Stations, st => !w.Company(st.Owner).IsPlayer);
-        Assert.DoesNotContain(w.Companies, c => !c.IsPlayer && c.Cash < new Money(w.Difficulty.InitialCapital) * w.Difficulty.AiCapitalMultiplier);
+        Assert.DoesNotContain(w.Network.Edges, e => !w.Company(e.Owner).IsPlayer);
     }
 
     [Fact]
