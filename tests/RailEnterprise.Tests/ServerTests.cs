@@ -120,19 +120,25 @@ public class ServerTests(ServerFixture server) : IClassFixture<ServerFixture>
         var refused = (CommandResultMessage)await ServerFixture.Pump(client, world, m => m is CommandResultMessage r && r.Seq == bad);
         Assert.Equal((ushort)CommandError.InvalidArgument, refused.Error);
         var centre = new Vec2((cx + 0.5) * s.CellSizeM, (cy + 0.5) * s.CellSizeM);
-        var track = new BuildTrackCommand([centre, centre + new Vec2(3000, 0)]);
+        var far = centre + new Vec2(3000, 0);
+        var stationA = await Command(client, world, new BuildStationCommand(centre, 2));
+        var stationB = await Command(client, world, new BuildStationCommand(far, 2));
+        var track = new BuildTrackCommand([centre, far]);
         var plan = world.PreviewTrack(track);
-        uint seq = await client.SendCommandAsync(track with { ExpectedCostCents = plan.TotalCost.Cents });
-        var built = (CommandResultMessage)await ServerFixture.Pump(client, world, m => m is CommandResultMessage r && r.Seq == seq);
-        Assert.True(built.Error == 0, built.Message);
+        await Command(client, world, track with { ExpectedCostCents = plan.TotalCost.Cents });
         await ServerFixture.Pump(client, world, m => m is TrackWorks);
         Assert.NotEmpty(world.Edges);
 
-        // Once the track is in service: a depot, a train, and the detail cards that need them.
+        // Once the track is in service: a depot, a train on a line, and the cards that need them.
         await ServerFixture.Pump(client, world, _ => world.Edges.Values.All(e => e.State == (byte)EdgeState.Active));
-        var depot = await Command(client, world, new BuildDepotCommand(centre + new Vec2(3000, 0), "small"));
-        var cars = await Command(client, world, new BuyVehicleCommand("steam_freight", new DepotId(depot.Created[0])));
-        var train = await Command(client, world, new ComposeTrainCommand(new DepotId(depot.Created[0]), [new VehicleId(cars.Created[0])]));
+        var depot = await Command(client, world, new BuildDepotCommand(centre + new Vec2(1500, 0), "small"));
+        var loco = await Command(client, world, new BuyVehicleCommand("steam_freight", new DepotId(depot.Created[0])));
+        var train = await Command(client, world, new ComposeTrainCommand(new DepotId(depot.Created[0]), [new VehicleId(loco.Created[0])]));
+        var line = await Command(client, world, new CreateLineCommand("Linea", "#c03030",
+            [new LineStop(new StationId(stationA.Created[0])), new LineStop(new StationId(stationB.Created[0]))]));
+        await Command(client, world, new AssignTrainCommand(new TrainId(train.Created[0]), new LineId(line.Created[0])));
+        await ServerFixture.Pump(client, world, m => m is TrainMotion);
+        Assert.NotNull(world.TrainHead(train.Created[0]));
         foreach (var (kind, target) in new[] { (DetailKind.TrainCard, train.Created[0]), (DetailKind.Workshop, depot.Created[0]),
             (DetailKind.Employment, 0), (DetailKind.Company, 0), (DetailKind.Industry, world.Industries.Keys.First()), (DetailKind.Chronicle, 0) })
             await client.SendAsync(new RequestDetail { Kind = kind, Target = target });
