@@ -167,7 +167,7 @@ public static class CommandCodec
     /// </summary>
     private static BuildTrackCommand ReadBuildTrack(ref SpanReader r)
     {
-        var count = r.Count(16);
+        var count = r.Count();
         var polyline = new Vec2[count];
         for (var i = 0; i < count; i++) polyline[i] = r.Vec2();
         return new BuildTrackCommand(
@@ -180,7 +180,7 @@ public static class CommandCodec
     private static ComposeTrainCommand ReadCompose(ref SpanReader r)
     {
         var depot = new DepotId(r.I32());
-        var count = r.Count(4);
+        var count = r.Count();
         var vehicles = new VehicleId[count];
         for (var i = 0; i < count; i++) vehicles[i] = new VehicleId(r.I32());
         return new ComposeTrainCommand(depot, vehicles, OptionalString(ref r));
@@ -202,7 +202,7 @@ public static class CommandCodec
 
     internal static LineStop[] Stops(ref SpanReader r)
     {
-        var count = r.Count(11);
+        var count = r.Count();
         var stops = new LineStop[count];
         for (var i = 0; i < count; i++)
             stops[i] = new LineStop(new StationId(r.I32()), r.Bool(), r.Bool(), r.Bool(), r.I32());

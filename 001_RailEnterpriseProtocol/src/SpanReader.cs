@@ -99,15 +99,6 @@ public ref struct SpanReader(ReadOnlySpan<byte> data)
         return (int)n;
     }
 
-    /// <summary>Un conteggio di elementi di <paramref name="bytes"/> byte ciascuno, che devono stare in quelli rimasti.</summary>
-    /// <remarks>Per gli array: la lunghezza si alloca prima di leggerli.</remarks>
-    public int Count(int bytes)
-    {
-        int n = Count();
-        if ((long)n * bytes > Remaining) throw new ProtocolException($"conteggio non plausibile: {n}");
-        return n;
-    }
-
     /// <summary>Una stringa codificata in UTF-8.</summary>
     public string String()
     {
@@ -137,7 +128,7 @@ public ref struct SpanReader(ReadOnlySpan<byte> data)
     /// <summary>Un array di interi a 32 bit, preceduto dal conteggio.</summary>
     public int[] I32s()
     {
-        int[] values = new int[Count(4)];
+        int[] values = new int[Count()];
         for (int i = 0; i < values.Length; i++) values[i] = I32();
         return values;
     }

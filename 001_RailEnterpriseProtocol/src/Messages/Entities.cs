@@ -414,7 +414,7 @@ public sealed class EdgeInfo : IWritable
         bool doubleTrack = r.Bool(), electrified = r.Bool();
         byte state = r.U8();
         float condition = r.F32(), structure = r.F32(), progress = r.F32();
-        int n = r.Count(49);
+        int n = r.Count();
         double[] s = new double[n], x = new double[n], y = new double[n], h = new double[n], ground = new double[n];
         double[] limits = new double[n];
         byte[] kinds = new byte[n];
@@ -423,7 +423,7 @@ public sealed class EdgeInfo : IWritable
             s[i] = r.F64(); x[i] = r.F64(); y[i] = r.F64(); h[i] = r.F64(); ground[i] = r.F64(); kinds[i] = r.U8();
             limits[i] = r.F64();
         }
-        double[] signals = new double[r.Count(8)];
+        double[] signals = new double[r.Count()];
         for (int i = 0; i < signals.Length; i++) signals[i] = r.F64();
         r.Flags();
         return new EdgeInfo

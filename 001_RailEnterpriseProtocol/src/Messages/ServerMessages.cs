@@ -135,7 +135,7 @@ public sealed class MapChunk : IMessage
     public static MapChunk Read(ref SpanReader r)
     {
         int cx = r.I32(), cy = r.I32(), width = r.I32(), height = r.I32();
-        ushort[] heights = new ushort[r.Count(2)];
+        ushort[] heights = new ushort[r.Count()];
         for (int i = 0; i < heights.Length; i++) heights[i] = r.U16();
         MapChunk chunk = new()
         {
