@@ -305,7 +305,6 @@ public sealed class GameHost : IDisposable
     private void ReplaceWorld(World world, string why)
     {
         _world = world;
-        if (_record != null) world.CommandLog = []; // la registrazione prosegue sul mondo nuovo
         _pending.Clear(); // i comandi in coda erano per l'altra partita: usciti i risultati li si scarta
         _dayEvents.Clear();
         _lastTerrainHash = world.Terrain.ComputeHash();

@@ -234,9 +234,12 @@ public class ServerStartTests
             uint seq = await client.SendCommandAsync(new TakeLoanCommand(new Money(1000_00)));
             Assert.Equal(0, (await ServerFixture.Next<CommandResultMessage>(client, r => r.Seq == seq)).Error);
 
-            // A new game replaces the world and greets again.
+            // A new game replaces the world and greets again; the recording ends with the world
+            // that it started from.
             await client.SendAsync(new NewGame { Seed = 5, SizeKm = 16 });
             Assert.Equal(5UL, (await ServerFixture.Next<Welcome>(client)).Summary.Seed);
+            seq = await client.SendCommandAsync(new TakeLoanCommand(new Money(1000_00)));
+            Assert.Equal(0, (await ServerFixture.Next<CommandResultMessage>(client, r => r.Seq == seq)).Error);
         }
         await app.StopAsync();
         await app.DisposeAsync();
