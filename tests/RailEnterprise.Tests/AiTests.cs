@@ -55,14 +55,19 @@ public class AiTests
         player.Tier = w.Data.Tiers.Tiers.Count;
         w.Money.Transfer(Account.External, Account.Of(player.Id), new Money(1_000_000_000_00), LedgerEntry.Other);
         var target = w.Companies.First(c => !c.IsPlayer);
+        var knight = w.Companies.Last(c => !c.IsPlayer);
+        w.Money.Transfer(Account.External, Account.Of(knight.Id), new Money(1_000_000_000_00), LedgerEntry.Other);
 
-        // A premium under what the founder takes: the board defends.
-        var low = new Money((long)Math.Ceiling(target.SharePrice * 1.12));
-        var r = TestWorld.Run(w, new LaunchBidCommand(target.Id, low, 0.6));
+        // A premium under what the founder takes, over what a holder takes: the board calls in
+        // the rich competitor as white knight, which does not then sell to the bidder.
+        var price = new Money((long)Math.Ceiling(target.SharePrice * 1.2));
+        var r = TestWorld.Run(w, new LaunchBidCommand(target.Id, price, 0.6));
         Assert.True(r.Ok, r.Message);
         var bid = w.Bids.Single(b => b.Id.Value == r.Created[0]);
         w.RunDays(1);
         Assert.Contains(bid.Id.Value, w.AiStates.Single(s => s.Company == target.Id).Responded);
-        Assert.NotEqual(0, bid.Defenses);
+        Assert.Equal((1 << (int)BidDefense.WhiteKnight, knight.Id), (bid.Defenses, bid.Knight));
+        w.RunDays(5);
+        Assert.DoesNotContain(knight.Id, bid.Accepted);
     }
 }

@@ -606,7 +606,7 @@ public sealed class AiAgent
         _s.Responded.RemoveAll(id => !_w.Bids.Any(b => b.Id.Value == id && b.State == BidState.Open));
         foreach (TakeoverBid bid in _w.Bids.ToList())
         {
-            if (bid.State != BidState.Open || bid.Bidder == _c.Id || _s.Responded.Contains(bid.Id.Value)) continue;
+            if (bid.State != BidState.Open || bid.Bidder == _c.Id || bid.Knight == _c.Id || _s.Responded.Contains(bid.Id.Value)) continue;
             Company target = _w.Company(bid.Target);
             double premium = bid.PricePerShare / Math.Max(0.01, target.SharePrice) - 1;
             if (target.Id != _c.Id)
