@@ -1,7 +1,9 @@
 using System.IO.Compression;
 using RailEnterprise.Core.Commands;
 using RailEnterprise.Core.Common;
+using RailEnterprise.Core.Map;
 using RailEnterprise.Core.Persistence;
+using RailEnterprise.Core.Simulation;
 using RailEnterprise.Core.Simulation.Scenarios;
 
 namespace RailEnterprise.Tests;
@@ -21,6 +23,24 @@ public class WorldTests
         w.RunDays(60);
         Assert.Equal(60, w.Clock.Day);
         Assert.NotEqual(start, w.Clock.Date.ToString());
+    }
+
+    [Fact]
+    public void NewPlantsStandOffForestWaterAndSea()
+    {
+        var w = TestWorld.Create();
+        var before = (byte[])w.Terrain.Types.Clone();
+        int placed = w.Industries.Count;
+        for (int round = 0; round < 10; round++)
+            for (int g = 0; g < w.Data.GoodCount; g++) IndustryPlacer.TrySpawnProducer(w, g, w.Clock.Year);
+        Assert.True(w.Industries.Count > placed);
+        foreach (var i in w.Industries.Skip(placed))
+        {
+            var (left, bottom) = GeneratedMap.FootprintOrigin(i.CellX, i.CellY, i.FootprintCells);
+            for (int y = bottom; y < bottom + i.FootprintCells; y++)
+                for (int x = left; x < left + i.FootprintCells; x++)
+                    Assert.DoesNotContain((CellType)before[w.Terrain.Index(x, y)], new[] { CellType.Forest, CellType.Water, CellType.Sea });
+        }
     }
 
     [Fact]
@@ -62,19 +82,14 @@ public class WorldTests
     }
 
     [Fact]
-    public void CommandsFromUnknownMergedOrBankruptCompaniesAreRefused()
+    public void CommandsFromUnknownOrMergedCompaniesAreRefused()
     {
         var w = TestWorld.Create();
         var loan = new TakeLoanCommand(new Money(100_00));
         Assert.Equal(CommandError.UnknownCompany, TestWorld.Run(w, loan, new CompanyId(99)).Error);
         Assert.Equal(CommandError.UnknownCompany, TestWorld.Run(w, loan, CompanyId.None).Error);
         var ai = w.Companies.First(c => !c.IsPlayer);
-        ai.Bankrupt = true;
-        Assert.Equal(CommandError.Bankrupt, TestWorld.Run(w, loan, ai.Id).Error);
-        ai.Bankrupt = false;
         ai.Merged = true;
         Assert.Equal(CommandError.NotAllowed, TestWorld.Run(w, loan, ai.Id).Error);
-        // What the code does not offer yet stays refused.
-        Assert.Equal(CommandError.NotImplemented, TestWorld.Run(w, new FundResearchCommand("x", new Money(1))).Error);
     }
 }

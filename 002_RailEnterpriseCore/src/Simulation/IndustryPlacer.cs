@@ -230,7 +230,7 @@ public static class IndustryPlacer
                                && cell >= bottom && cell < bottom + footprint;
             if (inFootprint)
             {
-                if (type is CellType.Forest or CellType.Water) return false;
+                if (type is CellType.Forest or CellType.Water or CellType.Sea) return false;
                 if (w.Sampler.CellSlope(col, cell) > gen.MaxSlope) return false;
             }
             else if (type == CellType.Industry || (type == CellType.Town && !mayBeTown)) return false;
