@@ -293,7 +293,7 @@ public static class CorporateCommandHandlers
         if (sub.ControlledBy != company.Id) return reply(CommandError.NotAllowed, sub.Name + " non è controllata dalla compagnia");
         // Control must have been held for at least MergeAfterDays before the merge is allowed.
         if (w.Clock.Day - sub.ControlSinceDay < sm.MergeAfterDays)
-            return reply(CommandError.NotAllowed, $"La fusione è possibile dopo {sm.MergeAfterDays} giorni di controllo");
+            return reply(CommandError.InsufficientStock, $"La fusione è possibile dopo {sm.MergeAfterDays} giorni di controllo");
         // Minority stakes are valued at the current share price, in cents, on outstanding shares
         // the parent does not hold.
         double outside = (sub.Shares.Outstanding - sub.Shares.Of(company.Id)) * sub.SharePrice;
