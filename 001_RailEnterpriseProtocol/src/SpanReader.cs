@@ -119,7 +119,6 @@ public ref struct SpanReader(ReadOnlySpan<byte> data)
     /// <summary>Un elenco di record, preceduto dal conteggio; ogni elemento lo legge <paramref name="read"/>.</summary>
     public List<T> List<T>(ReadItem<T> read)
     {
-        // The list grows only as elements are read, so a forged count allocates nothing.
         List<T> items = [];
         for (int i = Count(), n = 0; n < i; n++) items.Add(read(ref this));
         return items;

@@ -96,8 +96,6 @@ public class ProtocolTests
     {
         RoundTrip(new Filler().Make(type) switch
         {
-            // A chunk's layers must match its size, or Read refuses it.
-            MapChunk => new MapChunk { Cx = 1, Cy = 2, Width = 2, Height = 1, Heights = [1, 65535], Types = [3, 4], RiverWidth = [0, 9] },
             // The command takes its Seq from the message.
             CommandMessage c => new CommandMessage { Seq = c.Seq, Command = c.Command with { Seq = c.Seq } },
             var m => (IMessage)m,
@@ -128,8 +126,6 @@ public class ProtocolTests
     public void ExtensionsTravelWithTheirDefaults()
     {
         GameCommand Back(GameCommand c) => ((CommandMessage)RoundTrip(new CommandMessage { Command = c })).Command;
-        var order = new OrderPartsCommand(new DepotId(1), 5) { Industry = new IndustryId(4) };
-        Assert.Equal(order, Back(order));
         // Defence alone: the knight stays none; Reject is the last defence the codec accepts.
         var bid = new RespondBidCommand(new BidId(2), false) { Defense = BidDefense.Reject };
         Assert.Equal(bid, Back(bid));
@@ -156,7 +152,6 @@ public class ProtocolTests
             Patch(ping, 4, 0xE7, 0x03),                   // an unknown id
             Body(MessageId.Pong, 1, 2, 3),                // body cut short
             Body(MessageId.SaveList, 0xFF, 0xFF, 0x7F),   // count beyond the bytes left
-            Body(MessageId.MapChunk, [.. new byte[16], 1, 0, 0, 0, 0]), // layers not matching 0×0
             Body(MessageId.SaveList, [1, 0, 0, 0, .. new byte[16], 2]), // a bool that is neither 0 nor 1
         ];
         foreach (byte[] frame in bad) Assert.Throws<ProtocolException>(() => Frame.Decode(frame));

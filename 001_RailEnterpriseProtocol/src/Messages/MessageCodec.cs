@@ -36,7 +36,6 @@ public static class MessageCodec
         MessageId.CommandResult => CommandResultMessage.Read(ref r),
         MessageId.Notification => Notification.Read(ref r),
         MessageId.SaveList => SaveList.Read(ref r),
-        // Newspaper has an id but no type yet.
         _ => throw new ProtocolException($"messaggio sconosciuto: {(ushort)id}"),
     };
 }

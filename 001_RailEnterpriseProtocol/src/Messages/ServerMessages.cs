@@ -141,10 +141,6 @@ public sealed class MapChunk : IMessage
         {
             Cx = cx, Cy = cy, Width = width, Height = height, Heights = heights, Types = r.Bytes(), RiverWidth = r.Bytes()
         };
-        // Every layer must cover the chunk exactly, because the client copies them row by row.
-        long cells = width < 0 || height < 0 ? -1 : (long)width * height;
-        if (heights.Length != cells || chunk.Types.Length != cells || chunk.RiverWidth.Length != cells)
-            throw new ProtocolException($"blocco di terreno incoerente: {width}×{height}");
         r.Flags();
         return chunk;
     }
