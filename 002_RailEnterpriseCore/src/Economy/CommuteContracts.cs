@@ -55,7 +55,7 @@ public sealed class CommuteAgreement
     public int ArrivedToday { get; set; }
 
     /// <summary>
-    /// Only Proposed and Accepted count as open; every other state is closed.
+    /// Only Proposed and Active count as open; every other state is closed.
     /// </summary>
     public bool Open => State is AgreementState.Proposed or AgreementState.Active;
 }

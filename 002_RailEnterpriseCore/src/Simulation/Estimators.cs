@@ -75,7 +75,7 @@ public static class Estimators
         return (long)(w.Data.Construction.Costs.BasePerMeter * 1000.0 * km * RailCommandHandlers.CostMultiplier(w, c));
     }
 
-    /// <summary>Miglior locomotiva disponibile (valida nell'era, trazione né elettrica né ibrida, la più recente).</summary>
+    /// <summary>Miglior locomotiva disponibile (valida nell'era, trazione né elettrica né alta velocità, la più recente).</summary>
     public static VehicleDef? BestLocomotive(World w, int year)
     {
         VehicleDef? best = null;

@@ -11,7 +11,6 @@ public sealed class Calendar
     public Calendar(TimeBalance time, int startYear)
     {
         StartYear = startYear;
-        TickMs = time.TickMs;
         TicksPerDay = time.TicksPerDay;
         DaysPerMonth = time.DaysPerMonth;
         MonthsPerYear = time.MonthsPerYear;
@@ -20,7 +19,6 @@ public sealed class Calendar
     }
 
     public int StartYear { get; }
-    public int TickMs { get; }
     public int TicksPerDay { get; }
     public int DaysPerMonth { get; }
     public int MonthsPerYear { get; }

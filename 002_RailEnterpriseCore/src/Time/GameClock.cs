@@ -21,7 +21,6 @@ public sealed class GameClock
     public long Day => Tick / _calendar.TicksPerDay;
     public int Year => _calendar.StartYear + (int)(Day / _calendar.DaysPerYear);
     public double YearsElapsed => Tick / ((double)_calendar.TicksPerDay * _calendar.DaysPerYear);
-    public long TotalMs => Tick * _calendar.TickMs;
 
     public bool IsNewDay => Tick % _calendar.TicksPerDay == 0;
     public bool IsNewMonth => IsNewDay && Day % _calendar.DaysPerMonth == 0;
