@@ -41,14 +41,18 @@ foreach (var issue in plan.Errors.Concat(plan.Warnings))
 uint seq = await client.SendCommandAsync(track with { ExpectedCostCents = plan.TotalCost.Cents });
 using (var wait = new CancellationTokenSource(TimeSpan.FromSeconds(10)))
 {
-    while (await client.ReceiveAsync(wait.Token) is var m)
+    try
     {
-        world.Apply(m);
-        if (m is CommandResultMessage r && r.Seq == seq)
+        while (await client.ReceiveAsync(wait.Token) is var m)
         {
-            Console.WriteLine($"Risultato: {(CommandError)r.Error} {r.Message}");
-            return r.Error == 0 ? 0 : 1;
+            world.Apply(m);
+            if (m is CommandResultMessage r && r.Seq == seq)
+            {
+                Console.WriteLine($"Risultato: {(CommandError)r.Error} {r.Message}");
+                return r.Error == 0 ? 0 : 1;
+            }
         }
     }
+    catch (OperationCanceledException) { }
 }
 return 1;
