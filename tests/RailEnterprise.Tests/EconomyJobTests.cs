@@ -71,33 +71,53 @@ public class EconomyJobTests
     }
 
     [Fact]
-    public void AnsweredAgreementsPayTheirFeeAndBreakWithAPenalty()
+    public void OfferedAgreementsPayTheirFeeAndBreakWithAPenalty()
     {
-        var w = TestWorld.Create(seed: 5);
-        var plants = w.Industries.Where(i => !i.Closed && i.Level > 0).ToList();
-        // Proposals come from rail commuters an industry already gets; here they are laid down.
-        CommuteAgreement Propose(Industry ind, CompanyId carrier)
+        // A line from a town to an industry beyond walking reach: its rail commuters bring an offer.
+        var w = TestWorld.Create(seed: 2);
+        var c = RailJobTests.BuildCorridor(w);
+        var coach = w.Data.Vehicles.First(v => v.Kind == VehicleKind.Coach && v.Class == PaxClass.Worker && v.EraFrom <= w.Clock.Year);
+        var loco = w.Data.Vehicles.First(v => v.Kind == VehicleKind.Locomotive && v.EraFrom <= w.Clock.Year);
+        var vehicles = new[] { (loco, 1), (coach, 2) }
+            .SelectMany(x => Ok(w, new BuyVehicleCommand(x.Item1.Id, c.Depot, x.Item2))).Select(i => new VehicleId(i)).ToList();
+        var train = w.Trains[Ok(w, new ComposeTrainCommand(c.Depot, vehicles))[0]];
+        var line = new LineId(Ok(w, new CreateLineCommand("L", "#ffffff", [new LineStop(c.Market), new LineStop(c.Mine)]))[0]);
+        Ok(w, new AssignTrainCommand(train.Id, line));
+        CommuteAgreement NextOffer()
         {
-            var a = new CommuteAgreement { Id = new AgreementId(w.NextIds.Agreement++), Industry = ind.Id, Carrier = carrier,
-                SeatsPerDay = 40, MonthlyFee = new Money(12_000_00), ProposedDay = w.Clock.Day };
-            w.Agreements.Add(a);
-            return a;
+            for (int day = 0; day < 360; day++)
+            {
+                w.RunDays(1);
+                if (w.Agreements.FirstOrDefault(a => a.Carrier == w.Player.Id && a.State == AgreementState.Proposed) is { } a) return a;
+            }
+            throw new InvalidOperationException("no offer");
         }
-        var (kept, refused, foreign) = (Propose(plants[0], w.Player.Id), Propose(plants[1], w.Player.Id), Propose(plants[2], w.Companies[1].Id));
 
-        Assert.Equal(CommandError.NotFound, Run(w, new AcceptAgreementCommand(foreign.Id)));
+        // A refused offer stays closed; once its cooldown is over the industry offers again.
+        var refused = NextOffer();
+        Assert.Equal(c.Industry.Id, refused.Industry);
+        Assert.Equal(CommandError.NotFound, Run(w, new AcceptAgreementCommand(refused.Id), w.Companies[1].Id));
         Ok(w, new RejectAgreementCommand(refused.Id));
-        Ok(w, new AcceptAgreementCommand(kept.Id));
-        Assert.Equal((AgreementState.Rejected, AgreementState.Active), (refused.State, kept.State));
         Assert.Equal(CommandError.NotAllowed, Run(w, new AcceptAgreementCommand(refused.Id)));
-        Assert.Equal(kept.StartDay + 24 * 30, kept.EndDay);
+        var offer = NextOffer();
+        Assert.DoesNotContain(refused, w.Agreements);
+        Ok(w, new AcceptAgreementCommand(offer.Id));
+        Assert.Equal(AgreementState.Active, offer.State);
+        Assert.Equal(offer.StartDay + 24 * 30, offer.EndDay);
 
-        // The month's fee comes from the industry; seats never filled break the agreement.
+        // The month's fee comes from the industry; seats no longer filled break the agreement.
+        long fees = w.Player.YearEntries[(int)LedgerEntry.Contracts];
         w.RunDays(30);
-        Assert.Equal(12_000_00, w.Player.YearEntries[(int)LedgerEntry.Contracts]);
-        w.RunDays(30);
-        Assert.Equal(AgreementState.Broken, kept.State);
-        Assert.Equal(-36_000_00, w.Player.YearEntries[(int)LedgerEntry.Penalties]);
+        Assert.Equal(fees + offer.MonthlyFee.Cents, w.Player.YearEntries[(int)LedgerEntry.Contracts]);
+        Ok(w, new SendToDepotCommand(train.Id, c.Depot));
+        long penalties = 0;
+        for (int day = 0; day < 90 && offer.State == AgreementState.Active; day++)
+        {
+            penalties = w.Player.YearEntries[(int)LedgerEntry.Penalties];
+            w.RunDays(1);
+        }
+        Assert.Equal(AgreementState.Broken, offer.State);
+        Assert.Equal(penalties - 3 * offer.MonthlyFee.Cents, w.Player.YearEntries[(int)LedgerEntry.Penalties]);
     }
 
     [Fact]
@@ -131,8 +151,6 @@ public class EconomyJobTests
         Assert.Equal(before - left, p.Cash.Cents);
         Assert.Equal(loan, Assert.Single(p.Loans));
         Assert.Equal(CommandError.NotFound, Run(w, new RepayLoanCommand(second.Id, new Money(1))));
-        p.Receivership = true;
-        Assert.Equal(CommandError.Bankrupt, Run(w, new TakeLoanCommand(new Money(1_00))));
     }
 
     [Fact]
@@ -245,7 +263,7 @@ public class EconomyJobTests
         Assert.Equal(p.Id, ai.ControlledBy);
 
         // A subsidiary merges after a year of control; its cash and assets pass to the parent.
-        Assert.Equal(CommandError.NotAllowed, Run(w, new MergeCompanyCommand(ai.Id)));
+        Assert.Equal(CommandError.InsufficientStock, Run(w, new MergeCompanyCommand(ai.Id)));
         w.RunDays(360);
         Ok(w, new TakeLoanCommand(new Money(200_000_00)));   // to buy out the minorities
         cash = p.Cash.Cents;

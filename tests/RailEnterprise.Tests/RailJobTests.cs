@@ -249,9 +249,9 @@ public class RailJobTests
     /// Stations by an industry whose output a town buys and by that town, the opened track between
     /// them and, unless asked not to, a small depot halfway.
     /// </summary>
-    sealed record Corridor(Industry Industry, Town Town, StationId Mine, StationId Market, EdgeId Edge, DepotId Depot);
+    internal sealed record Corridor(Industry Industry, Town Town, StationId Mine, StationId Market, EdgeId Edge, DepotId Depot);
 
-    static Corridor BuildCorridor(World w, bool depot = true)
+    internal static Corridor BuildCorridor(World w, bool depot = true)
     {
         foreach (var ind in w.Industries.Where(i => !i.Closed && i.Level > 0 && w.Data.Goods[i.Def.Recipe.Outputs[0].GoodIndex].Town is not null))
             foreach (var town in w.Towns)
