@@ -36,6 +36,7 @@ namespace RailEnterprise.Core.Data
     public sealed partial class DataJsonContext : JsonSerializerContext, IJsonTypeInfoResolver
     {
         private JsonTypeInfo<global::RailEnterprise.Core.Data.TownBalance>? _TownBalance;
+        private JsonTypeInfo<global::RailEnterprise.Core.Data.TimeBalance>? _TimeBalance;
         // Names are encoded once, camel-cased to match the Web naming policy, so the writer avoids
         // re-escaping them on every call. If a member is renamed, its key here must be changed
         // too, or written files will no longer match what the reader expects.
@@ -49,7 +50,10 @@ namespace RailEnterprise.Core.Data
         // Metadata for the time settings. Reading is strict: comments, trailing commas, unknown
         // keys and numbers written as strings are all rejected. A missing key among the seven
         // members also fails.
-        public JsonTypeInfo<global::RailEnterprise.Core.Data.TimeBalance> TimeBalance { get; }
+        public JsonTypeInfo<global::RailEnterprise.Core.Data.TimeBalance> TimeBalance
+        {
+            get => _TimeBalance ?? (_TimeBalance = (JsonTypeInfo<global::RailEnterprise.Core.Data.TimeBalance>)Options.GetTypeInfo(typeof(global::RailEnterprise.Core.Data.TimeBalance)));
+        }
         // All seven members are marked required, so a time file that lacks any key fails to load
         // rather than getting a zero. The slot order here matches the constructor positions and
         // the write order below.
