@@ -50,6 +50,10 @@ public class RailJobTests
         var (lo, hi) = SteepPair(w);
         Assert.Equal(CommandError.InvalidTrack, TestWorld.Run(w, new BuildTrackCommand([lo, hi])).Error);
         Assert.Equal(cash, w.Player.Cash);
+
+        // Two curves that want 30 and 10 m of the 20 m between them get 15 and 5 m: the arcs meet, not overlap.
+        var arcs = TrackGeometry.FromPolyline([new(-100, 0), new(0, 0), new(0, 20), new(-60, 100)], 30).Pieces.Where(p => p.IsArc).ToList();
+        Assert.Equal(0, Vec2.Distance(arcs[0].End, arcs[1].Start), 6);
     }
 
     [Fact]

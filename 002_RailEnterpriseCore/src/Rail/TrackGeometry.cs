@@ -64,14 +64,15 @@ public sealed class TrackGeometry
         // Limit each fillet to its share of the adjoining segments, split by how much of it each curve
         // asks for: a short step beside a very long one still gets the turn it needs, instead of being
         // taken by the neighbour that arrived first.
+        var want = (double[])desired.Clone();
         for (int i = 1; i < n - 1; i++)
         {
             if (desired[i] <= 0) continue;
             // End segments have no fillet at their far end, so this curve may use all of them.
             // Inner segments are split by demand: wants of 30 and 10 m on a 20 m segment get 15
             // and 5 m.
-            double cap = Math.Min(i - 1 == 0 ? seg[i - 1] : seg[i - 1] * Share(desired[i], desired[i - 1]),
-                                  i + 1 == n - 1 ? seg[i] : seg[i] * Share(desired[i], desired[i + 1]));
+            double cap = Math.Min(i - 1 == 0 ? seg[i - 1] : seg[i - 1] * Share(want[i], want[i - 1]),
+                                  i + 1 == n - 1 ? seg[i] : seg[i] * Share(want[i], want[i + 1]));
             if (desired[i] <= cap) continue;
             desired[i] = cap;
             // The radius is recomputed to fit the capped setback. At a full reversal tan(θ/2) is
