@@ -16,9 +16,9 @@ public sealed class AiProject
     /// <summary>Chiave di dedup del progetto.</summary>
     public required long Key { get; init; }
     /// <summary>
-    /// Starts at Planned, with station, depot and line ids at their None values.
+    /// Starts at Construction, with station, depot and line ids at their None values.
     /// </summary>
-    public AiProjectStage Stage { get; set; } = AiProjectStage.Planned;
+    public AiProjectStage Stage { get; set; } = AiProjectStage.Construction;
     public StationId StationA { get; set; } = StationId.None;
     public StationId StationB { get; set; } = StationId.None;
     public DepotId Depot { get; set; } = DepotId.None;
