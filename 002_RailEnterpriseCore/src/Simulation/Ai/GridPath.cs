@@ -378,6 +378,10 @@ public sealed class GridPath
         }
 
         cells.Reverse();
+        if (cells.Count == 1)
+        {
+            cells.Add(to);
+        }
 
         // Capi agganciati ai punti esatti; semplificazione e raggio minimo
         // non devono far passare segmenti sopra ostacoli.
