@@ -71,7 +71,8 @@ public class WorldTests
     [Fact]
     public void ScenarioBuildsItsTownsIndustriesAndRoutes()
     {
-        var s = ScenarioLoader.LoadFile(TestWorld.Data, Path.Combine(AppContext.BaseDirectory, "Data", "scenario.json"));
+        var file = Path.Combine(AppContext.BaseDirectory, "Data", "scenario.json");
+        var s = ScenarioLoader.LoadFile(TestWorld.Data, file);
         Assert.Equal(["Alfa", "Beta"], s.World.Towns.Select(t => t.Name));
         Assert.Equal("Miniera Alfa", Assert.Single(s.World.Industries).Name);
         Assert.Equal(123456789, s.World.Player.Cash.Cents);
@@ -79,6 +80,12 @@ public class WorldTests
         var route = s.Route("alfa-beta", s.World.Player.Id);
         Assert.Equal(new Vec2(2500, 4000), route.Polyline[0]);
         Assert.Equal(new Vec2(8500, 4000), route.Polyline[^1]);
+
+        // A side written in capitals puts the sea on that side, for the map and for the terrain alike.
+        var north = ScenarioLoader.Load(TestWorld.Data, File.ReadAllText(file).Replace("\"east\"", "\"North\""));
+        Assert.Equal(MapSide.North, north.World.SeaSide);
+        Assert.Equal(CellType.Sea, north.World.Terrain.TypeAt(60, 0));
+        Assert.NotEqual(CellType.Sea, north.World.Terrain.TypeAt(119, 40));
     }
 
     [Fact]

@@ -184,7 +184,7 @@ public static class ScenarioLoader
                     for (int iy = 0; iy < t.Height; iy++)
                     for (int ix = 0; ix < t.Width; ix++)
                     {
-                        bool onSea = (f.Side ?? "east") switch
+                        bool onSea = (f.Side ?? "east").ToLowerInvariant() switch
                         {
                             "north" => iy < depth,
                             "south" => iy >= t.Height - depth,
