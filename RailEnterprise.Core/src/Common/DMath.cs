@@ -212,9 +212,9 @@ public static partial class DMath
 
         bool neg = x < 0.0;
         double ax = neg ? -x : x;
-        bool groupEx = ax > 1.0;
+        bool inverted = ax > 1.0;
 
-        // Inputs above 1 use atan(x) = π/2 − atan(1/x), which groupEx applies at the end.
+        // Inputs above 1 use atan(x) = π/2 − atan(1/x); inverted applies it at the end.
         if (ax > 1.0) ax = 1.0 / ax;
         // Each step uses atan(a) = 2·atan(a/(1+√(1+a²))). Two steps take ax ≤ 1 down to ≤
         // tan(π/16) ≈ 0.199, hence the factor 4. Example: 1 → 0.4142 → 0.1989, series ≈ 0.1963, ×4
@@ -227,9 +227,9 @@ public static partial class DMath
         double res = 1.0 - t * (1.0/3.0 - t * (1.0/5.0 - t * (1.0/7.0 - t * (1.0/9.0
             - t * (1.0/11.0 - t * (1.0/13.0 - t * (1.0/15.0 - t * (1.0/17.0
             - t * (1.0/19.0 - t * (1.0/21.0 - t * (1.0/23.0 - t * 0.04)))))))))));
-        double out_ = 4.0 * ax * res;
-        if (groupEx) out_ = HalfPi - out_;
-        return neg ? -out_ : out_;
+        double angle = 4.0 * ax * res;
+        if (inverted) angle = HalfPi - angle;
+        return neg ? -angle : angle;
     }
 
     public static double Atan2(double y, double x)

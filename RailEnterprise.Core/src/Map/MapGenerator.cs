@@ -32,7 +32,7 @@ public sealed class MapGenerator
     private readonly List<IndustrySeed> _industries = new();
     private readonly List<HubSeed> _hubs = new();
     private readonly Dictionary<string, long> _phases = new(StringComparer.Ordinal);
-    private ushort[] _heightHistogramSorted = Array.Empty<ushort>();
+    private ushort[] _heightPercentiles = Array.Empty<ushort>();
 
     private MapGenerator(GameData data, MapSpec spec)
     {
@@ -319,7 +319,7 @@ public sealed class MapGenerator
             if (!_sea[i] && !lake[i] && fill[i] > _elev[i]) _elev[i] = fill[i];
 
         // Sorgenti alte: un fiume nasce solo se il suo bacino raggiunge una quota sufficiente.
-        float mouthLimit = LandPercentileFloat(hy.MinSourcePercentile);
+        float sourceLimit = LandPercentileFloat(hy.MinSourcePercentile);
         // peak holds the highest elevation anywhere upstream of each cell, built by the same
         // backward pass as count.
         var peak = new float[total];
@@ -338,7 +338,7 @@ public sealed class MapGenerator
         for (int k = 0; k < visited; k++)
         {
             int i = order[k];
-            if (lake[i] || count[i] < riverMin || peak[i] < mouthLimit) continue;
+            if (lake[i] || count[i] < riverMin || peak[i] < sourceLimit) continue;
             int w = 1;
             // Width is one plus the last step index whose multiple of riverMin the catchment
             // reaches; entry 0 of RiverWidthSteps is never tested. With steps {1, 4, 16}, an
@@ -483,7 +483,7 @@ public sealed class MapGenerator
             hist[heights[i]]++;
             _landCount++;
         }
-        _heightHistogramSorted = new ushort[101];
+        _heightPercentiles = new ushort[101];
         long acc = 0;
         int k = 0;
         for (int v = 0; v < hist.Length; v++)
@@ -493,9 +493,9 @@ public sealed class MapGenerator
             // than 0. Example: with 200 land cells, k = 50 needs 100 cells. With no land, every
             // entry stays ushort.MaxValue.
             acc += hist[v];
-            while (k <= 100 && acc >= Math.Ceiling(_landCount * k / 100.0) && acc > 0) _heightHistogramSorted[k++] = (ushort)v;
+            while (k <= 100 && acc >= Math.Ceiling(_landCount * k / 100.0) && acc > 0) _heightPercentiles[k++] = (ushort)v;
         }
-        while (k <= 100) _heightHistogramSorted[k++] = ushort.MaxValue;
+        while (k <= 100) _heightPercentiles[k++] = ushort.MaxValue;
 
         // Slope is computed after the heights are written, because the sampler reads them from the
         // terrain.
@@ -511,7 +511,7 @@ public sealed class MapGenerator
     /// <summary>
     /// q is rounded to a whole percent, so q = 0.134 reads entry 13.
     /// </summary>
-    private ushort Percentile(double q) => _heightHistogramSorted[Math.Clamp((int)Math.Round(q * 100), 0, 100)];
+    private ushort Percentile(double q) => _heightPercentiles[Math.Clamp((int)Math.Round(q * 100), 0, 100)];
 
     /// <summary>
     /// Binary search for the largest k whose entry is at or below the height, returned as a
@@ -524,7 +524,7 @@ public sealed class MapGenerator
         while (lo < hi)
         {
             int mid = (lo + hi + 1) / 2;
-            if (_heightHistogramSorted[mid] <= heightDm) lo = mid; else hi = mid - 1;
+            if (_heightPercentiles[mid] <= heightDm) lo = mid; else hi = mid - 1;
         }
         return lo / 100.0;
     }
@@ -623,7 +623,7 @@ public sealed class MapGenerator
         int maxWaterCells = (int)Math.Ceiling(KmToCells(tp.MaxWaterDistanceKm));
         // Water distance is only computed out to maxWaterCells; cells further away hold
         // int.MaxValue and are rejected below.
-        var nearWater = DistanceField(i => { var t = _t.Types[i]; return t == (byte)CellType.Sea || t == (byte)CellType.Water; }, maxWaterCells);
+        var waterDistance = DistanceField(i => { var t = _t.Types[i]; return t == (byte)CellType.Sea || t == (byte)CellType.Water; }, maxWaterCells);
         ushort maxH = Percentile(tp.MaxHeightPercentile);
 
         // Candidates lie on a grid of about 400 steps per side, so larger maps do not scan more
@@ -637,11 +637,11 @@ public sealed class MapGenerator
                 int i = Idx(x, y);
                 byte st = _t.Types[i];
                 if (st is not ((byte)CellType.Plain or (byte)CellType.Hill or (byte)CellType.Forest)) continue;
-                if (_slope[i] > tp.MaxSlope || _t.Heights[i] > maxH || nearWater[i] > maxWaterCells) continue;
+                if (_slope[i] > tp.MaxSlope || _t.Heights[i] > maxH || waterDistance[i] > maxWaterCells) continue;
                 // The score adds water proximity up to 1, flatness up to 0.5 and a random part up
                 // to 0.6. One draw is taken per accepted candidate in scan order, so changing a
                 // filter shifts all later draws.
-                double score = 1.0 - (double)nearWater[i] / (maxWaterCells + 1) + 0.5 * (1.0 - _slope[i] / tp.MaxSlope) + 0.6 * rng.NextDouble();
+                double score = 1.0 - (double)waterDistance[i] / (maxWaterCells + 1) + 0.5 * (1.0 - _slope[i] / tp.MaxSlope) + 0.6 * rng.NextDouble();
                 cands.Add((score, x, y));
             }
         // Ties are broken by row-major index because List.Sort is not stable, which keeps the
@@ -697,7 +697,7 @@ public sealed class MapGenerator
         for (int k = 0; k < _p.Hubs.Ports; k++)
         {
             // This threshold is measured in cells.
-            double nearKm = KmToCells(_p.Hubs.PortMinPopulationNearbyKm);
+            double nearCells = KmToCells(_p.Hubs.PortMinPopulationNearbyKm);
             (double Score, int X, int Y) best = (double.MinValue, -1, -1);
             for (int y = 2; y < _h - 2; y++)
                 for (int x = 2; x < _w - 2; x++)
@@ -707,7 +707,7 @@ public sealed class MapGenerator
                     foreach (var t in _towns)
                     {
                         double d = Math.Sqrt(Dist2(t.CellX, t.CellY, x, y));
-                        if (d < nearKm) score += t.Population / (1 + d / 10.0);
+                        if (d < nearCells) score += t.Population / (1 + d / 10.0);
                     }
                     // The random draw comes before the hub-distance test, so every eligible cell
                     // uses one draw whether or not it is kept.

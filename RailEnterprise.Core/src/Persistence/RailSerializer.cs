@@ -254,15 +254,15 @@ public static class RailSerializer
             };
             // Le merci del salvataggio si riportano sugli indici dei dati correnti: quelle che non vi
             // trovano corrispondenza si scartano, quelle nuove restano a zero.
-            int[] rIncoming = r.ReadInt32Array();
+            int[] savedIncoming = r.ReadInt32Array();
             // Sized to the current good count rather than to the saved array, so goods absent from
             // the save start at zero, and saved slots with no current match are skipped. With
             // saved {5, 3}, goodMap {1, -1} and three current goods, the result is {0, 5, 0}.
             st.Incoming = new int[n];
-            for (int g = 0; g < rIncoming.Length; g++)
+            for (int g = 0; g < savedIncoming.Length; g++)
             {
                 int mapped = GoodIndex(g);
-                if (mapped >= 0) st.Incoming[mapped] = rIncoming[g];
+                if (mapped >= 0) st.Incoming[mapped] = savedIncoming[g];
             }
             foreach (int id in ReadIds(r)) st.Industries.Add(new IndustryId(id));
             foreach (int id in ReadIds(r)) st.Towns.Add(new TownId(id));

@@ -604,7 +604,7 @@ namespace RailEnterprise.Core.Persistence
                 int unmet = r.ReadInt32();
                 var dWin = RollingWindow.Load(r);
                 var sWin = RollingWindow.Load(r);
-                var accWin = RollingWindow.Load(r);
+                var historyWin = RollingWindow.Load(r);
                 // Skipping an unknown good happens only after all nine fields of its record, the
                 // three windows included, have been read. Skipping any earlier would leave the
                 // reader partway through a record and misalign everything after it.
@@ -615,7 +615,7 @@ namespace RailEnterprise.Core.Persistence
                 market.SupplyToday[g] = supplyToday;
                 market.CapacityToday[g] = capacity;
                 market.UnmetDays[g] = unmet;
-                demand[g] = dWin; supply[g] = sWin; hist[g] = accWin;
+                demand[g] = dWin; supply[g] = sWin; hist[g] = historyWin;
             }
             market.Restore(demand, supply, hist);
 
