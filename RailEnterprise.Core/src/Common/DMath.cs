@@ -33,17 +33,13 @@ public static partial class DMath
         if (x == 0.0) return 1.0;
 
         // Reduce: x = k*ln2 + r, |r| ≤ ln2/2.
-        double invLn2 = 1.4426950408889634;
-        double ln2Hi = 6.93147180369123816490e-01;
-        double ln2Lo = 1.90821492927058770002e-10;
-
         // Rounding to nearest keeps |r| ≤ ln2/2 ≈ 0.347, the range the truncated series expects.
         // Example: x = 1 gives k = 1, r ≈ 0.3069, e^r ≈ 1.3591, result ≈ 2.718.
-        double k = System.Math.Round(x * invLn2, MidpointRounding.ToEven);
+        double k = System.Math.Round(x * InvLn2, MidpointRounding.ToEven);
         int ki = (int)k;
         // ln2 is split into high and low parts so that subtracting k·ln2 keeps bits a single
         // rounded product would lose.
-        double r = x - k * ln2Hi - k * ln2Lo;
+        double r = x - k * Ln2Hi - k * Ln2Lo;
 
         // Taylor polynomial of e^r on |r| ≤ ln2/2.
         double poly = 1.0
@@ -118,7 +114,7 @@ public static partial class DMath
     }
 
     public static double Log10(double x) => Log(x) * 0.4342944819032518; // 1/ln(10)
-    public static double Log2(double x)  => Log(x) * 1.4426950408889634; // 1/ln(2)
+    public static double Log2(double x)  => Log(x) * InvLn2;
 
     /// <summary>x to the y via exp(y * log(x)).</summary>
     public static double Pow(double x, double y)
@@ -289,15 +285,10 @@ public static partial class DMath
             quadrant = 0;
             return x;
         }
-        double invPio2 = 2.0 / Pi;
-        double k = Math.Round(x * invPio2, MidpointRounding.ToEven);
+        double k = Math.Round(x * InvPio2, MidpointRounding.ToEven);
         quadrant = (int)(long)k;
         // Cephes trick: y = x − k·(π/2 split into 3 parts).
-        double pio2_1 = 1.5707963267341256E+00;
-        double pio2_2 = 6.077100506303966E-11;
-        double pio2_3 = 2.0222662487111665E-21;
-        double y = x - k * pio2_1 - k * pio2_2 - k * pio2_3;
-        return y;
+        return x - k * Pio2_1 - k * Pio2_2 - k * Pio2_3;
     }
 
     private static double KernelSin(double x)

@@ -95,14 +95,19 @@ public sealed class Company
     /// <summary>Operating profit: the six revenue streams plus the six
     /// operating cost streams of a ledger entry array.</summary>
     public static long OperatingProfit(long[] entries)
-        => entries[0] + entries[1] + entries[12] + entries[16] + entries[19] + entries[20]
-           + entries[5] + entries[6] + entries[7] + entries[8] + entries[9] + entries[17];
+        => entries[(int)LedgerEntry.FreightRevenue] + entries[(int)LedgerEntry.PassengerRevenue]
+           + entries[(int)LedgerEntry.Trading] + entries[(int)LedgerEntry.Contracts]
+           + entries[(int)LedgerEntry.Industries] + entries[(int)LedgerEntry.Subsidiaries]
+           + entries[(int)LedgerEntry.RunningCosts] + entries[(int)LedgerEntry.TrackMaintenance]
+           + entries[(int)LedgerEntry.FleetMaintenance] + entries[(int)LedgerEntry.Wages]
+           + entries[(int)LedgerEntry.Interest] + entries[(int)LedgerEntry.Penalties];
 
     /// <summary>Operating revenue: the six revenue streams OperatingProfit
     /// also draws on, the last four floored at zero.</summary>
     public static long Revenue(long[] entries)
-        => entries[0] + entries[1] + Math.Max(0, entries[12]) + Math.Max(0, entries[16])
-          + Math.Max(0, entries[19]) + Math.Max(0, entries[20]);
+        => entries[(int)LedgerEntry.FreightRevenue] + entries[(int)LedgerEntry.PassengerRevenue]
+          + Math.Max(0, entries[(int)LedgerEntry.Trading]) + Math.Max(0, entries[(int)LedgerEntry.Contracts])
+          + Math.Max(0, entries[(int)LedgerEntry.Industries]) + Math.Max(0, entries[(int)LedgerEntry.Subsidiaries]);
 
     public ShareRegister Shares { get; } = new();
     public double Sentiment { get; set; } = 1.0;

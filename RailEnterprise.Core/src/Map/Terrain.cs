@@ -67,13 +67,12 @@ public sealed class Terrain
     /// heights become 0.
     /// </summary>
     public static ushort ToDecimeters(double meters)
-        => (ushort)Math.Clamp(Math.Round(meters * 10.0), 0, 65535);
+        => (ushort)Math.Clamp(Math.Round(meters * 10.0), 0, ushort.MaxValue);
 
     /// <summary>True for shallow and deep water cells.</summary>
     public bool IsWater(int x, int y)
     {
-        var t = TypeAt(x, y);
-        return t is CellType.Water or CellType.Sea;
+        return TypeAt(x, y) is CellType.Water or CellType.Sea;
     }
 
 

@@ -11,7 +11,7 @@ public static class MaintenanceSerializer {
     public static void Write(World w, SaveWriter s) {
         // Companies and lines have no count prefix. Read assumes the world already holds exactly
         // as many, in the same order.
-        foreach (Company c in w.Companies) s.Write((byte)(int)c.MaintenancePolicy);
+        foreach (Company c in w.Companies) s.Write((byte)c.MaintenancePolicy);
         foreach (Line l in w.Lines) WritePolicy(s, l.Policy);
         s.Write(w.Vehicles.Count);
         foreach (Vehicle v in w.Vehicles) {

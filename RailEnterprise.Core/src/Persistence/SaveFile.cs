@@ -83,8 +83,7 @@ public static class SaveFile
 
         // GetBuffer avoids a copy, but its array can be longer than the data, so the length is
         // bounded by raw.Length.
-        var world = WorldSerializer.Read(data, new SaveReader(raw.GetBuffer(), 0, (int)raw.Length));
-        return world;
+        return WorldSerializer.Read(data, new SaveReader(raw.GetBuffer(), 0, (int)raw.Length));
     }
 
     // --- Percorsi file ---
@@ -105,9 +104,9 @@ public static class SaveFile
 
     private static SaveInfo ReadHeader(byte[] file, out int bodyOffset, out int bodyLength)
     {
-        if (file.Length < 8 || !file.AsSpan(0, 4).SequenceEqual(Magic))
+        if (file.Length < 8 || !file.AsSpan(0, Magic.Length).SequenceEqual(Magic))
             throw new InvalidDataException("Non è un salvataggio di Rail Enterprise");
-        var header = new SaveReader(file, offset: 4);
+        var header = new SaveReader(file, offset: Magic.Length);
         var format = header.ReadUInt16();
         // Older formats are still accepted; only newer ones are rejected.
         if (format > FormatVersion)
@@ -126,7 +125,7 @@ public static class SaveFile
     /// <summary>Lunghezza dell'intestazione non compressa: ricalcolata per sapere dove inizia il corpo.</summary>
     private static int HeaderLength(byte[] file)
     {
-        int p = 4 + 2;
+        int p = Magic.Length + 2;
         p = SkipString(file, p); // gameVersion
         p += 8 + 8 + 8;
         p = SkipString(file, p); // date
