@@ -16,11 +16,11 @@ namespace RailEnterprise.Core.Commands;
 /// <param name="DoubleTrack">Two tracks side by side (POL-RAIL-PIECEWISE)</param>
 /// <param name="Electrified">Overhead wires + substations (POL-RAIL-PIECEWISE)</param>
 /// <param name="ExpectedCostCents">
-/// The client's estimate of what this would cost at submit time (in cents) — issue #48, a server-authoritative
+/// The client's estimate of what this would cost at submit time (in cents), a server-authoritative
 /// guard. The processor checks it against the COMMIT-time cost and rejects with
-/// <see cref="RejectReason.InvalidCommand"/> ("price changed, re-estimate") if they differ. <c>0</c> (the
-/// default) means the client did no estimate and legacy clients still skip the check end-to-end — additive
-/// change, no golden hash affected. A sim-time guard only: the processor never reads a wallclock (§5.1).
+/// <see cref="CommandError.PreviewMismatch"/> ("price changed, re-estimate") if they differ. <c>0</c> (the
+/// default) means the client did no estimate, and the check is skipped.
+/// A sim-time guard only: the processor never reads a wallclock (§5.1).
 /// </param>
 public sealed record BuildTrackCommand(
     IReadOnlyList<RailEnterprise.Core.Common.Vec2> Polyline,
