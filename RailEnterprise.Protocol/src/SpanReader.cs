@@ -104,8 +104,7 @@ public ref struct SpanReader(ReadOnlySpan<byte> data)
     {
         // The prefix counts UTF-8 bytes, not characters. Invalid sequences decode to U+FFFD
         // instead of throwing.
-        int n = Count();
-        return Encoding.UTF8.GetString(Take(n));
+        return Encoding.UTF8.GetString(Take(Count()));
     }
 
     /// <summary>Un array di byte di lunghezza variabile, con prefisso.</summary>
@@ -120,7 +119,7 @@ public ref struct SpanReader(ReadOnlySpan<byte> data)
     public List<T> List<T>(ReadItem<T> read)
     {
         List<T> items = [];
-        for (int i = Count(), n = 0; n < i; n++) items.Add(read(ref this));
+        for (int n = Count(), i = 0; i < n; i++) items.Add(read(ref this));
         return items;
     }
 

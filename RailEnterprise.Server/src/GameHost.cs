@@ -273,7 +273,7 @@ public sealed class GameHost : IDisposable
                 try
                 {
                     var baseDif = _data.DifficultyPreset(ng.DifficultyPreset.Length > 0 ? ng.DifficultyPreset : _config.Difficulty);
-                    var s2 = new NewGameSettings
+                    var settings = new NewGameSettings
                     {
                         Seed = ng.Seed,
                         SizeKm = ng.SizeKm > 0 ? ng.SizeKm : _config.MapSizeKm,
@@ -282,7 +282,7 @@ public sealed class GameHost : IDisposable
                         DifficultyOverride = ng.Overrides.Count > 0 ? DifficultyOverrides.Apply(baseDif, ng.Overrides) : null,
                         Endless = ng.EndlessFlags != 0 ? (EndlessFlags)ng.EndlessFlags : EndlessFlags.Default,
                     };
-                    ReplaceWorld(WorldFactory.Create(_data, s2), $"nuova partita, seme {s2.Seed}");
+                    ReplaceWorld(WorldFactory.Create(_data, settings), $"nuova partita, seme {settings.Seed}");
                 }
                 catch (Exception ex) { _log.LogWarning(ex, "Nuova partita rifiutata"); s.Send(Notice($"Nuova partita non creata: {ex.Message}")); }
                 break;
@@ -653,8 +653,8 @@ public sealed class GameHost : IDisposable
         {
             if (!s.Connected || s.NeedsFullState) continue;
             var company = world.Companies[s.Company.Value];
-            var lines = _dayEvents.Where(e => e.Company < 0 || e.Company == s.Company.Value).ToList();
-            s.Send(Projection.Digest(world, company, lines, _slow, _speed, (float)_tickMsEma));
+            var events = _dayEvents.Where(e => e.Company < 0 || e.Company == s.Company.Value).ToList();
+            s.Send(Projection.Digest(world, company, events, _slow, _speed, (float)_tickMsEma));
 
             if (terrainChanged)
             {

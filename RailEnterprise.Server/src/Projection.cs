@@ -46,19 +46,19 @@ public static class Projection
         int x0 = cx * t.ChunkCells, y0 = cy * t.ChunkCells;
         int cw = Math.Min(t.ChunkCells, t.Width - x0), ch = Math.Min(t.ChunkCells, t.Height - y0);
         // Rows are copied with at most the internal bounds checks: the wire area is [cw, ch] in bounds of the source grid.
-        var hh = new ushort[cw * ch];
-        var tt = new byte[cw * ch];
-        var rr = new byte[cw * ch];
+        var heights = new ushort[cw * ch];
+        var types = new byte[cw * ch];
+        var riverWidth = new byte[cw * ch];
         for (int y = 0; y < ch; y++)
         {
             // The layers are row-major with stride Width, so each chunk row is one contiguous span
             // in every layer.
             int s = (y0 + y) * t.Width + x0;
-            t.Heights.AsSpan(s, cw).CopyTo(hh.AsSpan(y * cw));
-            t.Types.AsSpan(s, cw).CopyTo(tt.AsSpan(y * cw));
-            t.RiverWidth.AsSpan(s, cw).CopyTo(rr.AsSpan(y * cw));
+            t.Heights.AsSpan(s, cw).CopyTo(heights.AsSpan(y * cw));
+            t.Types.AsSpan(s, cw).CopyTo(types.AsSpan(y * cw));
+            t.RiverWidth.AsSpan(s, cw).CopyTo(riverWidth.AsSpan(y * cw));
         }
-        return new MapChunk { Cx = cx, Cy = cy, Width = cw, Height = ch, Heights = hh, Types = tt, RiverWidth = rr };
+        return new MapChunk { Cx = cx, Cy = cy, Width = cw, Height = ch, Heights = heights, Types = types, RiverWidth = riverWidth };
     }
 
     /// <summary>Incremental chunk verification compares informational terrain layers; the simulation canary stays in MapDelta.</summary>
@@ -182,9 +182,9 @@ public static class Projection
             }
             // Waiting units of every entry are summed into one number.
             int waiting = 0;
-            foreach (var idx in st.Waiting)
+            foreach (var packet in st.Waiting)
             {
-                waiting += idx.Units;
+                waiting += packet.Units;
             }
             list.Stations.Add(new StationInfo
             {
@@ -285,7 +285,7 @@ public static class Projection
             var depot = t.AtNode.IsValid ? n.Nodes[t.AtNode.Value].Depot : DepotId.None;
             // Trains with no vehicles skip Fleet.Next and get intervention -1 and 0 days, sent as
             // an empty id and 0.
-            var stripInfo = t.Vehicles.Count > 0 ? Fleet.Next(w, t) : new NextIntervention(-1, 0);
+            var next = t.Vehicles.Count > 0 ? Fleet.Next(w, t) : new NextIntervention(-1, 0);
             list.Trains.Add(new TrainInfo
             {
                 Id = t.Id.Value,
@@ -303,8 +303,8 @@ public static class Projection
                 Maintenance = MaintenanceStatus(t),
                 Reserve = t.Reserve,
                 Policy = t.Policy is MaintenancePolicy tp ? (byte)tp : (byte)255,
-                NextIntervention = stripInfo.Intervention >= 0 ? w.Data.Maintenance.Interventions[stripInfo.Intervention].Id : "",
-                NextDueDays = (int)System.Math.Clamp(System.Math.Floor(stripInfo.Days), -9999d, 9999d),
+                NextIntervention = next.Intervention >= 0 ? w.Data.Maintenance.Interventions[next.Intervention].Id : "",
+                NextDueDays = (int)System.Math.Clamp(System.Math.Floor(next.Days), -9999d, 9999d),
                 MaintenanceDepot = t.MaintenanceDepot.Value,
             });
         }
@@ -337,7 +337,7 @@ public static class Projection
         var mf = w.Data.Maintenance;
         // This uses the same placeholder as the lists for trains with no vehicles, but here
         // NextDueDays is sent unclamped and unfloored.
-        var strip = t.Vehicles.Count > 0 ? Fleet.Next(w, t) : new NextIntervention(-1, 0);
+        var next = t.Vehicles.Count > 0 ? Fleet.Next(w, t) : new NextIntervention(-1, 0);
         // FailedComponent is looked up only when a failed vehicle is recorded and the component
         // index is not negative. RescueHours converts ticks left into hours, so 120 ticks at 30 s
         // per tick is 1 hour; -1 means no rescue tick is set.
@@ -354,8 +354,8 @@ public static class Projection
             FailedVehicle = t.FailedVehicle.Value,
             FailedComponent = t.FailedVehicle.IsValid && t.FailedComponent >= 0 ? Fleet.ComponentsOf(w.Data, w.Vehicles[t.FailedVehicle.Value].Def)[t.FailedComponent].Id : "",
             RescueHours = t.RescueTick >= 0 ? (float)((t.RescueTick - w.Clock.Tick) * w.Calendar.TrainSecondsPerTick / 3600d) : -1,
-            NextIntervention = strip.Intervention >= 0 ? mf.Interventions[strip.Intervention].Id : "",
-            NextDueDays = (float)strip.Days,
+            NextIntervention = next.Intervention >= 0 ? mf.Interventions[next.Intervention].Id : "",
+            NextDueDays = (float)next.Days,
             PlannedIntervention = t.PlannedIntervention >= 0 ? mf.Interventions[t.PlannedIntervention].Id : "",
             MaintenanceDepot = t.MaintenanceDepot.Value,
             ServiceKmPerDay = (float)t.ServiceKmPerDay,
@@ -823,8 +823,8 @@ public static class Projection
         // zero shares. Other companies appear by index only when they hold shares.
         var holdings = new List<HoldingInfo>
         {
-            new() { Holder = -1, Shares = c.Shares.Founder },
-            new() { Holder = -2, Shares = c.Shares.Public },
+            new() { Holder = HoldingInfo.Founder, Shares = c.Shares.Founder },
+            new() { Holder = HoldingInfo.Market, Shares = c.Shares.Public },
         };
         for (int i = 0; i < c.Shares.ByCompany.Length; i++)
         {

@@ -67,7 +67,7 @@ public sealed class ServerConfig
             : "/data");
         // Unparseable numbers fall back to their defaults, and TickMs also rejects zero and
         // negatives. MaxSessions is not read here and keeps 16.
-        var c = new ServerConfig
+        return new ServerConfig
         {
             Local = local,
             HealthCheck = args.Contains("--healthcheck"),
@@ -76,13 +76,12 @@ public sealed class ServerConfig
             Token = Arg(args, "--token") ?? Env("RE_TOKEN") ?? "",
             DataDir = dataDir,
             TickMs = int.TryParse(Env("RE_TICK_MS"), out int tick) && tick > 0 ? tick : 50,
-            AutosaveMinutes = int.TryParse(Env("RE_AUTOSAVE_MIN"), out int asm) ? asm : 10,
+            AutosaveMinutes = int.TryParse(Env("RE_AUTOSAVE_MIN"), out int autosaveMinutes) ? autosaveMinutes : 10,
             Seed = ulong.TryParse(Env("RE_SEED"), out ulong seed) ? seed : 1UL,
             MapSizeKm = int.TryParse(Env("RE_MAP_SIZE"), out int size) ? size : 128,
             Difficulty = Env("RE_DIFFICULTY") ?? "imprenditore",
             LogLevel = Env("RE_LOG_LEVEL") ?? "Information",
         };
-        return c;
 
         string? Arg(string[] a, string name)
         {

@@ -139,7 +139,7 @@ public static class SessionEndpoint
             // The size is checked after each chunk, so an oversize message is rejected once it
             // passes 4,194,304 bytes. At that point it holds at most one extra 16 KB chunk beyond
             // the limit.
-            if (buffer.Length > 4 * 1024 * 1024)
+            if (buffer.Length > Frame.MaxFrameBytes)
             {
                 throw new ProtocolException("frame oltre 4 MB");
             }

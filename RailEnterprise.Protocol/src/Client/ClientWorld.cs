@@ -315,8 +315,8 @@ public sealed class ClientWorld
             var edge = new TrackEdge
             {
                 Id = new EdgeId(e.Id), A = new NodeId(e.A), B = new NodeId(e.B), Owner = new CompanyId(e.Owner),
-                TrackClass = (int)e.TrackClass, DoubleTrack = e.DoubleTrack, Electrified = e.Electrified,
-                State = (EdgeState)(int)e.State, S = e.S, X = e.X, Y = e.Y, H = e.H, Ground = e.Ground,
+                TrackClass = e.TrackClass, DoubleTrack = e.DoubleTrack, Electrified = e.Electrified,
+                State = (EdgeState)e.State, S = e.S, X = e.X, Y = e.Y, H = e.H, Ground = e.Ground,
                 Kinds = e.Kinds.Select(k => (WorkKind)k).ToArray(),
                 SpeedLimitKmh = e.SpeedLimitKmh,
                 Condition = e.Condition,

@@ -108,7 +108,6 @@ public sealed class ProtocolClient : IAsyncDisposable
     {
         var buffer = new byte[64 * 1024];
         var frame = new MemoryStream(); // un messaggio può arrivare in più frammenti
-        const int maxFrame = 4 * 1024 * 1024; // contro un server che inviasse a vuoto
         try
         {
             while (!_cts.IsCancellationRequested && _socket.State == WebSocketState.Open)
@@ -119,8 +118,8 @@ public sealed class ProtocolClient : IAsyncDisposable
                 frame.Write(buffer, 0, result.Count);
                 // Checked after each write, so a message may exceed the limit by up to one 64 KB
                 // read before being refused.
-                if (frame.Length > maxFrame)
-                    throw new ProtocolException($"frame oltre {maxFrame / (1024 * 1024)} MB");
+                if (frame.Length > Frame.MaxFrameBytes) // contro un server che inviasse a vuoto
+                    throw new ProtocolException($"frame oltre {Frame.MaxFrameBytes / (1024 * 1024)} MB");
                 if (result.EndOfMessage)
                 {
                     // Decode must not keep this span: the next message overwrites the same array.

@@ -174,12 +174,11 @@ public sealed class CompanyCard : IMessage
         int company = r.I32();
         long total = r.I64(), treasury = r.I64();
         List<HoldingInfo> holdings = [];
-        // The count is read once when the loop starts; i holds the count and n the index.
-        for (int i = r.Count(), n = 0; n < i; n++) holdings.Add(HoldingInfo.Read(ref r));
+        for (int n = r.Count(), i = 0; i < n; i++) holdings.Add(HoldingInfo.Read(ref r));
         List<double> prices = [];
-        for (int i = r.Count(), n = 0; n < i; n++) prices.Add(r.F64());
+        for (int n = r.Count(), i = 0; i < n; i++) prices.Add(r.F64());
         List<CompanyYearInfo> history = [];
-        for (int i = r.Count(), n = 0; n < i; n++) history.Add(CompanyYearInfo.Read(ref r));
+        for (int n = r.Count(), i = 0; i < n; i++) history.Add(CompanyYearInfo.Read(ref r));
         // The scalar tail is read only after all three lists, in initializer order, which matches
         // Write.
         CompanyCard card = new()

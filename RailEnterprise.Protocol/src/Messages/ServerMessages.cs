@@ -182,7 +182,7 @@ public sealed class EntityDelta : IMessage
         long tick = r.I64();
         EntityLists changed = EntityLists.Read(ref r);
         List<(EntityType, int)> removed = [];
-        for (int i = r.Count(), n = 0; n < i; n++) removed.Add(((EntityType)r.U8(), r.I32()));
+        for (int n = r.Count(), i = 0; i < n; i++) removed.Add(((EntityType)r.U8(), r.I32()));
         r.Flags();
         return new EntityDelta { Tick = tick, Changed = changed, Removed = removed };
     }
@@ -290,7 +290,7 @@ public sealed class DailyDigest : IMessage
         Money cash = r.Money(), worth = r.Money();
         string rating = r.String();
         List<Money> prices = [];
-        for (int i = r.Count(), n = 0; n < i; n++) prices.Add(r.Money());
+        for (int n = r.Count(), i = 0; i < n; i++) prices.Add(r.Money());
         DailyDigest digest = new()
         {
             Day = day, Tick = tick, Date = date, Cash = cash, NetWorth = worth, Rating = rating, Prices = prices,
