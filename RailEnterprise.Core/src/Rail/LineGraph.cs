@@ -14,7 +14,7 @@ namespace RailEnterprise.Core.Rail;
 public sealed class LineGraph
 {
     /// <summary>Cargo bits of the two passenger classes, above the bits of the goods.</summary>
-    public const ulong WorkersCargo = 1UL << 62;
+    public const ulong WorkersCargo = 1UL << MaxGoods;
     /// <summary>
     /// Goods use bits 0 to 61 and these two classes take the top two bits. A good index of 62 or
     /// more would land on a passenger bit.
@@ -41,7 +41,7 @@ public sealed class LineGraph
     /// coaches' passenger classes, packed as in CargoOf.</summary>
     public Dictionary<int, ulong> Carries { get; } = new(); // line index to cargo bitmask
     /// <summary>Per line with a complete cycle: daily capacity of Workers and Staff seats and of freight units.</summary>
-    public Dictionary<int, (double Workers, double Staff, double Travel)> DailyCapacity { get; } = new();
+    public Dictionary<int, (double Workers, double Staff, double Freight)> DailyCapacity { get; } = new();
     /// <summary>The cycle length in minutes of each line whose legs all have a path.</summary>
     public Dictionary<int, double> CycleMinutes { get; } = new();
     private readonly Dictionary<int, List<Segment>> _out = new();
@@ -69,14 +69,14 @@ public sealed class LineGraph
         {
             if (line.Removed || line.Owner != company || line.Stops.Count < 2)
                 continue;
-            var crew = w.Trains.Where(t => !t.Removed && t.Line == line.Id).ToList();
+            var lineTrains = w.Trains.Where(t => !t.Removed && t.Line == line.Id).ToList();
             // The slowest train sets the speed for every leg. A line with no trains uses the
             // default line speed.
-            double legSpeed = crew.Count > 0 ? crew.Min(t => t.MaxSpeedKmh) : op.DefaultLineSpeedKmh;
+            double legSpeed = lineTrains.Count > 0 ? lineTrains.Min(t => t.MaxSpeedKmh) : op.DefaultLineSpeedKmh;
             // If any train needs wires, the path search for the whole line is run as electric.
-            bool electric = crew.Any(t => t.NeedsElectrification);
+            bool electric = lineTrains.Any(t => t.NeedsElectrification);
             ulong carries = 0;
-            foreach (var t in crew)
+            foreach (var t in lineTrains)
                 foreach (var v in t.Vehicles)
                 {
                     var def = w.Vehicles[v.Value].Def;
@@ -89,7 +89,7 @@ public sealed class LineGraph
             Carries[line.Id.Value] = carries;
             // Dwell at every stop: the longest time any train needs to unload and reload its full capacity.
             double dwell = st.MinDwellMinutes;
-            foreach (var t in crew)
+            foreach (var t in lineTrains)
             {
                 double cap = 0, perMin = 0;
                 foreach (var v in t.Vehicles)
@@ -134,7 +134,7 @@ public sealed class LineGraph
             // What this line can move in a day: its trains' capacity once per cycle the day allows.
             double departures = w.Calendar.TrainMinutesPerDay / cycle;
             double workers = 0, staff = 0, freight = 0;
-            foreach (var t in crew)
+            foreach (var t in lineTrains)
                 foreach (var v in t.Vehicles)
                 {
                     var veh = w.Vehicles[v.Value];

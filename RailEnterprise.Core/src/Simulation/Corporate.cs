@@ -95,9 +95,9 @@ namespace RailEnterprise.Core.Simulation
             World w = ctx.World;
             // Read once so every seller is paid at the same price.
             double price = sub.SharePrice;
-            long mine = sub.Shares.Public + sub.Shares.Founder;
+            long publicAndFounder = sub.Shares.Public + sub.Shares.Founder;
             // Public and founder holders are paid into the external account, not into any company.
-            PayFromParent(w, parent, Account.External, mine * price);
+            PayFromParent(w, parent, Account.External, publicAndFounder * price);
             for (int i = 0; i < sub.Shares.ByCompany.Length; i++)
             {
                 long theirs = sub.Shares.ByCompany[i];

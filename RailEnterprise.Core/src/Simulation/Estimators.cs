@@ -13,8 +13,7 @@ public static class Estimators
     /// <summary>Tariffa merci a tonnellata su un tragitto di km, al prezzo di listino mondiale attuale.</summary>
     public static double FreightPerUnit(World w, int good, double km)
     {
-        var bal = w.Data.Balance;
-        var t = bal.Tariffs;
+        var t = w.Data.Balance.Tariffs;
         // Factor is FixedWeight + PriceWeight × (global price / base price); with weights 0.5 and
         // 0.5 and the price at twice base, it is 0.5 + 0.5 × 2 = 1.5.
         double priceFactor = t.FreightFixedWeight + t.FreightPriceWeight * w.Market.GlobalPrice[good] / w.Data.Goods[good].BasePrice;

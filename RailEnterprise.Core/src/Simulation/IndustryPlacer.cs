@@ -220,18 +220,18 @@ public static class IndustryPlacer
         int spacing = gen.SpacingCells;
         bool mayBeTown = def.Placement.Needs == PlacementNeed.Town;
 
-        for (int cell = bottom - spacing; cell < bottom + footprint + spacing; cell++)
+        for (int row = bottom - spacing; row < bottom + footprint + spacing; row++)
         for (int col = left - spacing; col < left + footprint + spacing; col++)
         {
             // The spacing margin must also lie on the map, so sites near the edge are rejected.
-            if (!terrain.InBounds(col, cell)) return false;
-            var type = terrain.TypeAt(col, cell);
+            if (!terrain.InBounds(col, row)) return false;
+            var type = terrain.TypeAt(col, row);
             bool inFootprint = col >= left && col < left + footprint
-                               && cell >= bottom && cell < bottom + footprint;
+                               && row >= bottom && row < bottom + footprint;
             if (inFootprint)
             {
                 if (type is CellType.Forest or CellType.Water or CellType.Sea) return false;
-                if (w.Sampler.CellSlope(col, cell) > gen.MaxSlope) return false;
+                if (w.Sampler.CellSlope(col, row) > gen.MaxSlope) return false;
             }
             else if (type == CellType.Industry || (type == CellType.Town && !mayBeTown)) return false;
         }
@@ -267,9 +267,9 @@ public static class IndustryPlacer
     {
         var (left, bottom) = GeneratedMap.FootprintOrigin(cx, cy, size);
         // Off-map cells are skipped, so marking never fails at the edge.
-        for (int cell = bottom; cell < bottom + size; cell++)
+        for (int row = bottom; row < bottom + size; row++)
         for (int col = left; col < left + size; col++)
-            if (w.Terrain.InBounds(col, cell)) w.Terrain.SetType(col, cell, type);
+            if (w.Terrain.InBounds(col, row)) w.Terrain.SetType(col, row, type);
         // TerrainHash is zeroed after every footprint change, including a clear.
         w.TerrainHash = 0;
     }

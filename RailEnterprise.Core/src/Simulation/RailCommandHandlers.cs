@@ -89,18 +89,18 @@ public static class RailCommandHandlers
         var nb = NodeAt(b);
 
         var cls = w.Data.Eras.TrackClasses.First(t => t.Id == c.TrackClass);
-        var edge2 = net.AddEdge(na, nb, company.Id, plan, cls.Index, w.Clock.Day);
+        var newEdge = net.AddEdge(na, nb, company.Id, plan, cls.Index, w.Clock.Day);
         // A plan of 0 days still gets a one-day project. The edge and the project are linked
-        // through edge2.Project.
-        var project = new ConstructionProject { Id = net.NextProject++, Owner = company.Id, Kind = ProjectKind.NewTrack, Edges = [edge2.Id],
+        // through newEdge.Project.
+        var project = new ConstructionProject { Id = net.NextProject++, Owner = company.Id, Kind = ProjectKind.NewTrack, Edges = [newEdge.Id],
             TotalDays = Math.Max(1, plan.Days), QueuedDay = w.Clock.Day, Works = plan.Works.ToList() };
-        edge2.Project = project.Id;
+        newEdge.Project = project.Id;
         net.Projects.Add(project);
 
         w.Money.Transfer(Account.Of(company.Id), Account.External, plan.TotalCost, LedgerEntry.Construction);
         // Created ids come in this order: edge, node A, node B, project.
         return reply(CommandError.None, $"Cantiere aperto: {plan.LengthM / 1000.0:F1} km, {plan.TotalCost}, {plan.Days} giorni",
-            edge2.Id.Value, na.Value, nb.Value, project.Id);
+            newEdge.Id.Value, na.Value, nb.Value, project.Id);
     }
 
     public static CommandResult BuildStation(World w, Company company, BuildStationCommand c, Reply reply)
@@ -365,26 +365,26 @@ public static class RailCommandHandlers
         if (cls.From > w.Clock.Year) return reply(CommandError.EraLocked, $"{cls.NameIt} disponibile dal {cls.From}");
         if (c.Electrified && w.Data.Eras.ElectrificationFrom > w.Clock.Year) return reply(CommandError.EraLocked, "Elettrificazione non ancora disponibile");
 
-        var cost = w.Data.Construction.Costs;
+        var costs = w.Data.Construction.Costs;
         var speeds = w.Data.Construction.SpeedClasses;
         // Both values are speed-class cost multipliers: one for the edge's current class
         // (TrackClass is an index into TrackClasses), one for the requested class.
-        double currentCost = speeds.First(s => s.TrackClass == w.Data.Eras.TrackClasses[edge.TrackClass].Id).CostMultiplier;
-        double targetSpeed = speeds.First(s => s.TrackClass == cls.Id).CostMultiplier;
+        double currentMultiplier = speeds.First(s => s.TrackClass == w.Data.Eras.TrackClasses[edge.TrackClass].Id).CostMultiplier;
+        double targetMultiplier = speeds.First(s => s.TrackClass == cls.Id).CostMultiplier;
         // Only the difficulty multiplier enters here; the AI discount of CostMultiplier does not.
-        double perMeter = edge.Length * cost.BasePerMeter * w.Difficulty.ConstructionCostMultiplier;
-        // Example: 1,000 m at BasePerMeter 50 with difficulty 1.0 gives perMeter 50,000. Going
+        double baseCost = edge.Length * costs.BasePerMeter * w.Difficulty.ConstructionCostMultiplier;
+        // Example: 1,000 m at BasePerMeter 50 with difficulty 1.0 gives baseCost 50,000. Going
         // from 1.0 to 1.5 costs 25,000, double track with DoubleTrackMultiplier 1.8 adds 0.8 ×
         // 50,000 × 1.5 = 60,000, and ElectrificationExtra 0.4 adds 30,000. A lower target class
         // contributes 0, not a credit.
-        double total = Math.Max(0, targetSpeed - currentCost) * perMeter
-            + (c.DoubleTrack && !edge.DoubleTrack ? (cost.DoubleTrackMultiplier - 1) * perMeter * targetSpeed : 0)
-            + (c.Electrified && !edge.Electrified ? cost.ElectrificationExtra * perMeter * targetSpeed : 0);
+        double total = Math.Max(0, targetMultiplier - currentMultiplier) * baseCost
+            + (c.DoubleTrack && !edge.DoubleTrack ? (costs.DoubleTrackMultiplier - 1) * baseCost * targetMultiplier : 0)
+            + (c.Electrified && !edge.Electrified ? costs.ElectrificationExtra * baseCost * targetMultiplier : 0);
         // A change of class alone is still accepted at zero cost. Only a request that changes
         // nothing is refused.
         if (total <= 0 && cls.Index == edge.TrackClass) return reply(CommandError.InvalidArgument, "Nessuna modifica");
-        var money = Money.FromCentsRounded(total);
-        if (company.Cash < money) return reply(CommandError.InsufficientFunds, $"Servono {money}");
+        var cost = Money.FromCentsRounded(total);
+        if (company.Cash < cost) return reply(CommandError.InsufficientFunds, $"Servono {cost}");
 
         // "natural" must be a key of MetersPerDay. Example: 3,000 m at 400 m per day is 7.5,
         // rounded up to 8 days, with a minimum of 1.
@@ -392,8 +392,8 @@ public static class RailCommandHandlers
         // The flags are OR-ed with the edge's current ones, so an upgrade never takes away double
         // track or electrification.
         StartProject(w, company, edge, ProjectKind.Upgrade, days, cls.Index, c.DoubleTrack || edge.DoubleTrack, c.Electrified || edge.Electrified);
-        w.Money.Transfer(Account.Of(company.Id), Account.External, money, LedgerEntry.Construction);
-        return reply(CommandError.None, $"Ammodernamento avviato: {days:F0} giorni, {money}");
+        w.Money.Transfer(Account.Of(company.Id), Account.External, cost, LedgerEntry.Construction);
+        return reply(CommandError.None, $"Ammodernamento avviato: {days:F0} giorni, {cost}");
     }
 
     /// <summary>Apre un cantiere su un binario: il binario chiude per la durata indicata.</summary>

@@ -70,7 +70,7 @@ public static class WorldFactory
                 DemandAccumulator = new double[goodCount],
             };
             // All four satisfaction entries start at the same balance value.
-            for (int d = 0; d < 4; d++) t.Satisfaction[d] = tb.InitialSatisfaction;
+            for (int d = 0; d < Town.CategoryCount; d++) t.Satisfaction[d] = tb.InitialSatisfaction;
             world.Towns.Add(t);
         }
 

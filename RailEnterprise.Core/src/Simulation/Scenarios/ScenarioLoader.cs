@@ -43,7 +43,7 @@ public static class ScenarioLoader
         }
 
         var sites = new List<ResourceSiteSeed>();
-        var individs = new List<IndustrySeed>();
+        var industries = new List<IndustrySeed>();
         foreach (ScenarioIndustry i in file.Industries)
         {
             IndustryDef def = data.Industry(i.Type);
@@ -61,7 +61,7 @@ public static class ScenarioLoader
                 // used.
                 sites.Add(new ResourceSiteSeed(res, cx, cy, 4, i.ReserveTonnes ?? reserveRange[1]));
             }
-            individs.Add(new IndustrySeed(def.Index, i.Name, cx, cy, i.Level, siteIdx, fp));
+            industries.Add(new IndustrySeed(def.Index, i.Name, cx, cy, i.Level, siteIdx, fp));
         }
 
         var hubs = new List<HubSeed>();
@@ -71,8 +71,8 @@ public static class ScenarioLoader
             (int cx, int cy) = ToCell(h.X, h.Y);
             int fp = data.Balance.Industry.FootprintCells[data.Balance.Hubs.For(kind).Footprint.ToString().ToLowerInvariant()];
             hubs.Add(new HubSeed(kind, h.Name, cx, cy, fp));
-            (int ox, int oz) = GeneratedMap.FootprintOrigin(cx, cy, fp);
-            for (int iy = oz; iy < oz + fp; iy++)
+            (int ox, int oy) = GeneratedMap.FootprintOrigin(cx, cy, fp);
+            for (int iy = oy; iy < oy + fp; iy++)
             for (int ix = ox; ix < ox + fp; ix++)
                 if (terrain.InBounds(ix, iy))
                     terrain.SetType(ix, iy, CellType.Industry);
@@ -94,11 +94,11 @@ public static class ScenarioLoader
             SeaSide = seaSide,
             Sites = sites,
             Towns = towns,
-            Industries = individs,
+            Industries = industries,
             Hubs = hubs,
         };
 
-        var ctx = new NewGameSettings
+        var settings = new NewGameSettings
         {
             Seed = file.Seed,
             SizeKm = map.Spec.SizeKm,
@@ -109,7 +109,7 @@ public static class ScenarioLoader
                 ? DifficultyOverrides.Apply(data.DifficultyPreset(file.Difficulty), [("aiCompetitors", ai)])
                 : null,
         };
-        World world = WorldFactory.FromMap(data, map, ctx);
+        World world = WorldFactory.FromMap(data, map, settings);
 
         // Override del cash del giocatore.
         if (file.Player?.Cash is long cash)

@@ -153,8 +153,8 @@ public sealed class ConstructionSystem : ISimSystem
 
     private static void ApplyUpgrade(World w, TrackEdge e, ConstructionProject p)
     {
-        var eras = w.Data.Eras.TrackClasses;
-        double from = eras[e.TrackClass].SpeedKmh, to = eras[p.UpgradeClass].SpeedKmh;
+        var trackClasses = w.Data.Eras.TrackClasses;
+        double from = trackClasses[e.TrackClass].SpeedKmh, to = trackClasses[p.UpgradeClass].SpeedKmh;
         for (var i = 0; i < e.SpeedLimitKmh.Length; i++)
             // i limiti locali più bassi restano; gli altri salgono al nuovo massimo
             e.SpeedLimitKmh[i] = e.SpeedLimitKmh[i] < from - 1e-9 ? Math.Min(to, e.SpeedLimitKmh[i]) : to;

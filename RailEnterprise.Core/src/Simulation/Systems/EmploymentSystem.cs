@@ -50,13 +50,13 @@ public sealed class EmploymentSystem : ISimSystem
     }
 
     public static IWorkplace Workplace(World w, WorkplaceRef r) =>
-        r.Kind == WorkplaceKind.Depot ? (IWorkplace)w.Network.Depots[(int)r.Index] : w.Industries[(int)r.Index];
+        r.Kind == WorkplaceKind.Depot ? (IWorkplace)w.Network.Depots[r.Index] : w.Industries[r.Index];
 
     /// <summary>Il luogo è in servizio: una fabbrica non chiusa, un depot esistente.</summary>
     private static bool Hiring(World w, WorkplaceRef r) =>
         r.Kind == WorkplaceKind.Depot
-            ? w.Network.IsAlive(w.Network.Depots[(int)r.Index])
-            : !w.Industries[(int)r.Index].Closed && w.Industries[(int)r.Index].Level > 0;
+            ? w.Network.IsAlive(w.Network.Depots[r.Index])
+            : !w.Industries[r.Index].Closed && w.Industries[r.Index].Level > 0;
 
     /// <summary>
     /// Quota dei posti coperta sul posto, senza pendolari: per le fabbriche quella del bilancio
@@ -631,13 +631,13 @@ public sealed class EmploymentSystem : ISimSystem
         {
             if (ind.Closed || ind.Level <= 0)
                 continue;
-            foreach (var car in w.Companies)
+            foreach (var carrier in w.Companies)
             {
-                if (car.Bankrupt)
+                if (carrier.Bankrupt)
                     continue;
                 int seats = 0;
                 foreach (var c in w.Commutes)
-                    if (!c.Walking && c.Carrier == car.Id && c.Workplace == ind.Ref)
+                    if (!c.Walking && c.Carrier == carrier.Id && c.Workplace == ind.Ref)
                         seats += c.Headcount;
                 if (seats < ab.MinSeats)
                     continue;
@@ -645,7 +645,7 @@ public sealed class EmploymentSystem : ISimSystem
                 // proposal.
                 var exists = false;
                 foreach (var a in w.Agreements)
-                    if (a.Industry == ind.Id && a.Carrier == car.Id)
+                    if (a.Industry == ind.Id && a.Carrier == carrier.Id)
                         exists = true;
                 // The random draw happens only after the seat and existence checks, so the number
                 // of draws depends on them.
@@ -657,7 +657,7 @@ public sealed class EmploymentSystem : ISimSystem
                 {
                     Id = new AgreementId(w.NextIds.Agreement++),
                     Industry = ind.Id,
-                    Carrier = car.Id,
+                    Carrier = carrier.Id,
                     SeatsPerDay = seats,
                     MonthlyFee = fee,
                     ProposedDay = ctx.Day,
@@ -665,7 +665,7 @@ public sealed class EmploymentSystem : ISimSystem
                 });
                 w.Events.Add(new GameEvent(ctx.Day, EventKind.Employment, EventSeverity.Opportunity,
                     $"{ind.Name} propone una convenzione: {seats} posti al giorno garantiti per {fee} al mese (Registro degli impieghi)",
-                    EntityKind.Industry, ind.Id.Value, car.Id));
+                    EntityKind.Industry, ind.Id.Value, carrier.Id));
             }
         }
     }

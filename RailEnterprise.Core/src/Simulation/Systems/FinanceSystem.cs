@@ -94,19 +94,19 @@ public sealed class FinanceSystem : ISimSystem
         // Clear it because it keeps the previous day's totals and may be longer than the company
         // list.
         Array.Clear(_running);
-        double cents = w.Calendar.DaysPerYear;
+        double daysPerYear = w.Calendar.DaysPerYear;
 
         foreach (Vehicle v in w.Vehicles)
-            if (!v.Sold) _running[v.Owner.Value] += v.Def.RunningCostPerYear / cents * Fleet.FuelFactor(w, v);
+            if (!v.Sold) _running[v.Owner.Value] += v.Def.RunningCostPerYear / daysPerYear * Fleet.FuelFactor(w, v);
 
         StationParams sp = w.Data.Construction.Stations;
         foreach (Station s in w.Network.Stations)
             if (w.Network.Nodes[s.Node.Value].Station == s.Id)
-                _running[s.Owner.Value] += s.Platforms * sp.UpkeepPerPlatformPerYear / cents;
+                _running[s.Owner.Value] += s.Platforms * sp.UpkeepPerPlatformPerYear / daysPerYear;
 
         foreach (Depot d in w.Network.Depots)
             if (w.Network.Nodes[d.Node.Value].Depot == d.Id)
-                _running[d.Owner.Value] += sp.DepotUpkeepPerYear[d.Size] / cents;
+                _running[d.Owner.Value] += sp.DepotUpkeepPerYear[d.Size] / daysPerYear;
 
         for (int i = 0; i < w.Companies.Count; i++)
         {
@@ -125,13 +125,13 @@ public sealed class FinanceSystem : ISimSystem
     {
         FinanceBalance b = w.Data.Balance.Finance;
         long[] value = new long[w.Companies.Count];
-        double cents = w.Calendar.DaysPerYear;
+        double daysPerYear = w.Calendar.DaysPerYear;
         long day = w.Clock.Day;
 
         foreach (TrackEdge e in w.Network.Edges)
         {
             if (e.State == EdgeState.Demolished) continue;
-            double age = (day - e.BuiltDay) / cents;
+            double age = (day - e.BuiltDay) / daysPerYear;
             value[e.Owner.Value] += (long)(e.BuildCostCents *
                 Math.Max(b.BookValueFloor, 1 - age / b.DepreciationYearsTrack));
         }
@@ -142,7 +142,7 @@ public sealed class FinanceSystem : ISimSystem
         foreach (Vehicle v in w.Vehicles)
         {
             if (v.Sold) continue;
-            double age = (day - v.BoughtDay) / cents;
+            double age = (day - v.BoughtDay) / daysPerYear;
             value[v.Owner.Value] += (long)(v.Def.Price *
                 Math.Max(b.BookValueFloor, 1 - age / v.Def.LifeYears));
         }

@@ -177,12 +177,12 @@ public sealed class FleetMaintenanceSystem : ISimSystem
                  : u < f.MinorShare + f.MajorShare ? FailureKind.Major
                  : FailureKind.Catastrophic;
         // a train at low speed cannot derail
-        bool snatch = train.IsRunning && !train.AtNode.IsValid
+        bool canDerail = train.IsRunning && !train.AtNode.IsValid
                    && train.Speed * 3.6 > f.CatastrophicMinSpeedShare * train.MaxSpeedKmh;
         // A catastrophic draw stands only when the failing component is below the configured
         // condition and the train is running between nodes above the speed share. Otherwise it is
         // demoted to major.
-        if (kind == FailureKind.Catastrophic && !(worst.Components[worstComp] < f.CatastrophicMaxCondition && snatch))
+        if (kind == FailureKind.Catastrophic && !(worst.Components[worstComp] < f.CatastrophicMaxCondition && canDerail))
             kind = FailureKind.Major;
         Fail(ctx, train, kind, worst, worstComp);
     }
@@ -191,7 +191,6 @@ public sealed class FleetMaintenanceSystem : ISimSystem
     public static void Fail(WorldContext ctx, Train t, FailureKind kind, Vehicle v, int component)
     {
         var w = ctx.World;
-        _ = w.Data.Maintenance.Failure;
         t.FailuresThisYear++;
         t.FailuresTotal++;
         string what = Fleet.ComponentsOf(w.Data, v.Def)[component].NameIt.ToLowerInvariant();
@@ -276,7 +275,7 @@ public sealed class FleetMaintenanceSystem : ISimSystem
     private static void Derail(WorldContext ctx, Train t)
     {
         var w = ctx.World;
-        var file = w.Data.Maintenance.Failure;
+        var failure = w.Data.Maintenance.Failure;
         var net = w.Network;
         foreach (var load in t.Cargo)
         {
@@ -291,7 +290,7 @@ public sealed class FleetMaintenanceSystem : ISimSystem
         t.Cargo.Clear();
         foreach (var id in t.Vehicles) { var v = w.Vehicles[id.Value]; v.Load = 0; v.Good = -1; v.Pax = 0; }
         if (!t.AtNode.IsValid && t.RouteIndex < t.Route.Count)           // between nodes: the edge under the train is closed
-            net.Edges[t.Route[t.RouteIndex].Edge.Value].DamagedUntilDay = ctx.Day + file.DerailmentTrackDays;
+            net.Edges[t.Route[t.RouteIndex].Edge.Value].DamagedUntilDay = ctx.Day + failure.DerailmentTrackDays;
         if (t.Line.IsValid)                                              // the towns along the line suffer dissatisfaction
         {
             // Towns served by several stops of the line are hit once per derailment, and
@@ -299,10 +298,10 @@ public sealed class FleetMaintenanceSystem : ISimSystem
             var hit = new List<int>();
             foreach (var stop in w.Lines[t.Line.Value].Stops)
                 foreach (var tid in net.Stations[stop.Station.Value].Towns)
-                    if (!hit.Contains(tid.Value)) { hit.Add(tid.Value); w.Towns[tid.Value].WorkDissatisfaction = Math.Min(1, w.Towns[tid.Value].WorkDissatisfaction + file.DerailmentSatisfaction); }
+                    if (!hit.Contains(tid.Value)) { hit.Add(tid.Value); w.Towns[tid.Value].WorkDissatisfaction = Math.Min(1, w.Towns[tid.Value].WorkDissatisfaction + failure.DerailmentSatisfaction); }
         }
         w.Events.Add(new GameEvent(ctx.Day, EventKind.Maintenance, EventSeverity.Critical,
-            $"Deragliamento di {t.Name}: carico perso, veicoli da ricostruire, binario chiuso per {file.DerailmentTrackDays} giorni",
+            $"Deragliamento di {t.Name}: carico perso, veicoli da ricostruire, binario chiuso per {failure.DerailmentTrackDays} giorni",
             EntityKind.Train, t.Id.Value, t.Owner));
     }
 

@@ -103,13 +103,13 @@ public sealed class IndustryMaintenanceSystem : ISimSystem
 
         // The duration lies between BreakdownDays[0] and BreakdownDays[1]. This requires [1] ≥
         // [0].
-        int moderate = m.BreakdownDays[0] + rng.NextInt(m.BreakdownDays[1] - m.BreakdownDays[0] + 1);
-        Stop(w, ind, IndustryStop.Breakdown, moderate, m);
+        int breakdownDays = m.BreakdownDays[0] + rng.NextInt(m.BreakdownDays[1] - m.BreakdownDays[0] + 1);
+        Stop(w, ind, IndustryStop.Breakdown, breakdownDays, m);
         if (town != null)   // "effetto sociale": cali leggeri della soddisfazione (non la popolazione)
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < Town.CategoryCount; i++)
                 town.Satisfaction[i] = System.Math.Max(0, town.Satisfaction[i] - m.BreakdownTownSatisfaction);
         ctx.Emit(EventKind.Industry, EventSeverity.Warning,
-            $"Guasto agli impianti di {ind.Name} (condizione {ind.Condition:0}): fermo di {moderate} giorni", EntityKind.Industry, ind.Id.Value);
+            $"Guasto agli impianti di {ind.Name} (condizione {ind.Condition:0}): fermo di {breakdownDays} giorni", EntityKind.Industry, ind.Id.Value);
     }
 
     /// <summary>Ferma l'attività per <paramref name="days"/> giorni (si allunga se già fermo, mai accorcia).</summary>
@@ -230,12 +230,12 @@ public sealed class IndustryMaintenanceSystem : ISimSystem
         // 0.
         if (ind.PendingWork != IndustryWork.None || ind.IsStopped(w.Clock.Day) || ind.Level <= 0) return;
 
-        double machine = w.Market.GlobalPrice[w.Data.MachineryGood];
+        double machineryPrice = w.Market.GlobalPrice[w.Data.MachineryGood];
         if (ind.Condition < m.NpcOverhaulBelow)
         {
             // This only checks affordability in cents. Machinery is paid for on delivery, through
             // ReceiveService. Low condition always takes precedence over an upgrade.
-            double cost = machine * m.OverhaulMachineryPerLevel * ind.Level;
+            double cost = machineryPrice * m.OverhaulMachineryPerLevel * ind.Level;
             if (ind.Cash.Cents >= cost) ind.PendingWork = IndustryWork.Overhaul;
             return;
         }
@@ -248,7 +248,7 @@ public sealed class IndustryMaintenanceSystem : ISimSystem
         if (canUpgrade)
         {
             // The upgrade needs cash for both the machinery and UpgradeCost at the current level.
-            double cost = machine * m.UpgradeMachineryPerLevel * ind.Level + UpgradeCost(ind).Cents;
+            double cost = machineryPrice * m.UpgradeMachineryPerLevel * ind.Level + UpgradeCost(ind).Cents;
             if (ind.Cash.Cents >= cost)
             {
                 ind.PendingWork = IndustryWork.Upgrade;

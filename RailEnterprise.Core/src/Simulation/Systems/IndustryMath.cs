@@ -75,15 +75,15 @@ public static class IndustryMath
     {
         // A delivery is capped at current need. Surplus units are neither stored nor charged, and
         // the return value is the number of units accepted.
-        var units0 = System.Math.Min(units, ServiceNeed(w, ind, good));
-        if (units0 <= 0) return 0;
-        if (good == w.Data.SparePartsGood) ind.SpareParts += units0; else ind.Machinery += units0;
-        var cost = Money.FromCentsRounded(units0 * unitPrice);
+        var accepted = System.Math.Min(units, ServiceNeed(w, ind, good));
+        if (accepted <= 0) return 0;
+        if (good == w.Data.SparePartsGood) ind.SpareParts += accepted; else ind.Machinery += accepted;
+        var cost = Money.FromCentsRounded(accepted * unitPrice);
         w.Money.Transfer(Account.Of(ind.Id), Account.External, cost, LedgerEntry.Other);
         ind.PurchasesToday += cost.Cents;
         ind.MaintenanceSpentYear += cost.Cents;
         ind.LastServedDay = w.Clock.Day;
-        return units0;
+        return accepted;
     }
 
     /// <summary>Margine annuo: (vendite − costi) EMA annualizzato sui giorni di un anno (docs/MAINTENANCE.md).</summary>

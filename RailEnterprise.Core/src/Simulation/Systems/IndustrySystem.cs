@@ -40,8 +40,8 @@ public sealed class IndustrySystem : ISimSystem
         var recipe = ind.Def.Recipe;
 
         // 1) coperture di personale → efficienza (docs/ALGORITHMS.md §4.2)
-        double rw = ind.JobsWorkers > 0 ? (double)ind.WorkersPresent / ind.JobsWorkers : 1.0;
-        double rs = ind.JobsStaff > 0 ? (double)ind.StaffPresent / ind.JobsStaff : 1.0;
+        double rw = ind.JobsWorkers > 0 ? ind.WorkersPresent / ind.JobsWorkers : 1.0;
+        double rs = ind.JobsStaff > 0 ? ind.StaffPresent / ind.JobsStaff : 1.0;
         ind.CovWorkers = Ema.Step(ind.CovWorkers, rw, bal.CoverageWindowDays);
         ind.CovStaff = Ema.Step(ind.CovStaff, rs, bal.CoverageWindowDays);
 

@@ -159,24 +159,24 @@ public sealed class LocalTransportSystem : ISimSystem
     }
 
     // Vicini entro il raggio, ordinati per distanza (Id a parità): impianti, centri abitati (bordo), hub.
-    private int _cacheIndustries = -1;
-    private int _cacheTowns = -1;
+    private int _cachedIndustryCount = -1;
+    private int _cachedTownCount = -1;
     private List<(int, double)>[] _nearIndustries = System.Array.Empty<List<(int, double)>>();
     private List<(int, double)>[] _nearTowns = System.Array.Empty<List<(int, double)>>();
     private List<(int, double)>[] _nearHubs = System.Array.Empty<List<(int, double)>>();
 
     private void RebuildCache(World w, LocalTransportBalance lt)
     {
-        if (_cacheIndustries == w.Industries.Count && _cacheTowns == w.Towns.Count) return;
-        _cacheIndustries = w.Industries.Count;
-        _cacheTowns = w.Towns.Count;
+        if (_cachedIndustryCount == w.Industries.Count && _cachedTownCount == w.Towns.Count) return;
+        _cachedIndustryCount = w.Industries.Count;
+        _cachedTownCount = w.Towns.Count;
         int n = w.Industries.Count;
         _nearIndustries = new List<(int, double)>[n];
         _nearTowns = new List<(int, double)>[n];
         _nearHubs = new List<(int, double)>[n];
-        // r2 holds the radius in metres. Distances are compared in metres and stored in
+        // radiusM holds the radius in metres. Distances are compared in metres and stored in
         // kilometres.
-        double r2 = lt.RadiusKm * 1000.0;
+        double radiusM = lt.RadiusKm * 1000.0;
         for (int i = 0; i < n; i++)
         {
             var p = w.Industries[i];
@@ -185,7 +185,7 @@ public sealed class LocalTransportSystem : ISimSystem
             {
                 if (j == i) continue;
                 double d = Vec2.Distance(p.Position, w.Industries[j].Position);
-                if (d <= r2) near.Add((j, d / 1000.0));
+                if (d <= radiusM) near.Add((j, d / 1000.0));
             }
             // Ties in distance are broken by index, so the serving order is the same on every run.
             near.Sort((a1, a2) => a1.Item2 != a2.Item2 ? a1.Item2.CompareTo(a2.Item2) : a1.Item1.CompareTo(a2.Item1));
@@ -206,7 +206,7 @@ public sealed class LocalTransportSystem : ISimSystem
             foreach (var h in w.Hubs)
             {
                 double d = Vec2.Distance(p.Position, h.Position);
-                if (d <= r2) hubs.Add((h.Id.Value, d / 1000.0));
+                if (d <= radiusM) hubs.Add((h.Id.Value, d / 1000.0));
             }
             hubs.Sort((a1, a2) => a1.Item2 != a2.Item2 ? a1.Item2.CompareTo(a2.Item2) : a1.Item1.CompareTo(a2.Item1));
             _nearHubs[i] = hubs;

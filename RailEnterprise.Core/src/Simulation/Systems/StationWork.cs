@@ -226,19 +226,19 @@ public static class StationWork
             w.Money.Transfer(Account.Of(ind.Id), Account.External, cost, LedgerEntry.Other);
             ind.PurchasesToday += cost.Cents;
         }
-        var town = w.Data.Balance.Town;
+        var townBalance = w.Data.Balance.Town;
         foreach (var id in s.Towns)
         {
             if (units <= 0) return 0;
-            var town1 = w.Towns[id.Value];
-            double need = town1.DemandToday[good];
+            var town = w.Towns[id.Value];
+            double need = town.DemandToday[good];
             if (need <= 0) continue;
             // Towns stock up to StockDays of today's demand and pay nothing. For example, a demand
             // of 12.4 and 5 days gives ceil(62), which with 50 in stock allows 12 more.
-            int gap = (int)Math.Ceiling(need * town.StockDays) - town1.Stock[good];
+            int gap = (int)Math.Ceiling(need * townBalance.StockDays) - town.Stock[good];
             int take = Math.Min(units, Math.Max(0, gap));
             if (take <= 0) continue;
-            town1.Stock[good] += take;
+            town.Stock[good] += take;
             units -= take;
         }
         if (good == w.Data.SparePartsGood)

@@ -110,7 +110,7 @@ public sealed class StockMarketSystem : ISimSystem
             // ExtraDividendDecayDividendBoost is gone after ExtraDividendDecayDays days.
             c.ExtraSentiment = Math.Max(0, c.ExtraSentiment - sm.ExtraDividendSentimentBoost / sm.ExtraDividendDecayDays);
             // The price never drops below 0.01.
-            c.SharePrice = Math.Max(0.01, fundamental * c.Sentiment);
+            c.SharePrice = Math.Max(Corporate.MinPrice, fundamental * c.Sentiment);
         }
     }
 
@@ -276,7 +276,7 @@ public sealed class StockMarketSystem : ISimSystem
         if (!c.ControlledBy.IsValid || c.Bankrupt) return;
         // Reads the slot just before ProfitRingIndex, which is the month that just closed.
         // Example: index 0 gives slot 11.
-        int slot = (c.ProfitRingIndex + 11) % 12;
+        int slot = (c.ProfitRingIndex + c.ProfitRing.Length - 1) % c.ProfitRing.Length;
         long profit = c.ProfitRing[slot];
         if (profit <= 0) return;
         var amount = Money.FromCentsRounded(profit * c.Shares.FractionOf(c.ControlledBy));
@@ -326,14 +326,14 @@ public sealed class StockMarketSystem : ISimSystem
         if (!ctx.IsNewQuarter || ctx.Day <= 0) return;
         long quarter = 0;
         for (int i = 1; i <= 3; i++)
-            quarter += player.ProfitRing[(player.ProfitRingIndex + 12 - i) % 12];
+            quarter += player.ProfitRing[(player.ProfitRingIndex + player.ProfitRing.Length - i) % player.ProfitRing.Length];
         if (quarter <= 0) return;
         var cedola = Money.FromCentsRounded(quarter * sm.ReceivershipDividend);
         cedola = Money.Min(cedola, Money.Max(Money.Zero, player.Cash));
         if (cedola.Cents > 0) Dividends.Distribute(w, player, cedola);
     }
 
-    // ============================================================ fallimenti e aste (B-11)
+    // ============================================================ fallimenti e aste
 
     private static void HandleBankruptcies(WorldContext ctx)
     {

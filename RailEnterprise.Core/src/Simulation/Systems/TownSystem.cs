@@ -59,7 +59,7 @@ public sealed class TownSystem : ISimSystem
             // still count toward their category.
             _catConsumed[cat] += demand * k;
         }
-        for (int cat = 0; cat < 4; cat++)
+        for (int cat = 0; cat < Town.CategoryCount; cat++)
         {
             town.CategoryActive[cat] = _catDemand[cat] > 0;
             // Categories with no demand keep their previous satisfaction.
@@ -76,7 +76,7 @@ public sealed class TownSystem : ISimSystem
     {
         TownBalance tb = ctx.Data.Balance.Town;
         int services = town.Population / Math.Max(1, tb.BaseServicesPerPopulation);
-        for (int cat = 0; cat < 4; cat++)
+        for (int cat = 0; cat < Town.CategoryCount; cat++)
             if (town.CategoryActive[cat] && town.Satisfaction[cat] >= tb.ServicesSatisfactionThreshold) services++;
         town.Services = services;
         double satAll = town.OverallSatisfaction;
@@ -96,14 +96,14 @@ public sealed class TownSystem : ISimSystem
         World w = ctx.World;
         MigrationBalance mb = w.Data.Balance.Migration;
         // Collect leaving towns first, since populations change while moving.
-        var out_ = new List<(Town town, int n)>();
+        var leaving = new List<(Town town, int n)>();
         foreach (Town t in w.Towns)
         {
             if (t.OverallSatisfaction >= mb.SatisfactionThreshold) continue;
             int n = (int)(t.Population * mb.Share);
-            if (n > 0) out_.Add((t, n));
+            if (n > 0) leaving.Add((t, n));
         }
-        foreach ((Town from, int n) in out_)
+        foreach ((Town from, int n) in leaving)
         {
             List<Town> targets = w.Towns.Where(t => t != from && t.OverallSatisfaction > from.OverallSatisfaction
                                                     && Vec2.Distance(t.Position, from.Position) <= mb.MaxDistanceKm * 1000).ToList();
@@ -158,5 +158,5 @@ public sealed class TownSystem : ISimSystem
         if (changed) w.TerrainHash = 0;
     }
 
-    private readonly double[] _catDemand = new double[4], _catConsumed = new double[4];
+    private readonly double[] _catDemand = new double[Town.CategoryCount], _catConsumed = new double[Town.CategoryCount];
 }
