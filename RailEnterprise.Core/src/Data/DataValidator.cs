@@ -1,4 +1,5 @@
 using System.Globalization;
+using RailEnterprise.Core.Rail;
 
 namespace RailEnterprise.Core.Data;
 
@@ -34,9 +35,9 @@ public static class DataValidator
         Unique("goods.json", d.Goods.Select(g => g.Id), errors);
         // The cap is tied to the line cargo mask named in the message, so it is not a free balance
         // value.
-        if (d.Goods.Count > 62)
+        if (d.Goods.Count > LineGraph.MaxGoods)
         {
-            Add("goods.json", $"al massimo {62} beni (maschera dei carichi delle linee)");
+            Add("goods.json", $"al massimo {LineGraph.MaxGoods} beni (maschera dei carichi delle linee)");
         }
 
         // This set is built once, before industries and wagons check their good references against

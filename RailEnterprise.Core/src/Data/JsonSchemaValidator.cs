@@ -99,8 +99,8 @@ public static class JsonSchemaValidator
             foreach (var sub in all.EnumerateArray()) ValidateNode(value, sub, root, path, errors);
         // Alternatives are run into throwaway lists. Only the summary message is reported, never
         // the reasons an alternative failed.
-        if (schema.TryGetProperty("anyOf", out var any2) &&
-            !any2.EnumerateArray().Any(sub => IsValid(value, sub, root, path)))
+        if (schema.TryGetProperty("anyOf", out var anyOf) &&
+            !anyOf.EnumerateArray().Any(sub => IsValid(value, sub, root, path)))
             errors.Add($"{path}: nessuna alternativa di anyOf è soddisfatta");
         if (schema.TryGetProperty("oneOf", out var one))
         {
