@@ -217,7 +217,7 @@ public sealed class GameHost : IDisposable
 
     // --- thread di gioco ---
 
-    private static bool FixedTimeEquals(string a, string b) =>
+    internal static bool FixedTimeEquals(string a, string b) =>
         CryptographicOperations.FixedTimeEquals(Encoding.UTF8.GetBytes(a), Encoding.UTF8.GetBytes(b));
 
     private void UpdateSessionCount() => _sessionCount = _sessions.Values.Count(s => s.Connected);

@@ -101,7 +101,18 @@ public static class ServerProgram
         app.MapGet("/health", () => host.Healthy ? Results.Text("ok") : Results.Text("ciclo di gioco fermo", statusCode: StatusCodes.Status503ServiceUnavailable));
         app.MapGet("/metrics", () => Results.Text(host.Metrics(), "text/plain; version=0.0.4"));
 
-        // Archivio dei salvataggi: lista, download e salvataggio immediato via REST.
+        // Archivio dei salvataggi: lista, download e salvataggio immediato via REST. Con un token
+        // impostato chiede lo stesso delle sessioni, come `Authorization: Bearer <token>`.
+        app.Use(async (context, next) =>
+        {
+            if (config.Token.Length > 0 && context.Request.Path.StartsWithSegments("/api/saves")
+                && !GameHost.FixedTimeEquals(context.Request.Headers.Authorization.ToString(), "Bearer " + config.Token))
+            {
+                context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+                return;
+            }
+            await next(context);
+        });
         app.MapGet("/api/saves", () => Results.Json(host.Saves.List().Select(SaveDto.From).ToList(), Json.ListSaveDto));
         // An unknown id returns 404.
         app.MapGet("/api/saves/{id}", (string id) => host.Saves.Exists(id)

@@ -305,6 +305,13 @@ public class EconomyJobTests
         // Tier 2 lends 1.5 times the base credit, and the A rating lowers the rate to 5 + 1 %.
         Ok(w, new TakeLoanCommand(p.BaseCredit * 1.5));
         Assert.Equal(0.06, Assert.Single(p.Loans).AnnualRate, 9);
+
+        // On the year's first day the rating reads the year just closed, not the one before it.
+        p.LastYearEntries[(int)LedgerEntry.FreightRevenue] = 1;
+        p.LastYearEntries[(int)LedgerEntry.RunningCosts] = -1_000_000_00;
+        w.Clock.Restore((long)w.Calendar.DaysPerYear * w.Calendar.TicksPerDay);
+        w.Tick();
+        Assert.Equal(FinanceSystem.ComputeRating(w, p), p.Rating);
     }
 
     [Fact]

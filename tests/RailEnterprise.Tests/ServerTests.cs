@@ -196,6 +196,10 @@ public class ServerTests(ServerFixture server) : IClassFixture<ServerFixture>
         Assert.Contains("# TYPE ticks_total gauge", metrics);
         Assert.Contains("sessions ", metrics);
 
+        // The save archive asks for the sessions' token.
+        Assert.Equal(HttpStatusCode.Unauthorized, (await http.PostAsync("/api/saves?name=rest", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await http.GetAsync("/api/saves")).StatusCode);
+        http.DefaultRequestHeaders.Authorization = new("Bearer", ServerFixture.Token);
         var post = await http.PostAsync("/api/saves?name=rest", null);
         Assert.Equal(HttpStatusCode.Created, post.StatusCode);
         string id = System.Text.Json.JsonDocument.Parse(await post.Content.ReadAsStringAsync()).RootElement.GetProperty("id").GetString()!;

@@ -1,6 +1,7 @@
 using System.IO.Compression;
 using RailEnterprise.Core.Commands;
 using RailEnterprise.Core.Common;
+using RailEnterprise.Core.Data;
 using RailEnterprise.Core.Map;
 using RailEnterprise.Core.Persistence;
 using RailEnterprise.Core.Simulation;
@@ -34,12 +35,15 @@ public class WorldTests
         for (int round = 0; round < 10; round++)
             for (int g = 0; g < w.Data.GoodCount; g++) IndustryPlacer.TrySpawnProducer(w, g, w.Clock.Year);
         Assert.True(w.Industries.Count > placed);
+        // A sawmill asks for forest, and stands in it.
+        Assert.Contains(w.Industries.Skip(placed), i => i.Def.Placement.Needs == PlacementNeed.Forest);
         foreach (var i in w.Industries.Skip(placed))
         {
             var (left, bottom) = GeneratedMap.FootprintOrigin(i.CellX, i.CellY, i.FootprintCells);
             for (int y = bottom; y < bottom + i.FootprintCells; y++)
                 for (int x = left; x < left + i.FootprintCells; x++)
-                    Assert.DoesNotContain((CellType)before[w.Terrain.Index(x, y)], new[] { CellType.Forest, CellType.Water, CellType.Sea });
+                    Assert.DoesNotContain((CellType)before[w.Terrain.Index(x, y)], i.Def.Placement.Needs == PlacementNeed.Forest
+                        ? new[] { CellType.Water, CellType.Sea } : new[] { CellType.Forest, CellType.Water, CellType.Sea });
         }
     }
 

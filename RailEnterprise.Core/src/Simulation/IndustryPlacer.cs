@@ -207,8 +207,8 @@ public static class IndustryPlacer
     }
 
     /// <summary>
-    /// Il sito tiene l'impianto: impronta e margine dentro la mappa, impronta senza bosco, spiaggia o
-    /// acqua e sotto la pendenza massima, nessun impianto nel margine né città se la categoria non le
+    /// Il sito tiene l'impianto: impronta e margine dentro la mappa, impronta senza acqua, mare o bosco
+    /// (se non è il bosco che la categoria chiede) e sotto la pendenza massima, nessun impianto nel margine né città se la categoria non le
     /// ammette, distanza dalle città nei limiti di categoria, e per ogni ingresso un impianto aperto
     /// che lo produce entro il raggio.
     /// </summary>
@@ -230,7 +230,8 @@ public static class IndustryPlacer
                                && row >= bottom && row < bottom + footprint;
             if (inFootprint)
             {
-                if (type is CellType.Forest or CellType.Water or CellType.Sea) return false;
+                if (type is CellType.Water or CellType.Sea
+                    || (type == CellType.Forest && def.Placement.Needs != PlacementNeed.Forest)) return false;
                 if (w.Sampler.CellSlope(col, row) > gen.MaxSlope) return false;
             }
             else if (type == CellType.Industry || (type == CellType.Town && !mayBeTown)) return false;

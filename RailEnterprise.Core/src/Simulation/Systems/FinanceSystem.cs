@@ -37,6 +37,17 @@ public sealed class FinanceSystem : ISimSystem
             }
         }
 
+        if (ctx.IsNewYear && ctx.Day > 0)
+        {
+            foreach (Company c in w.Companies)
+            {
+                // The copy must come before the clear, and before the month's close below:
+                // ComputeRating reads LastYearEntries for the first 90 days of the year.
+                Array.Copy(c.YearEntries, c.LastYearEntries, c.YearEntries.Length);
+                Array.Clear(c.YearEntries);
+            }
+        }
+
         // Day 0 is skipped so the first tick does not close a month that has no data.
         if (ctx.IsNewMonth && ctx.Day > 0)
         {
@@ -68,17 +79,6 @@ public sealed class FinanceSystem : ISimSystem
                 c.DividendRing[c.ProfitRingIndex] = 0L;
 
                 Array.Clear(c.MonthEntries);
-            }
-        }
-
-        if (ctx.IsNewYear && ctx.Day > 0)
-        {
-            foreach (Company c in w.Companies)
-            {
-                // The copy must come before the clear. ComputeRating reads LastYearEntries for the
-                // first 90 days of the year.
-                Array.Copy(c.YearEntries, c.LastYearEntries, c.YearEntries.Length);
-                Array.Clear(c.YearEntries);
             }
         }
     }
