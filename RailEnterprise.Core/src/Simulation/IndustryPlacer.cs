@@ -208,9 +208,9 @@ public static class IndustryPlacer
 
     /// <summary>
     /// Il sito tiene l'impianto: impronta e margine dentro la mappa, impronta senza acqua, mare o bosco
-    /// (se non è il bosco che la categoria chiede) e sotto la pendenza massima, nessun impianto nel margine né città se la categoria non le
-    /// ammette, distanza dalle città nei limiti di categoria, e per ogni ingresso un impianto aperto
-    /// che lo produce entro il raggio.
+    /// (se non è il bosco che la categoria chiede) e sotto la pendenza massima, nessun impianto nel
+    /// margine né città se la categoria non le ammette, distanza dalle città nei limiti di categoria,
+    /// e per ogni ingresso un impianto aperto che lo produce entro il raggio.
     /// </summary>
     private static bool Valid(World w, IndustryDef def, int cx, int cy, int footprint)
     {
